@@ -1,0 +1,10 @@
+using Com.Google.Android.Gms.Common.Api;
+
+namespace Com.Google.Android.Gms.Games.Stats {
+public interface Stats {
+/// <summary>
+/// Takes the API client on each call instead of holding one.
+/// </summary>
+PendingResult<Stats_LoadPlayerStatsResultObject> loadPlayerStats(GoogleApiClient arg_GoogleApiClient_1, bool arg_bool_2);
+}
+}

@@ -1,0 +1,37 @@
+using UnityEngine;
+
+/// <summary>
+/// Graffiti chase that uses a random track from racePaths for each attempt.
+/// </summary>
+public class GraffitiRandomPath : GraffitiExtension
+{
+    public RacePaths[] racePaths;
+    RacePaths selectedPath;
+
+    public GraffitiRandomPath(MissionState state) : base(state.context) { }
+
+    public GraffitiRandomPath(MissionContext context) : base(context) { }
+
+    RacePaths RandomPath()
+    {
+        // Random.value of 1.0 gives index Length, and an empty array throws.
+        int path = Mathf.FloorToInt(Random.value * racePaths.Length);
+        return racePaths[path];
+    }
+
+    public override void PreEntry()
+    {
+        // Selected before base.PreEntry so the base setup sees this RaceTrack.
+        selectedPath = RandomPath();
+        if (selectedPath != null)
+        {
+            RaceTrack = selectedPath.raceTrack;
+
+            selectedPath.ToggleThese(true);
+        }
+
+        base.PreEntry();
+
+        AudMgr.FadeMixerVolume(AudMgr.Mixer.MUSIC, AudMgr.GetMinimumVolume);
+    }
+}

@@ -1,0 +1,35 @@
+using UnityEngine;
+
+/// <summary>
+/// Purse-snatch chase with a random track for each attempt.
+/// </summary>
+public class PurseSnatchRandomPath : PurseSnatchExtension
+{
+    public RacePaths[] racePaths;
+    RacePaths selectedPath;
+
+    public PurseSnatchRandomPath(MissionState state) : base(state.context) { }
+
+    public PurseSnatchRandomPath(MissionContext context) : base(context) { }
+
+    RacePaths RandomPath()
+    {
+        // Random.value of 1.0 gives index Length, and an empty array throws.
+        int path = Mathf.FloorToInt(Random.value * racePaths.Length);
+        return racePaths[path];
+    }
+    public override void PreEntry()
+    {
+        base.PreEntry();
+        // The path is chosen after base.PreEntry, so anything base.PreEntry reads from RaceTrack
+        // sees the previous value.
+        selectedPath = RandomPath();
+        if (selectedPath != null)
+        {
+            RaceTrack = selectedPath.raceTrack;
+
+            selectedPath.ToggleThese(true);
+        }
+        AudMgr.FadeMixerVolume(AudMgr.Mixer.MUSIC, AudMgr.GetMinimumVolume);
+    }
+}

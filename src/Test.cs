@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// A parameterless predicate; any method returning bool with no arguments fits.
+/// </summary>
+public delegate bool Test();
