@@ -1,0 +1,90 @@
+// Stand-in for the Unity engine: Application, Debug and scene loading.
+using System;
+using System.IO;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    public enum RuntimePlatform { WindowsEditor, Android, IPhonePlayer, OSXEditor, LinuxPlayer }
+
+    public static class Application
+    {
+        static string dataPath = Path.Combine(Path.GetTempPath(), "unity-standin");
+        /// <summary>The folder for saves and settings; the host and each test set it (through Engine.Reset).</summary>
+        public static string persistentDataPath
+        {
+            get { Directory.CreateDirectory(dataPath); return dataPath; }
+            internal set => dataPath = value;
+        }
+        public static RuntimePlatform platform => RuntimePlatform.Android;
+        public static bool isEditor => false;
+        public static bool isPlaying => true;
+        public static int loadedLevel => SceneManager.GetActiveScene().buildIndex;
+        public static string loadedLevelName => SceneManager.GetActiveScene().name;
+        public static int targetFrameRate { get; set; } = -1;
+        public static bool runInBackground { get; set; }
+        /// <summary>Whether Quit was called.</summary>
+        public static bool quitRequested { get; internal set; }
+
+        public static void LoadLevel(int index) => SceneManager.LoadScene(index);
+        public static void LoadLevel(string name) => SceneManager.LoadScene(name);
+        public static void Quit() => quitRequested = true;
+    }
+
+    public static class Debug
+    {
+        public static bool quiet = true;
+        public static void Log(object message) { if (!quiet) Console.WriteLine(message); }
+        public static void Log(object message, Object context) => Log(message);
+        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
+        public static void LogWarning(object message) => Log("Warning: " + message);
+        public static void LogWarning(object message, Object context) => LogWarning(message);
+        public static void LogError(object message) => Log("Error: " + message);
+        public static void LogError(object message, Object context) => LogError(message);
+        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
+        public static void LogException(Exception e) => Log("Exception: " + e);
+        public static void DrawLine(Vector3 a, Vector3 b) { }
+        public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
+        public static void DrawLine(Vector3 a, Vector3 b, Color c, float d) { }
+        public static void DrawRay(Vector3 a, Vector3 d) { }
+        public static void DrawRay(Vector3 a, Vector3 d, Color c) { }
+        public static void DrawRay(Vector3 a, Vector3 d, Color c, float t) { }
+        public static void Break() { }
+    }
+}
+
+namespace UnityEngine.SceneManagement
+{
+    public struct Scene
+    {
+        public int buildIndex { get; internal set; }
+        public string name { get; internal set; }
+        public bool isLoaded => true;
+        public override string ToString() => buildIndex >= 0 ? buildIndex + " (" + name + ")" : name;
+    }
+
+    public enum LoadSceneMode { Single, Additive }
+
+    public static class SceneManager
+    {
+        static Scene active;
+        /// <summary>The scenes of the build, by index; a name not listed loads with index -1.</summary>
+        public static string[] buildScenes = new string[0];
+        public static event UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
+
+        internal static void Reset() { active = new Scene { buildIndex = 0, name = SceneName(0) }; sceneLoaded = null; }
+        static string SceneName(int i) => i >= 0 && i < buildScenes.Length ? buildScenes[i] : "Scene" + i;
+
+        public static Scene GetActiveScene() => active;
+        public static int sceneCountInBuildSettings => buildScenes.Length;
+        public static void LoadScene(int index) => Engine.RequestScene(new Scene { buildIndex = index, name = SceneName(index) });
+        public static void LoadScene(string name) => Engine.RequestScene(new Scene { buildIndex = Array.IndexOf(buildScenes, name), name = name });
+        public static void LoadScene(int index, LoadSceneMode mode) => LoadScene(index);
+        public static void LoadScene(string name, LoadSceneMode mode) => LoadScene(name);
+        public static AsyncOperation LoadSceneAsync(int index) { LoadScene(index); return new AsyncOperation { isDone = true }; }
+        public static AsyncOperation LoadSceneAsync(string name) { LoadScene(name); return new AsyncOperation { isDone = true }; }
+
+        internal static void SetActive(Scene s) { active = s; Time.levelLoadTime = Time.time; }
+        internal static void RaiseLoaded(Scene s) => sceneLoaded?.Invoke(s, LoadSceneMode.Single);
+    }
+}

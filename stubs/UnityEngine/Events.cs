@@ -1,0 +1,27 @@
+// Stand-in for the Unity engine: UnityEvent and its delegates.
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 a);
+    public delegate void UnityAction<T0, T1>(T0 a, T1 b);
+
+    public class UnityEvent
+    {
+        readonly List<UnityAction> listeners = new List<UnityAction>();
+        public void AddListener(UnityAction a) => listeners.Add(a);
+        public void RemoveListener(UnityAction a) => listeners.Remove(a);
+        public void RemoveAllListeners() => listeners.Clear();
+        public void Invoke() { foreach (UnityAction a in listeners.ToArray()) a(); }
+    }
+
+    public class UnityEvent<T0>
+    {
+        readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
+        public void AddListener(UnityAction<T0> a) => listeners.Add(a);
+        public void RemoveListener(UnityAction<T0> a) => listeners.Remove(a);
+        public void RemoveAllListeners() => listeners.Clear();
+        public void Invoke(T0 v) { foreach (UnityAction<T0> a in listeners.ToArray()) a(v); }
+    }
+}
