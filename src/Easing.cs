@@ -1,0 +1,3 @@
+public class Easing {
+	public enum Equations { Linear }
+}
