@@ -219,7 +219,7 @@ public class AudMgr : MonoBehaviour
 		FadeMixerEnumerator (Mixer.SFX, volume, duration);
 	}
 
-	public static void FadeMixerVolume (Mixer mixer, float volume, float duration)
+	public static void FadeMixerVolume (Mixer mixer, float volume, float duration = 1f)
 	{
 		instance.FadeMixerEnumerator (mixer, volume, duration);
 	}

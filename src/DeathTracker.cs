@@ -83,7 +83,7 @@ public class DeathTracker : MonoBehaviour
             CameraRewrite.instance.distanceUp = 1f;
             CameraRewrite.instance.cameraMaxDistance = 10;
 
-            GMRewrite.currentMission.ExitToFreeroam(exitAsFailure: false, end: false);
+            GMRewrite.currentMission.ExitToFreeroam(fade: false, freeroaming: false);
 
             Fader.instance.Fade(new Color(0, 0, 0), 1f, true, () => { });
             yield return new WaitForEndOfFrame();

@@ -70,7 +70,7 @@ public class GraffitiExtension : MissionExtension {
 
 	public override void UpdateExtension() {
 		// Distance is measured every frame; within minimumDistance the main button becomes the
-		// tackle (WALLKICK) action, otherwise JUMP.
+		// tackle (CATCH) action, otherwise JUMP.
 		float distance = Vector3.Distance(context.Player.transform.position, context.Opponent.transform.position);
 		timer -= Time.deltaTime;
 		InputController.SetRaceTime(timer);
@@ -82,7 +82,7 @@ public class GraffitiExtension : MissionExtension {
 		}
 
 		if (!recoveredItem) {
-			InputController.MainButtonType mainButtonType = distance < minimumDistance ? InputController.MainButtonType.WALLKICK : InputController.MainButtonType.JUMP;
+			InputController.MainButtonType mainButtonType = distance < minimumDistance ? InputController.MainButtonType.CATCH : InputController.MainButtonType.JUMP;
 			InputController.instance.ChangeMainButton(mainButtonType);
 			// catchBaddie is cleared right after it is consumed so one tackle starts only one
 			// Attack coroutine.

@@ -103,7 +103,7 @@ public class GraffitiMultiTagger : GraffitiExtension
 
         if (closest >= 0 && !captured[closest])
         {
-            InputController.MainButtonType type = minDist < minimumDistance ? InputController.MainButtonType.TACKLE : InputController.MainButtonType.JUMP;
+            InputController.MainButtonType type = minDist < minimumDistance ? InputController.MainButtonType.CATCH : InputController.MainButtonType.JUMP;
             InputController.instance.ChangeMainButton(type);
 
             if (context.Player.catchBaddie)

@@ -96,11 +96,11 @@ public class Mission05Extension : MissionExtension
 	public override void PreEntry()
 	{
 		// Tilt is swapped for stick, and tiltIsolated records that the swap happened.
-		if(isolateFromTilt && GMRewrite._controlMethod == (int)GMRewrite.ControlMethod.Tilt)
+		if(isolateFromTilt && GMRewrite._controlMethod == (int)CMRewrite.TILT)
 		{
 			tiltIsolated = true;
 
-            GMRewrite.ChangeControlMethod((int)GMRewrite.ControlMethod.Stick);
+            GMRewrite.ChangeControlMethod((int)CMRewrite.PAD);
 			InputController.instance.TogglePadTiltUI(true);
 		}
 	}
@@ -119,7 +119,7 @@ public class Mission05Extension : MissionExtension
 		CameraRewrite.instance.GetComponent<Camera>().orthographicSize = 15f;
 		storedSniffMoveRate = GMRewrite.currentCharacter.GetComponent<PlayerController>().sniffMoveRate;
 		GMRewrite.currentCharacter.GetComponent<PlayerController>().sniffMoveRate = topdownSniffMoveRate;
-        GMRewrite.ChangeControlMethod((int)GMRewrite.ControlMethod.Dig);
+        GMRewrite.ChangeControlMethod((int)CMRewrite.TOP);
 		InputController.instance.DigButton.interactable = false;
 		foreach (GameObject go in wires) {
 			go.SetActive(true);

@@ -154,7 +154,7 @@ public class NewMission_05_Extension : MissionExtension {
         // Control changes are only accepted while canChangeControl is true, so the flag is raised
         // just for this switch and then lowered to lock top-down controls.
         if (storedMovement < 0) { storedMovement = GMRewrite._controlMethod; }
-        GMRewrite.ChangeControlMethod((int)GMRewrite.MovementMethod.TOP_STICK);
+        GMRewrite.ChangeControlMethod((int)CMRewrite.TOP);
         GMRewrite.canChangeControl = false;
 
         // Set Top-down camera

@@ -412,7 +412,7 @@ public class PlayerController : Entity
 		GMRewrite.currentCharacter.canMove = true;
 	}
 	
-	public void CancelEverything(bool canMove)
+	public void CancelEverything(bool canMove = false)
 	{
 		StopAllCoroutines();
 		anim.SetBool("Digging", false);

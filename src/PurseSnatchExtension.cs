@@ -150,7 +150,7 @@ public class PurseSnatchExtension : MissionExtension {
 		if (!recoveredItem) {
 			//check for distance to catch thing here
 			InputController.MainButtonType buttonType =
-				distance < minimumDistance ? InputController.MainButtonType.Catch : InputController.MainButtonType.JUMP;
+				distance < minimumDistance ? InputController.MainButtonType.CATCH : InputController.MainButtonType.JUMP;
 			InputController.instance.ChangeMainButton(buttonType);
 
 			//check for capture of opponent here
@@ -174,12 +174,12 @@ public class PurseSnatchExtension : MissionExtension {
 			if (dist < minimumDistance && recoveredItem) {
 				context.Win = true;
 				recoveredItem = false;
-				SocialWrapper.instance.GrantAchievement (SocialWrapper.Achievements.PURSE_SNATCH.ToString ());
+				SocialWrapper.instance.GrantAchievement (GPGSIds.achievement_catch_the_purse_snatcher);
 				Exit ();
 			}
 		} else if (!Victim && recoveredItem) {
 			context.Win = true;
-			SocialWrapper.instance.GrantAchievement (SocialWrapper.Achievements.PURSE_SNATCH.ToString ());
+			SocialWrapper.instance.GrantAchievement (GPGSIds.achievement_catch_the_purse_snatcher);
 			Exit ();
 		}
 	}
