@@ -28,6 +28,18 @@ namespace UnityEngine.Serialization
 
 namespace UnityEngine.SocialPlatforms
 {
-    public interface ISocialPlatform { }
-    public interface ILocalUser { }
+    public interface ISocialPlatform
+    {
+        ILocalUser localUser { get; }
+        void ReportProgress(string id, double progress, Action<bool> callback);
+        void ShowAchievementsUI();
+    }
+
+    public interface ILocalUser
+    {
+        bool authenticated { get; }
+        void Authenticate(Action<bool> callback);
+        string id { get; }
+        string userName { get; }
+    }
 }
