@@ -1,22 +1,38 @@
 // Stand-in for the Unity engine: Application, Debug and scene loading.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { WindowsEditor, Android, IPhonePlayer, OSXEditor, LinuxPlayer }
+    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
 
     public static class Application
     {
         static string dataPath = Path.Combine(Path.GetTempPath(), "unity-standin");
+        static RuntimePlatform runtimePlatform = RuntimePlatform.Android;
+
+        // Engine.Reset puts back what the scripts, the host or a test changed here.
+        static Application()
+        {
+            Engine.OnReset += () =>
+            {
+                runtimePlatform = RuntimePlatform.Android;
+                targetFrameRate = -1; runInBackground = false; quitRequested = false;
+                openedURLs.Clear();
+            };
+        }
+
         /// <summary>The folder for saves and settings; the host and each test set it (through Engine.Reset).</summary>
         public static string persistentDataPath
         {
             get { Directory.CreateDirectory(dataPath); return dataPath; }
             internal set => dataPath = value;
         }
-        public static RuntimePlatform platform => RuntimePlatform.Android;
+        /// <summary>Android unless the host or a test sets another with SetPlatform.</summary>
+        public static RuntimePlatform platform => runtimePlatform;
+        public static void SetPlatform(RuntimePlatform p) => runtimePlatform = p;
         public static bool isEditor => false;
         public static bool isPlaying => true;
         public static int loadedLevel => SceneManager.GetActiveScene().buildIndex;
@@ -25,10 +41,14 @@ namespace UnityEngine
         public static bool runInBackground { get; set; }
         /// <summary>Whether Quit was called.</summary>
         public static bool quitRequested { get; internal set; }
+        /// <summary>Every URL that OpenURL was asked to open, in order.</summary>
+        public static readonly List<string> openedURLs = new List<string>();
 
         public static void LoadLevel(int index) => SceneManager.LoadScene(index);
         public static void LoadLevel(string name) => SceneManager.LoadScene(name);
         public static void Quit() => quitRequested = true;
+        public static void OpenURL(string url) => openedURLs.Add(url);
+        public static AsyncOperation LoadLevelAdditiveAsync(int index) => SceneManager.LoadAdditive(index);
     }
 
     public static class Debug
@@ -83,6 +103,15 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(string name, LoadSceneMode mode) => LoadScene(name);
         public static AsyncOperation LoadSceneAsync(int index) { LoadScene(index); return new AsyncOperation { isDone = true }; }
         public static AsyncOperation LoadSceneAsync(string name) { LoadScene(name); return new AsyncOperation { isDone = true }; }
+
+        // An additive load is recorded and announced; it ends no object and leaves the active scene.
+        internal static AsyncOperation LoadAdditive(int index)
+        {
+            var s = new Scene { buildIndex = index, name = SceneName(index) };
+            Engine.SceneLoads.Add(s);
+            sceneLoaded?.Invoke(s, LoadSceneMode.Additive);
+            return new AsyncOperation { isDone = true };
+        }
 
         internal static void SetActive(Scene s) { active = s; Time.levelLoadTime = Time.time; }
         internal static void RaiseLoaded(Scene s) => sceneLoaded?.Invoke(s, LoadSceneMode.Single);
