@@ -1,5 +1,18 @@
 // Stand-in for the Unity engine: assets hold no data here; missing art is a blank placeholder.
 namespace UnityEngine
 {
-    public class Sprite : Object { }
+    public class Sprite : Object
+    {
+        /// <summary>The sprite's area of its texture, in pixels; empty for a blank placeholder.</summary>
+        public Rect textureRect { get; set; }
+        /// <summary>The sliced borders: left, bottom, right, top.</summary>
+        public Vector4 border { get; set; }
+        public Texture2D texture { get; set; } = new Texture2D();
+    }
+
+    /// <summary>A blank texture: every pixel is clear.</summary>
+    public class Texture2D : Texture
+    {
+        public Color GetPixel(int x, int y) => Color.clear;
+    }
 }

@@ -2,12 +2,15 @@
 // nothing is drawn.
 using System.Collections;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Graphic : MonoBehaviour
+    [RequireComponent(typeof(RectTransform))]
+    public class Graphic : UIBehaviour
     {
         public Color color { get; set; } = Color.white;
+        public Material material { get; set; }
         public bool raycastTarget { get; set; } = true;
         /// <summary>The alpha that cross-fades set (the canvas renderer's alpha in the engine).</summary>
         public float canvasAlpha { get; private set; } = 1f;
@@ -33,11 +36,15 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
+        public enum Type { Simple, Sliced }
+        float fill = 1f;
         public Sprite sprite { get; set; }
-        public float fillAmount { get; set; } = 1f;
+        public Type type { get; set; } = Type.Simple;
+        /// <summary>Kept within 0..1.</summary>
+        public float fillAmount { get => fill; set => fill = Mathf.Clamp01(value); }
     }
 
-    public class Selectable : MonoBehaviour
+    public class Selectable : UIBehaviour
     {
         public bool interactable { get; set; } = true;
         public Graphic targetGraphic { get; set; }
