@@ -14,7 +14,7 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
         public bool isStatic { get; set; }
-        public Transform transform { get; }
+        public Transform transform { get; private set; }
         public GameObject gameObject => this;
 
         public GameObject() : this("New Game Object") { }
@@ -44,6 +44,16 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type t)
         {
+            if (t == typeof(RectTransform))
+            {
+                if (!(transform is RectTransform))
+                {
+                    var rt = RectTransform.Replacing(transform);
+                    components[components.IndexOf(transform)] = rt;
+                    transform = rt;
+                }
+                return transform;
+            }
             var c = (Component)Activator.CreateInstance(t, true);
             c.gameObject = this;
             c.name = name;

@@ -105,6 +105,7 @@ namespace UnityEngine
             {
                 if (c is Transform st)
                 {
+                    if (st is RectTransform srt) { go.AddComponent(typeof(RectTransform)); ((RectTransform)go.transform).CopyRect(srt); }
                     map[st] = go.transform;
                     go.transform.localPosition = st.localPosition; go.transform.localRotation = st.localRotation; go.transform.localScale = st.localScale;
                     continue;
