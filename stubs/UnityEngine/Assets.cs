@@ -10,9 +10,4 @@ namespace UnityEngine
         public Texture2D texture { get; set; } = new Texture2D();
     }
 
-    /// <summary>A blank texture: every pixel is clear.</summary>
-    public class Texture2D : Texture
-    {
-        public Color GetPixel(int x, int y) => Color.clear;
-    }
 }
