@@ -40,6 +40,7 @@ namespace UnityEngine
             Time.ResetClock();
             SceneManager.Reset();
             if (persistentDataPath != null) Application.persistentDataPath = persistentDataPath;
+            PhysicsWorld.Reset();
             OnReset?.Invoke();
         }
 
@@ -53,6 +54,7 @@ namespace UnityEngine
             {
                 fixedAccumulator -= Time.fixedDeltaTime;
                 foreach (MonoBehaviour mb in Behaviours()) Call(mb, "FixedUpdate", null, false);
+                PhysicsWorld.Step(Time.fixedDeltaTime);
                 OnFixedStep?.Invoke();
             }
             foreach (MonoBehaviour mb in Behaviours()) Call(mb, "Update", null, false);
