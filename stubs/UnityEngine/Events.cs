@@ -7,6 +7,7 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 a);
     public delegate void UnityAction<T0, T1>(T0 a, T1 b);
 
+    [System.Serializable]
     public class UnityEvent
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
@@ -16,6 +17,7 @@ namespace UnityEngine.Events
         public void Invoke() { foreach (UnityAction a in listeners.ToArray()) a(); }
     }
 
+    [System.Serializable]
     public class UnityEvent<T0>
     {
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();

@@ -57,6 +57,7 @@ namespace UnityEngine
             var c = (Component)Activator.CreateInstance(t, true);
             c.gameObject = this;
             c.name = name;
+            SerializedDefaults.FillDefaults(c, 0);
             components.Add(c);
             foreach (var req in t.GetCustomAttributes(typeof(RequireComponent), true).Cast<RequireComponent>())
                 foreach (Type rt in req.types)
@@ -135,6 +136,32 @@ namespace UnityEngine
         public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
         public static GameObject FindGameObjectWithTag(string tag) => Engine.AllObjects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
         public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.AllObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
+    }
+
+    // As the engine's serializer does, a new component's serialized fields of serializable types
+    // are never null: strings are empty, arrays and lists empty, serializable classes made.
+    static class SerializedDefaults
+    {
+        internal static void FillDefaults(object o, int depth)
+        {
+            if (depth > 7) return;
+            for (Type t = o.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Component) && t != typeof(object); t = t.BaseType)
+                foreach (var f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) || f.GetValue(o) != null) continue;
+                    Type ft = f.FieldType;
+                    if (ft == typeof(string)) f.SetValue(o, "");
+                    else if (ft.IsArray && ft.GetArrayRank() == 1) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
+                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(o, Activator.CreateInstance(ft));
+                    else if (ft.IsClass && !ft.IsAbstract && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft)
+                             && ft.IsSerializable && ft.GetConstructor(Type.EmptyTypes) != null)
+                    {
+                        object v = Activator.CreateInstance(ft);
+                        f.SetValue(o, v);
+                        FillDefaults(v, depth + 1);
+                    }
+                }
+        }
     }
 
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
