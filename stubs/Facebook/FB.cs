@@ -3,6 +3,9 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
+// The SDK's sample menus are internal; the tests drive them as the engine would.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Game.Tests")]
+
 namespace Facebook.Unity
 {
     public delegate void InitDelegate();
@@ -20,17 +23,18 @@ namespace Facebook.Unity
     public interface IAppLinkResult : IResult { }
     public interface IAccessTokenRefreshResult : IResult { }
 
-    /// <summary>A request's answer: it holds what was asked (as its raw JSON) and, unless refused, no error.</summary>
+    /// <summary>A request's answer: it holds what was asked (as its raw JSON) and, unless refused or cancelled, no error.</summary>
     internal sealed class ResultBase : IShareResult, IPayResult, IAppLinkResult, IAccessTokenRefreshResult
     {
         public string Error { get; }
-        public bool Cancelled => false;
+        public bool Cancelled { get; }
         public string RawResult { get; }
 
-        internal ResultBase(IDictionary<string, object> asked, string error = null)
+        internal ResultBase(IDictionary<string, object> asked, string error = null, bool cancelled = false)
         {
             RawResult = Facebook.MiniJSON.Json.Serialize(asked);
             Error = error;
+            Cancelled = cancelled;
         }
 
         public override string ToString() => "Error: " + Error + ", RawResult: " + RawResult;
@@ -51,6 +55,10 @@ namespace Facebook.Unity
         public static bool IsInitialized { get; private set; }
         /// <summary>The app id from the SDK's settings (a test may set it).</summary>
         public static string AppId { get; set; } = string.Empty;
+        /// <summary>How a share answers (stand-in's own; set by a test): cancelled by the user, or
+        /// refused with this error. By default it is posted.</summary>
+        public static bool shareCancelled;
+        public static string shareError;
 
         public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity)
         {
@@ -67,7 +75,7 @@ namespace Facebook.Unity
             IDictionary<string, object> asked = Record("ShareLink", new Dictionary<string, object> {
                 { "contentURL", contentURL?.ToString() }, { "contentTitle", contentTitle },
                 { "contentDescription", contentDescription }, { "photoURL", photoURL?.ToString() } });
-            if (callback != null) callback(new ResultBase(asked));
+            if (callback != null) callback(new ResultBase(asked, shareError, shareCancelled));
         }
 
         public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null)
@@ -88,12 +96,14 @@ namespace Facebook.Unity
             return asked;
         }
 
-        /// <summary>Back to the defaults: not initialised, nothing recorded.</summary>
+        /// <summary>Back to the defaults: not initialised, nothing recorded, shares posted.</summary>
         public static void Reset()
         {
             requests.Clear();
             IsInitialized = false;
             AppId = string.Empty;
+            shareCancelled = false;
+            shareError = null;
         }
 
         public static class Mobile

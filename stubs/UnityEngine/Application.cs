@@ -54,7 +54,10 @@ namespace UnityEngine
     public static class Debug
     {
         public static bool quiet = true;
-        public static void Log(object message) { if (!quiet) Console.WriteLine(message); }
+        /// <summary>Every message logged since the last Reset, in order (stand-in's own).</summary>
+        public static readonly List<string> logged = new List<string>();
+        static Debug() { Engine.OnReset += logged.Clear; }
+        public static void Log(object message) { logged.Add(message?.ToString()); if (!quiet) Console.WriteLine(message); }
         public static void Log(object message, Object context) => Log(message);
         public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Log("Warning: " + message);
