@@ -230,8 +230,8 @@ public class AccessoryShop : MonoBehaviour {
 		for(int i = 0; i < GMRewrite.availableCharacters.Length; i++) {
 			Entity ent = GMRewrite.availableCharacters[i];
 			
-			e.gameObject.layer = LayerMask.NameToLayer("Player");
-			foreach(Transform t in e.transform)
+			ent.gameObject.layer = LayerMask.NameToLayer("Player");
+			foreach(Transform t in ent.transform)
 				t.gameObject.layer = LayerMask.NameToLayer("Player");
 			
 			ent.transform.SetParent(null);

@@ -114,12 +114,11 @@ public class UI_ShopAccessoryButton : MonoBehaviour, IPointerClickHandler
 
 		Entity currentEntity = GMRewrite.currentCharacter;
 
-		// Sets the hat slot whatever the type; Equip below then writes the correct slot.
-		currentEntity.equippedAccessory = accessory.ID;
+		// Fills the slot of the item's type, so the save below already holds it.
+		if (accessory.type == Accessory.AccessoryType.SHIRT) currentEntity.equippedShirt = accessory.ID; else currentEntity.equippedAccessory = accessory.ID;
 
 		GMRewrite.GetAccessoryDataByID(currentEntity.GetEntityID(), accessory.ID).purchased = true;
 
-		// Saved before Equip, so equip changes made there are not in this save.
 		GMRewrite.SaveGame();
 
 		Equip();
