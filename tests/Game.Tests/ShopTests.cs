@@ -269,7 +269,7 @@ public class ShopTests : ShopWorld
     [Fact]
     public void J27_BuyEquipUnequipAccessory_EachInItsSlot()
     {
-        hat.accessory.purchased = true;
+        GMRewrite.accessories[0][0].purchased = true;
         Bones(2000);
         shop.ShowAccessoriesPanel(panel);
         UI_ShopAccessoryButton[] rows = Rows<UI_ShopAccessoryButton>();
@@ -282,7 +282,7 @@ public class ShopTests : ShopWorld
         Click(rows[1]);                                   // shirt: buy
         Reply("YES");
         Assert.Equal(500, GMRewrite.GetScore());
-        Assert.True(shirt.accessory.purchased);
+        Assert.True(GMRewrite.accessories[0][1].purchased);
         Assert.Equal(300, dogs[0].equippedShirt);
         Assert.Equal(200, dogs[0].equippedAccessory);
         Assert.NotNull(dogs[0].shirtReference);
@@ -307,10 +307,32 @@ public class ShopTests : ShopWorld
         shop.ShowAccessoriesPanel(panel);
         Click(Rows<UI_ShopAccessoryButton>()[0]);
         Reply("CANCEL");
-        Assert.False(hat.accessory.purchased);
+        Assert.False(GMRewrite.accessories[0][0].purchased);
         Assert.Equal(-1, dogs[0].equippedAccessory);
         Assert.Equal(100, GMRewrite.GetScore());
         Assert.True(shop.canChangeCharacter);
+    }
+
+    [Fact]
+    public void J26_OldStatsButton_BoxesAndBuy()
+    {
+        Bones(3000);
+        GameObject Box(string n) { var g = new GameObject(n); g.AddComponent<RectTransform>(); return g; }
+        var b = Make<UI_ShopStatsButton>("OldStat", r =>
+        {
+            r.Name = Ui<Text>("N", r); r.Price = Ui<Text>("P", r); r.StatContainer = Ui<RectTransform>("Boxes", r).gameObject;
+            r.CBOnPrefab = Box("On"); r.CBOffPrefab = Box("Off");
+        });
+        b.Initialize(shop, dogs[0].Jump);
+        b.OnPointerDown(new PointerEventData(null));
+        Engine.Frame();
+        Reply("YES");
+        Assert.Equal(2000, GMRewrite.GetScore());
+        Assert.Equal(1, dogs[0].Jump.stat);
+        b.Initialize(dogs[0].Jump);
+        Assert.Equal(new[] { "On(Clone)", "Off(Clone)", "Off(Clone)", "Off(Clone)" },
+            b.StatContainer.transform.Cast<Transform>().Select(t => t.gameObject.name));
+        Assert.Equal(2000, Saved().Score);
     }
 
     UI_ShopDogButton DogButton(int id, int price) => Make<UI_ShopDogButton>("DogButton" + id, b =>
@@ -335,6 +357,28 @@ public class ShopTests : ShopWorld
         Assert.Same(dogs[1], GMRewrite.currentCharacter);
         Assert.True(Saved().PurchasedDogs[1]);
         Assert.Equal(1000, Saved().Score);
+    }
+
+    [Theory]
+    [InlineData(4, true)]
+    [InlineData(5, false)]
+    public void J28_HiddenDogButtonShownOnceUnlocked(int id, bool unlocked)
+    {
+        GMRewrite.unlockedCharacters[id] = unlocked;
+        EnterShop();
+        Bones(3000);
+        var b = Make<UI_ShopDogButton>("DogButton", d =>
+        {
+            d.gameObject.AddComponent<Animator>(); d.LockIcon = new GameObject("Lock"); d.dogID = id; d.DogPrice = 1000;
+        });
+        b.gameObject.SetActive(false);
+        Make<UI_DogButtonActiveIfUnlocked>("Slot", s => s.button = b);
+        Assert.Equal(unlocked, b.gameObject.activeSelf);
+        if (!unlocked) return;
+        Click(b);
+        Reply("YES");
+        Assert.True(GMRewrite.purchasedCharacters[id]);
+        Assert.Equal(2000, GMRewrite.GetScore());
     }
 
     [Theory]
