@@ -15,7 +15,8 @@ namespace UnityEngine
         static int nextId = 1;
         int id = nextId++;
         internal bool destroyed;
-        public string name { get; set; }
+        string objectName;
+        public string name { get => this is Component c && c.gameObject != null ? c.gameObject.name : objectName; set { if (this is Component c && c.gameObject != null) c.gameObject.name = value; else objectName = value; } }
         public HideFlags hideFlags { get; set; }
 
         public int GetInstanceID() => id;
@@ -132,6 +133,9 @@ namespace UnityEngine
                     object v = f.GetValue(copy);
                     if (v == null) continue;
                     if (v is Object o) { if (map.TryGetValue(o, out object m)) f.SetValue(copy, m); }
+                    else if (v.GetType().IsClass && v.GetType().IsSerializable && !(v is string) && !(v is Array) && !(v is IList) && !(v is Delegate)
+                             && v.GetType().GetConstructor(Type.EmptyTypes) != null && !(v.GetType().Namespace ?? "").StartsWith("System"))
+                        f.SetValue(copy, DeepCopy(v));
                     else if (v is Array arr && !f.FieldType.GetElementType().IsPrimitive)
                     {
                         var na = (Array)arr.Clone();
@@ -146,6 +150,19 @@ namespace UnityEngine
                         f.SetValue(copy, nl);
                     }
                 }
+        }
+
+        // A serializable plain object is copied field by field, as the engine's Instantiate does.
+        static object DeepCopy(object v)
+        {
+            object c = Activator.CreateInstance(v.GetType());
+            for (Type t = v.GetType(); t != null && t != typeof(object); t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    object fv = f.GetValue(v);
+                    f.SetValue(c, fv is Array a ? a.Clone() : fv);
+                }
+            return c;
         }
 
         internal Object MemberwiseCopy() { var o = (Object)MemberwiseClone(); o.id = nextId++; return o; }
