@@ -239,7 +239,7 @@ public class AudMgr : MonoBehaviour
 		float t = 0;
 		while (t < duration) {
 			t += Time.deltaTime;
-			this.mixer.SetFloat (value, Mathf.Lerp (initial, volume, t));
+			this.mixer.SetFloat (value, Mathf.Lerp (initial, volume, t / duration));
 			yield return null;
 		}
 		yield return null;
@@ -278,6 +278,17 @@ public class AudMgr : MonoBehaviour
 	public static void SetConfigQualityLevel (int i)
 	{
 		config.quality = i;
+		Serializer.Save<config> ("config.cfg", config);
+	}
+
+	public static int GetConfigRotation ()
+	{
+		return config.rotation;
+	}
+
+	public static void SetConfigRotation (int i)
+	{
+		config.rotation = i;
 		Serializer.Save<config> ("config.cfg", config);
 	}
 

@@ -165,7 +165,7 @@ public class FTLL : MonoBehaviour {
         System.GC.Collect();
     }
 
-    void OnApplicationPaused(bool paused)
+    void OnApplicationPause(bool paused)
     {
         GMRewrite.SaveGame();
     }

@@ -369,9 +369,7 @@ public static class GMRewrite
         }
 
         data.BonusPoints = EE_InsideBuildingTrigger.Triggered;
-        // The second assignment overwrites the first, so only starter_pointTrigger's flag is
-        // saved.
-        data.BonusPoints = starter_pointTrigger.Triggered;
+        data.StarterBonusPoints = starter_pointTrigger.Triggered;
         data.TimeOfDay = DayNightManager.currentTimeOfDayID;
         data.SpawnPoint = spawnPoint;
 
@@ -466,7 +464,7 @@ public static class GMRewrite
 
 
         EE_InsideBuildingTrigger.Triggered = data.BonusPoints;
-        starter_pointTrigger.Triggered = data.BonusPoints;
+        starter_pointTrigger.Triggered = data.StarterBonusPoints;
 
         DayNightManager.currentTimeOfDayID = data.TimeOfDay;
 

@@ -75,7 +75,9 @@ public class MainMenuController : MonoBehaviour
     private void Awake()
     {
         InitVolume();
-        SetQuality(AudMgr.GetConfigQualityLevel());
+        quality = SetQuality(AudMgr.GetConfigQualityLevel());
+        rotation = AudMgr.GetConfigRotation();
+        SetRotation(rotation);
 
         SaveData player = null; // Keep track if player has data
         
@@ -307,9 +309,11 @@ public class MainMenuController : MonoBehaviour
         rotation %= 2;
 
         SetRotation(rotation);
+        AudMgr.SetConfigRotation(rotation);
     }
     void SetRotation(int i)
     {
+        RotationText.text = rotations[i];
         if (i == 0)
         {
             Screen.orientation = ScreenOrientation.LandscapeLeft;
@@ -382,6 +386,7 @@ public class config
     public int quality = 1;
     public int sfxVolume = 2;
     public int musicVolume = 2;
+    public int rotation = 0;
 
     public config()
     {

@@ -121,10 +121,10 @@ public class RefillTracker : MonoBehaviour
 
     void RestoreHealth()
     {
-
+        GMRewrite.currentCharacter.Health.currentValue = GMRewrite.currentCharacter.Health.maxValue;
     }
     void RestoreStamina()
     {
-
+        GMRewrite.currentCharacter.Stamina.currentValue = GMRewrite.currentCharacter.Stamina.maxValue;
     }
 }

@@ -22,6 +22,7 @@ public class SaveData {
 	public int FreeBonesCount;
 	public int TimeOfDay;
 	public bool BonusPoints;
+	public bool StarterBonusPoints;
 	public bool FinishedTutorial;
 	public int SpawnPoint = -1;
 

@@ -19,7 +19,16 @@ namespace UnityEngine
     {
         public static T CreateInstance<T>() where T : ScriptableObject
         {
-            var so = (T)Activator.CreateInstance(typeof(T), true);
+            // As the engine does, a type without a parameterless constructor of its own is made
+            // without one (only the base object is constructed).
+            const System.Reflection.BindingFlags any = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+            T so;
+            if (typeof(T).GetConstructor(any, null, Type.EmptyTypes, null) != null) so = (T)Activator.CreateInstance(typeof(T), true);
+            else
+            {
+                so = (T)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(T));
+                typeof(ScriptableObject).GetConstructor(any, null, Type.EmptyTypes, null).Invoke(so, null);
+            }
             so.name = "";
             return so;
         }
