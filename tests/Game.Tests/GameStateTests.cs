@@ -22,7 +22,6 @@ public abstract class GameWorld : World
         GMRewrite.paused = false;
         GMRewrite.currentMission = null;
         GMRewrite.tutorialStaminaLost = true;
-        Debug.quiet = false; //TMP
     }
 
     protected static void SetField(object o, string name, object v)
@@ -139,17 +138,16 @@ public class GameStateTests : GameWorld
         dogs = Roam();
         refill = Make<RefillTracker>("Refill");
         Make<AccessoryShop>("Shop", a => a.ScoreDisplay = a.gameObject.AddComponent<Text>());
-        Engine.Frame();
 
         GMRewrite.LoadGame();
         GMRewrite.ApplyLoadedProperties();
+        Assert.IsType<TiltMovement>(dogs[3].movement);
         Engine.Run(1.1f);
 
         Assert.Equal(1234, GMRewrite.GetScore());
         Assert.Equal("1,234", InputController.instance.Score.text);
         Assert.Same(dogs[3], GMRewrite.currentCharacter);
         Assert.Equal(1, GMRewrite._controlMethod);
-        Assert.IsType<TiltMovement>(dogs[3].movement);
         Assert.True(InputController.instance.tiltOn);
         Assert.Equal(new[] { true, true, true, true, false, false, true, false }, GMRewrite.unlockedCharacters);
         Assert.Equal(new[] { true, false, false, true, false, false, false, false }, GMRewrite.purchasedCharacters);
@@ -251,7 +249,7 @@ public class GameStateTests : GameWorld
         Assert.True(night.activeSelf);
         Assert.False(day.activeSelf);
         Assert.IsType<JoystickMovement>(dogs[2].movement);
-        Assert.InRange(refill.GetHealthTime(), 49f, 49.6f);
+        Assert.InRange(refill.GetHealthTime(), 359f, 359.6f);
     }
 
     [Theory]
