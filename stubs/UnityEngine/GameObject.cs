@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: GameObject and Component, with components, tags, layers and
 // activation.
+using System.Reflection;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -54,7 +55,12 @@ namespace UnityEngine
                 }
                 return transform;
             }
-            var c = (Component)Activator.CreateInstance(t, true);
+            // A script with no parameterless constructor is still made, as the engine makes it:
+            // only its nearest base's parameterless constructor runs; the scene fills its fields.
+            Type ct = t;
+            while (ct.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) ct = ct.BaseType;
+            var c = (Component)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+            ct.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null).Invoke(c, null);
             c.gameObject = this;
             c.name = name;
             SerializedDefaults.FillDefaults(c, 0);

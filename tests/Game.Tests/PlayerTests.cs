@@ -33,6 +33,7 @@ public abstract class PlayerScene : World
             a.SFXSource = a.gameObject.AddComponent<AudioSource>();
             a.BGMSource = a.gameObject.AddComponent<AudioSource>();
             a.UISource = a.gameObject.AddComponent<AudioSource>();
+            a.mixer = new UnityEngine.Audio.AudioMixer();
         });
         dog = Make<PlayerController>("Dog", p =>
         {
@@ -266,5 +267,99 @@ public class PlayerTests : PlayerScene
         Assert.True(hud.LanrilorButton.gameObject.activeSelf);
         Engine.Frame();   // the count of NPCs has not changed: the choice stands
         Assert.True(hud.LanrilorButton.gameObject.activeSelf);
+    }
+
+    DeathTracker Death()
+    {
+        Make<Fader>("Fader", f => f.gameObject.AddComponent<Image>());
+        return Make<DeathTracker>("DeathTracker", d =>
+        {
+            d.ContinueSpawn = new GameObject("Continue").transform;
+            d.ContinueSpawn.position = new Vector3(30, 1, 40);
+            d.ContinueSpawn.rotation = Quaternion.Euler(0, 90, 0);
+        });
+    }
+
+    [Fact]
+    public void J22_EnemyHitTakesOneHealthAndStunsForAWhile()
+    {
+        Death();
+        Engine.Run(0.2f);
+        float health = dog.Health.currentValue;
+        Assert.True(health > 1);
+        Box("Thug", new Vector3(1, 1, 0), Vector3.one, tag: "Enemy").isTrigger = true;
+        Engine.Frame();
+        Assert.Equal(health - 1, dog.Health.currentValue);
+        Assert.True(dog.hit && !dog.canMove);
+        Assert.True(dog.anim.GetBool("TakeDamageR") || dog.anim.GetBool("TakeDamageL"));
+        Assert.Same(AudMgr.instance.getHit, AudMgr.instance.SFXSource.clip);
+        dog.FallOver(1);   // still hit: no second loss
+        Assert.Equal(health - 1, dog.Health.currentValue);
+        Engine.Run(2f);
+        Assert.True(dog.canMove);
+        Assert.Equal(health - 1, dog.Health.currentValue);
+        Assert.Equal(new Vector3(0, 1, 0), dog.transform.position);
+    }
+
+    [Fact]
+    public void J22_DeathInFreeRoamRespawnsAtTheContinuePoint()
+    {
+        DeathTracker tracker = Death();
+        Engine.Run(0.2f);
+        dog.Health.currentValue = 1;
+        dog.FallOver(-1);
+        Engine.Frame();
+        Assert.Equal(0f, dog.Health.currentValue);
+        Assert.True(dog.anim.GetBool("DeadLeft"));
+        Assert.Equal(25f, cam.cameraMaxDistance);
+        Engine.Run(2.5f);
+        Assert.True(dog.anim.GetBool("DeadLeft"));   // the death pose holds
+        Assert.True(Engine.RunUntil(() => dog.transform.position.x > 29f, 1.5f));
+        Assert.Equal(new Vector3(30, 1, 40), dog.transform.position);
+        Assert.Equal(90f, dog.transform.eulerAngles.y, 2);
+        Assert.False(dog.anim.GetBool("DeadLeft"));
+        Assert.True(Engine.RunUntil(() => dog.canMove, 1.5f));
+        Assert.Equal(10f, cam.cameraMaxDistance);
+        Engine.Run(1f);
+        Assert.Equal(new Vector3(30, 1, 40), dog.transform.position);
+    }
+
+    [Fact]
+    public void J22_DeathInAMissionLeavesItAsAFailure()
+    {
+        Death();
+        Make<ObjectiveArrow>("Arrow");
+        CityPopManTracker._instance = null; CenterScreenText.instance = null; ArrowCamRewrite.instance = null;
+        Make<CityPopManTracker>("CityPop", c => c.cityPopMans = new CityPopManTracker.PopTracker[0]);
+        Make<CenterScreenText>("CenterText", c => c.gameObject.AddComponent<Text>());
+        Make<Minimap2ElectricBoogaloo>("Minimap", m =>
+        {
+            m.gameObject.AddComponent<Camera>();
+            m.playerIcon = m.opponentIcon = m.missionIcon = m.raceIcon = m.chaseIcon = m.clueIcon =
+                new Minimap2ElectricBoogaloo.MinimapIconDefinition { IconPrefab = new GameObject("Icon") };
+        });
+        MissionContext mission = Make<MissionContext>("Race", m =>
+        {
+            m.missionType = MissionType.RACE;
+            m.RaceRing = new GameObject("Ring");
+            m.PlayerEnd = new GameObject("End").transform;
+            m.PlayerEnd.position = new Vector3(-20, 1, 5);
+            m.EnableThese = new GameObject[0]; m.DisableThese = new GameObject[0];
+        });
+        var race = mission.gameObject.AddComponent<DragRaceExtension>();
+        race.context = mission;
+        mission.Player = dog;
+        mission.state = new InProgressState(race);
+        GMRewrite.currentMission = mission;
+        Engine.Run(0.2f);
+
+        dog.Health.currentValue = 1;
+        dog.FallOver(1);
+        Assert.True(Engine.RunUntil(() => GMRewrite.currentMission == null, 5f));
+        Assert.False(mission.Win);
+        Assert.Equal(1, mission.FailureCount);
+        Assert.Equal(new Vector3(-20, 1, 5), dog.transform.position);
+        Assert.True(Engine.RunUntil(() => mission.state is OutsideMissionState && dog.canMove, 5f));
+        Assert.Equal(10f, cam.cameraMaxDistance);
     }
 }
