@@ -55,12 +55,7 @@ namespace UnityEngine
                 }
                 return transform;
             }
-            // A script with no parameterless constructor is still made, as the engine makes it:
-            // only its nearest base's parameterless constructor runs; the scene fills its fields.
-            Type ct = t;
-            while (ct.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) ct = ct.BaseType;
-            var c = (Component)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
-            ct.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null).Invoke(c, null);
+            var c = (Component)NewScript(t);
             c.gameObject = this;
             c.name = name;
             SerializedDefaults.FillDefaults(c, 0);
@@ -70,6 +65,19 @@ namespace UnityEngine
                     if (rt != null && GetComponent(rt) == null) AddComponent(rt);
             Engine.ComponentAdded(c);
             return c;
+        }
+
+        /// <summary>A script is made as the engine makes it: with no parameterless constructor of
+        /// its own, only its nearest base's parameterless constructor runs; the scene fills its fields.</summary>
+        internal static object NewScript(Type t)
+        {
+            const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            if (t.GetConstructor(all, null, Type.EmptyTypes, null) != null) return Activator.CreateInstance(t, true);
+            Type ct = t;
+            while (ct.GetConstructor(all, null, Type.EmptyTypes, null) == null) ct = ct.BaseType;
+            object o = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+            ct.GetConstructor(all, null, Type.EmptyTypes, null).Invoke(o, null);
+            return o;
         }
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));

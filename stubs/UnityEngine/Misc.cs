@@ -19,7 +19,7 @@ namespace UnityEngine
     {
         public static T CreateInstance<T>() where T : ScriptableObject
         {
-            var so = (T)Activator.CreateInstance(typeof(T), true);
+            var so = (T)GameObject.NewScript(typeof(T));
             so.name = "";
             return so;
         }
