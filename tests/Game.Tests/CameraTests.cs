@@ -229,4 +229,57 @@ public class CameraTests : PlayerScene
         Engine.Frame();
         Assert.False(arrow.arrowRenderer.enabled);
     }
+
+    [Fact]
+    public void J24_MinimapFollowsShowsMarksZoomsAndColours()
+    {
+        var dot = new GameObject("Dot");
+        dot.AddComponent<MeshRenderer>();
+        dot.AddComponent<MinimapDot>().finishedMaterial = new Material((Shader)null);
+        MissionContext Mission(string name, bool done, Vector3 at) => Make<MissionContext>(name, m =>
+        {
+            m.missionType = MissionType.MAINMISSION; m.missionCompleted = done;
+            m.RaceRing = new GameObject("Ring"); m.transform.position = at;
+        });
+        Mission("Done", true, new Vector3(20, 0, 20));
+        MissionContext open = Mission("Open", false, new Vector3(-20, 0, 20));
+        var map = Make<Minimap2ElectricBoogaloo>("Minimap", m =>
+        {
+            m.gameObject.AddComponent<Camera>().orthographicSize = 150;
+            m.CameraHeight = 400;
+            m.playerIcon = m.opponentIcon = m.missionIcon = m.raceIcon = m.chaseIcon = m.clueIcon =
+                new Minimap2ElectricBoogaloo.MinimapIconDefinition { IconPrefab = dot, height = 350, minSnapDistance = 150, maxSnapDistance = 500 };
+        });
+        hud.Map = hud.gameObject.AddComponent<Animator>();
+        dog.transform.position = new Vector3(5, 1, 7);
+        Engine.Frame();
+
+        Assert.Equal(new Vector3(5, 400, 7), map.transform.position);
+        var dots = Object.FindObjectsOfType<MinimapDot>();
+        MinimapDot Icon(float x) => System.Array.Find(dots, d => Mathf.Abs(d.transform.position.x - x) < 0.01f && d.transform.parent != null);
+        Assert.True(Icon(20).finished);
+        Assert.Same(Icon(20).finishedMaterial, Icon(20).GetComponent<Renderer>().sharedMaterial);
+        Assert.False(Icon(-20).finished);
+        Assert.True(Icon(-20).gameObject.activeInHierarchy);
+
+        var rival = Make<NPCController>("Rival", n => { n.gameObject.AddComponent<Animator>(); n.transform.position = new Vector3(-3, 1, 2); });
+        open.Opponent = rival;
+        GMRewrite.currentMission = open;
+        Engine.Frame();
+        Assert.False(Icon(-20).gameObject.activeSelf);
+        Assert.Contains(Object.FindObjectsOfType<MinimapDot>(), d => d.transform.position == new Vector3(-3, 350, 2));
+        GMRewrite.currentMission = null;
+        Engine.Frame();
+        Assert.True(Icon(-20).gameObject.activeSelf);
+
+        hud.ToggleMap(true);
+        Assert.Equal(300f, map.camera.orthographicSize);
+        Assert.True(hud.Map.GetBool("Highlighted"));
+        hud.ToggleMap(false);
+        Assert.Equal(150f, map.camera.orthographicSize);
+
+        var opponentIcon = Make<MinimapOpponentIcon>("OpponentIcon", i => i.gameObject.AddComponent<MeshRenderer>());
+        MinimapOpponentIcon.SetIconColor(opponentIcon.Friendly);
+        Assert.Equal(Color.green, opponentIcon.renderer.material.GetColor("_Color"));
+    }
 }
