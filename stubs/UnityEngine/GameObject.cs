@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: GameObject and Component, with components, tags, layers and
 // activation.
+using System.Reflection;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -54,7 +55,7 @@ namespace UnityEngine
                 }
                 return transform;
             }
-            var c = (Component)Activator.CreateInstance(t, true);
+            var c = (Component)NewScript(t);
             c.gameObject = this;
             c.name = name;
             SerializedDefaults.FillDefaults(c, 0);
@@ -64,6 +65,19 @@ namespace UnityEngine
                     if (rt != null && GetComponent(rt) == null) AddComponent(rt);
             Engine.ComponentAdded(c);
             return c;
+        }
+
+        /// <summary>A script is made as the engine makes it: with no parameterless constructor of
+        /// its own, only its nearest base's parameterless constructor runs; the scene fills its fields.</summary>
+        internal static object NewScript(Type t)
+        {
+            const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            if (t.GetConstructor(all, null, Type.EmptyTypes, null) != null) return Activator.CreateInstance(t, true);
+            Type ct = t;
+            while (ct.GetConstructor(all, null, Type.EmptyTypes, null) == null) ct = ct.BaseType;
+            object o = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+            ct.GetConstructor(all, null, Type.EmptyTypes, null).Invoke(o, null);
+            return o;
         }
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
