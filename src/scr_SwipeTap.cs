@@ -43,9 +43,9 @@ public class scr_SwipeTap : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
 
         if(wowExtremeCoolerMagnitude < 0.25f) { Tap.Invoke(); return; }
 
-        if(eMath.AngleWithinRange(angle, -45, 45)) { Right.Invoke(); }        //90 degree arc >> R
-        if(eMath.AngleWithinRange(angle, 45, 135)) { Up.Invoke(); }           //90 degree arc >> U
-        if(eMath.AngleWithinRange(angle, 135, -135)) { Left.Invoke(); }       //90 degree arc >> L
-        if(eMath.AngleWithinRange(angle, -135, -45)) { Down.Invoke(); }       //90 degree arc >> D
+        if(eMath.AngleWithinRange(-45, 45, angle)) { Right.Invoke(); }        //90 degree arc >> R
+        if(eMath.AngleWithinRange(45, 135, angle)) { Up.Invoke(); }           //90 degree arc >> U
+        if(eMath.AngleWithinRange(135, -135, angle)) { Left.Invoke(); }       //90 degree arc >> L
+        if(eMath.AngleWithinRange(-135, -45, angle)) { Down.Invoke(); }       //90 degree arc >> D
     }
 }

@@ -85,6 +85,7 @@ namespace UnityEngine
             if (index < 0 || index >= positions.Length) throw new IndexOutOfRangeException("LineRenderer.SetPosition index out of bounds!");
             positions[index] = position;
         }
+        public Vector3 GetPosition(int index) => positions[index];
         public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
         public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
     }
@@ -158,6 +159,7 @@ namespace UnityEngine
         public void SetColor(string name, Color value) => vectors[name] = value;
         public Color GetColor(string name) => vectors.TryGetValue(name, out Vector4 v) ? (Color)v : default;
         public void SetVector(string name, Vector4 value) => vectors[name] = value;
+        public Vector4 GetVector(string name) => vectors.TryGetValue(name, out Vector4 v) ? v : default;
         public void SetFloat(string name, float value) => floats[name] = value;
         public float GetFloat(string name) => floats.TryGetValue(name, out float f) ? f : 0f;
         public void SetInt(string name, int value) => floats[name] = value;
