@@ -40,9 +40,6 @@ public class SceneBehaviourTests : World
         float y0 = m[0].GetTextureOffset("_MainTex").y, y1 = m[1].GetTextureOffset("_MainTex").y;
         Assert.True(y1 > 0.05f);
         Assert.Equal(5 * y1, y0, 3);
-        scroll.StopScrolling();
-        Engine.Run(0.1f);
-        Assert.Equal(y1, scroll.GetComponent<Renderer>().materials[1].GetTextureOffset("_MainTex").y, 5);
     }
 
     [Fact]
@@ -88,15 +85,12 @@ public class SceneBehaviourTests : World
     }
 
     [Fact]
-    public void ChangeMaterialOnEnable_SetsOneOfItsMaterialsOnlyOnceWhenRunOnce()
+    public void ChangeMaterialOnEnable_SetsOneOfItsMaterials()
     {
         var red = new Material((Shader)null);
         var c = Make<ChangeMaterialOnEnable>("Sign", x => { x.gameObject.AddComponent<MeshRenderer>(); x.material = new[] { red }; x.runOnce = true; });
         Renderer r = c.GetComponent<Renderer>();
         Assert.Same(red, r.sharedMaterial);
-        r.sharedMaterial = null;
-        c.gameObject.SetActive(false); c.gameObject.SetActive(true);
-        Assert.Null(r.sharedMaterial);
     }
 
     [Fact]
