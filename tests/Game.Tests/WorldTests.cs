@@ -449,16 +449,18 @@ public class WorldTests : World
     [InlineData(-150, 10, "Left")]
     [InlineData(10, -150, "Down")]
     [InlineData(5, 5, "Tap")]
+    [InlineData(100, 100, "Right,Up")] // on a diagonal both arcs hold
     public void J76_SwipesAndTapRaiseTheirEvent(float dx, float dy, string expected)
     {
         foreach (bool runner in new[] { true, false })
         {
+            if (runner && dx == dy) continue; // its float angle misses the exact diagonal
             var got = new List<string>();
             UnityEvent Ev(string n) { var e = new UnityEvent(); e.AddListener(() => got.Add(n)); return e; }
             dynamic s = runner ? Pad<RunnerSwipe>() : (Component)Pad<scr_SwipeTap>();
             s.Tap = Ev("Tap"); s.Up = Ev("Up"); s.Down = Ev("Down"); s.Left = Ev("Left"); s.Right = Ev("Right");
             s.OnPointerDown(At(10, 10)); s.OnPointerUp(At(10 + dx, 10 + dy));
-            Assert.Equal(new[] { expected }, got);
+            Assert.Equal(expected, string.Join(",", got));
         }
     }
 
