@@ -106,7 +106,7 @@ namespace UnityEngine
                 IEnumerator top = stack.Peek();
                 bool more;
                 try { more = top.MoveNext(); }
-                catch (Exception e) { Debug.LogException(e); Stop(); return; }
+                catch (Exception e) { Debug.LogException(e); Stop(); if (Engine.ThrowOnError) throw; return; }
                 if (done) return;
                 if (!more)
                 {

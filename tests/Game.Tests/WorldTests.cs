@@ -241,7 +241,7 @@ public class WorldTests : World
 
         GMRewrite.SaveGame();
         starter_pointTrigger.Triggered = false;
-        Assert.True(GMRewrite.LoadGame().BonusPoints);
+        Assert.True(GMRewrite.LoadGame().StarterBonusPoints);
     }
 
     [Fact]
