@@ -9,9 +9,6 @@ public class NPC_InitialWander : NPC_InitialBase
 	{
 		AI_WanderMovement wander = MovementBase.CreateWander();;
 		
-		// SetWaypoint uses the default radius and wait values. The values assigned below only
-		// affect later points.
-		wander.SetWaypoint(target);
 		// floatValues needs at least six entries.
 		wander.runDistanceThreshold = floatValues[0];
 		wander.slowDownThreshold = floatValues[1];
@@ -20,6 +17,8 @@ public class NPC_InitialWander : NPC_InitialBase
 		wander.additionalRandomWaitTime = floatValues[4];
 		wander.radius = floatValues[5];
 		wander.actionOnPoint = actionOnPoint;
+		// Set after the values, so the first point already uses this radius and wait.
+		wander.SetWaypoint(target);
 
 
 		npc.SetMovement(wander);

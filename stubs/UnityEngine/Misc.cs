@@ -19,7 +19,16 @@ namespace UnityEngine
     {
         public static T CreateInstance<T>() where T : ScriptableObject
         {
-            var so = (T)Activator.CreateInstance(typeof(T), true);
+            // A class without a parameterless constructor is made as Unity makes it: only the
+            // engine's part is set up; the script's constructors and field initializers do not run.
+            const System.Reflection.BindingFlags any = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+            T so;
+            if (typeof(T).GetConstructor(any, null, Type.EmptyTypes, null) != null) so = (T)Activator.CreateInstance(typeof(T), true);
+            else
+            {
+                so = (T)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(T));
+                typeof(ScriptableObject).GetConstructor(any, null, Type.EmptyTypes, null).Invoke(so, null);
+            }
             so.name = "";
             return so;
         }
