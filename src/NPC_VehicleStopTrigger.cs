@@ -173,6 +173,8 @@ public class NPC_VehicleStopTrigger : MonoBehaviour
 		if ((1 << other.gameObject.layer & mask) != 0)
 		{
 			vehicle.canMove = true;
+			// No longer held up, so the 8 second countdown stops and cannot start phasing later.
+			stuck = false;
 		}
 	}
 }

@@ -37,13 +37,33 @@ public class NpcTests : World
             d.LeftHeadIKTarget.SetParent(d.transform); d.RightHeadIKTarget.SetParent(d.transform);
             d.gameObject.layer = LayerMask.NameToLayer("Player");
             d.transform.position = at;
-            typeof(Entity).GetField("characterID", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(d, id);
+            Id(d, id);
         });
         GMRewrite.currentCharacter = p;
         GMRewrite.currentMission = null;
         GMRewrite.canChangeControl = true;
         GMRewrite._controlMethod = 0;
         return p;
+    }
+
+    // The serialized character ID, as the scene file sets it.
+    protected static void Id(Entity e, int id) =>
+        typeof(Entity).GetField("characterID", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(e, id);
+
+    /// <summary>A trigger box (its collider there before the script wakes, as in the scene).</summary>
+    protected static T Trigger<T>(string name, Transform parent, Vector3 localPos, Vector3 size, Action<T> setup = null) where T : MonoBehaviour
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        if (parent) go.transform.SetParent(parent);
+        go.transform.localPosition = localPos;
+        var box = go.AddComponent<BoxCollider>();
+        box.isTrigger = true;
+        box.size = size;
+        T c = go.AddComponent<T>();
+        setup?.Invoke(c);
+        go.SetActive(true);
+        return c;
     }
 
     protected static NPCController Npc(string name, Vector3 at, Action<NPCController> setup = null) =>
@@ -388,5 +408,305 @@ public class NpcTests : World
         Assert.False(r.activeSelf);
         Assert.True(done);
         Assert.Same(r, runner.TakeFromPool());
+    }
+
+    // ---- J63 Traffic ----
+
+    NPCController Van(Vector3 at, float z)
+    {
+        NPCController van = Npc("Van", at, n => n.Speed.SetBaseValue(10f));
+        var drive = MovementBase.CreatePatrol();
+        drive.horizontalOffset = 0;
+        drive.stuckTimeOut = -1;
+        drive.SetWaypoint(Route(new Vector3(at.x, 0, z)).GetChild(0));
+        van.SetMovement(drive);
+        return van;
+    }
+
+    [Fact]
+    public void J63_VehicleStopsForAPedestrianAndGoesOnWhenTheyLeave()
+    {
+        Ground();
+        Player(new Vector3(50, 1, 0));
+        NPCController van = Van(new Vector3(0, 1, 0), 400);
+        Trigger<NPC_VehicleStopTrigger>("Stop", van.transform, new Vector3(0, 0, 4), new Vector3(3, 2, 4), t => t.vehicle = van);
+        NPCController walker = Npc("Walker", new Vector3(30, 1, 0));
+        NPCController second = Npc("Second", new Vector3(-30, 1, 0));
+        Engine.Run(5.5f); // the stop trigger lets the vehicle through its first 5 s
+
+        walker.transform.position = van.transform.position + new Vector3(0, 0, 8);
+        Engine.Run(1f);
+        Assert.False(van.canMove);
+        float z = van.transform.position.z;
+        Engine.Run(1f);
+        Assert.True(van.transform.position.z - z < 0.1f);
+
+        walker.transform.position = new Vector3(30, 1, 0);
+        Engine.Run(0.5f);
+        Assert.True(van.canMove);
+
+        // A pedestrian met later is stopped for too: leaving ended the wait.
+        Engine.Run(7f);
+        second.transform.position = van.transform.position + new Vector3(0, 0, 6);
+        Engine.Run(0.5f);
+        Assert.False(van.canMove);
+    }
+
+    [Fact]
+    public void J63_VehicleHeldUpGoesOnAfterEightSeconds()
+    {
+        Ground();
+        Player(new Vector3(50, 1, 0));
+        NPCController van = Van(new Vector3(0, 1, 0), 400);
+        Trigger<NPC_VehicleStopTrigger>("Stop", van.transform, new Vector3(0, 0, 4), new Vector3(3, 2, 4), t => t.vehicle = van);
+        NPCController walker = Npc("Walker", new Vector3(30, 1, 0));
+        Engine.Run(5.5f);
+        walker.transform.position = van.transform.position + new Vector3(0, 0, 8);
+        Engine.Run(1f);
+        Assert.False(van.canMove);
+
+        Engine.Run(6.5f);
+        Assert.False(van.canMove);
+        Engine.Run(1f);
+        Assert.True(van.canMove);
+    }
+
+    [Theory]
+    [InlineData(10f, true)]
+    [InlineData(0f, false)]
+    public void J63_MovingVehicleKnocksThePlayerOver(float vanSpeed, bool knocked)
+    {
+        Ground();
+        Audio();
+        PlayerController dog = Player(new Vector3(0, 1, 12));
+        NPCController van = Npc("Van", new Vector3(0, 1, 0), n => n.Speed.SetBaseValue(vanSpeed));
+        var drive = MovementBase.CreatePatrol();
+        drive.horizontalOffset = 0;
+        drive.SetWaypoint(Route(new Vector3(0, 0, 400)).GetChild(0));
+        van.SetMovement(drive);
+        Trigger<NPC_PlayerHitTrigger>("Hit", van.transform, new Vector3(0, 0, 2), new Vector3(3, 2, 2), t => t.vehicle = van);
+        float health = dog.Health.currentValue;
+
+        Engine.Run(3f);
+
+        Assert.Equal(knocked, dog.hit);
+        Assert.Equal(knocked ? health - 1 : health, dog.Health.currentValue);
+        Assert.Equal(knocked, dog.anim.GetBool("TakeDamageR") || dog.anim.GetBool("TakeDamageL"));
+        if (knocked)
+        {
+            Assert.False(van.canMove);
+            Engine.Run(5f);
+            Assert.True(van.canMove);
+        }
+    }
+
+    [Fact]
+    public void J63_PlatformCarriesThePlayerStandingOnIt()
+    {
+        Ground();
+        PlayerController dog = Player(new Vector3(0, 4.5f, 0));
+        NPCController bus = Van(new Vector3(0, 1, 0), 400);
+        Trigger<NPC_ReparentTrigger>("Roof", bus.transform, new Vector3(0, 2.5f, 0), new Vector3(4, 2, 6), t => t.vehicle = bus);
+        float busZ = bus.transform.position.z;
+
+        Engine.Run(2f);
+
+        float moved = bus.transform.position.z - busZ;
+        Assert.True(moved > 5f);
+        Assert.Equal(moved, dog.transform.position.z, 0.5f);
+    }
+
+    // ---- J64 NPC reactions ----
+
+    [Fact]
+    public void J64_NpcSitsOnAFreeBenchSeatAndGetsUpAgain()
+    {
+        Ground();
+        Player(new Vector3(0, 1, -50));
+        Transform seat0 = Route(new Vector3(-1, 0.5f, 12)).GetChild(0), seat1 = Route(new Vector3(1, 0.5f, 12)).GetChild(0);
+        var bench = Trigger<BenchSitTrigger>("Bench", null, new Vector3(0, 1, 10), new Vector3(6, 2, 6), b =>
+        {
+            b.seat0 = seat0; b.seat1 = seat1; b.SitChance = 1f; b.TimeToSit = 3f;
+        });
+        NPCController npc = Npc("Walker", new Vector3(0, 1, 0));
+        var walk = MovementBase.CreatePatrol();
+        walk.horizontalOffset = 0;
+        walk.SetWaypoint(Route(new Vector3(0, 0, 60)).GetChild(0));
+        npc.SetMovement(walk);
+
+        Assert.True(Engine.RunUntil(() => npc.anim.GetBool("OnBusPed"), 6f));
+        Vector3 seat = (Flat(npc.transform.position, seat0.position) < 0.3f ? seat0.position : seat1.position) + Vector3.up;
+        Assert.True(Vector3.Distance(seat, npc.transform.position) < 0.3f);
+        Vector3 sitting = npc.transform.position;
+        Engine.Run(1f);
+        Assert.Equal(sitting, npc.transform.position);
+
+        Engine.Run(2.5f);
+        Assert.False(npc.anim.GetBool("OnBusPed"));
+        Assert.Same(walk, npc.movement);
+    }
+
+    [Theory]
+    [InlineData(3f, 0f, "HitRight")]
+    [InlineData(-3f, 0f, "HitLeft")]
+    [InlineData(0f, -3f, "HitKnockDown")]
+    public void J64_AttackStaggersTheNpcToTheSideHitFrom(float x, float z, string reaction)
+    {
+        Ground();
+        Audio();
+        InputController hud = Hud();
+        Player(new Vector3(x, 1, z));
+        NPCController npc = Npc("Passer", new Vector3(0, 1, 0));
+        Engine.Frame(); Engine.Frame();
+
+        hud.Attack();
+        Engine.Run(0.4f);
+        Assert.False(npc.anim.GetBool(reaction));
+        Engine.Run(0.2f);
+        Assert.True(npc.anim.GetBool(reaction));
+        Engine.Run(0.5f);
+        Assert.False(npc.anim.GetBool(reaction));
+    }
+
+    [Theory]
+    [InlineData(0, 0, true)]
+    [InlineData(0, 21, false)]
+    [InlineData(1, 0, false)]
+    [InlineData(1, 21, true)]
+    public void J64_RollGetsTheDogPettedByTheRightNpc(int dogId, int npcId, bool petted)
+    {
+        Ground();
+        Audio();
+        InputController hud = Hud();
+        PlayerController dog = Player(new Vector3(0, 1, 0), dogId);
+        dog.anim.Play("idle", 0);
+        NPCController npc = Npc("Petter", new Vector3(0, 1, 4), n => { Id(n, npcId); n.gameObject.AddComponent<NPC_IKAddon>(); });
+        var stand = MovementBase.CreateIdle();
+        npc.SetMovement(stand);
+        npc.canMove = false;
+        GMRewrite.SetScore(100);
+        Engine.Frame(); Engine.Frame();
+
+        hud.Roll();
+        Engine.Run(3f);
+        Assert.Equal(petted, npc.anim.GetBool("PetDog"));
+        Assert.Equal(!petted ? 4f : dogId == 1 ? 3.5f : 6.5f, Flat(npc.transform.position, dog.transform.position), 1);
+        Engine.Run(6f);
+
+        Assert.Equal(petted ? 105 : 100, GMRewrite.GetScore());
+        Assert.False(npc.anim.GetBool("PetDog"));
+        Assert.True(dog.canMove);
+        Assert.Same(stand, npc.movement);
+        Assert.Equal(petted, npc.canMove);
+    }
+
+    [Fact]
+    public void J64_SweepTriggerKnocksThePlayerOverOnce()
+    {
+        Ground();
+        Audio();
+        PlayerController dog = Player(new Vector3(0, 1, -30));
+        dog.gameObject.tag = "Player";
+        NPCController sweeper = Npc("Sweeper", new Vector3(0, 1, 0));
+        Trigger<ActionOnTriggerEnter>("Sweep", sweeper.transform, new Vector3(0, 0, 2), new Vector3(4, 2, 4), t =>
+        {
+            t.TagToDetect = "Player";
+            t.DetectedEvent = new UnityEngine.Events.UnityEvent();
+            t.DetectedEvent.AddListener(() => t.SweepAttack(sweeper));
+        });
+        Engine.Frame();
+        dog.transform.position = new Vector3(1, 1, 3);
+
+        Engine.Run(0.5f);
+        Assert.True(dog.hit);
+        Assert.True(sweeper.anim.GetBool("SweepAttack"));
+        Assert.Equal(dog.Health.maxValue - 1, dog.Health.currentValue);
+        Assert.Equal(0f, Vector3.Angle(sweeper.transform.forward, new Vector3(1, 0, 3)), 1);
+
+        dog.transform.position = new Vector3(0, 1, -30);
+        Engine.Run(1f);
+        dog.transform.position = new Vector3(1, 1, 3);
+        Engine.Run(4f);
+        Assert.Equal(dog.Health.maxValue - 1, dog.Health.currentValue); // no sweep while the first plays
+        Assert.False(sweeper.anim.GetBool("SweepAttack"));
+    }
+
+    // ---- J65 Hotdog vendor and frisbee ----
+
+    [Fact]
+    public void J65_VendorThrowsAtHisRateNearHim_ACatchScores()
+    {
+        Ground();
+        InputController hud = Hud();
+        CameraRewrite cam = Cam();
+        PlayerController dog = Player(new Vector3(0, 1, -20));
+        var hotdog = new GameObject("Hotdog");
+        hotdog.SetActive(false);
+        hotdog.tag = "Catchable";
+        hotdog.AddComponent<BoxCollider>().size = Vector3.one * 0.5f;
+        NPCController seller = Npc("Vendor", new Vector3(0, 1, 6), n =>
+        {
+            n.HandSocket = new GameObject("Hand").transform;
+            n.HandSocket.SetParent(n.transform);
+            n.HandSocket.localPosition = Vector3.up;
+            n.allowSpecialInteractions = false;
+        });
+        var vendor = Make<NPC_HotdogVendor>("Cart", v => { v.VendorNPC = seller; v.HotdogPrefab = hotdog; v.throwRate = 4f; });
+        Trigger<NPC_HotdogVendorTrigger>("Zone", null, new Vector3(0, 1, 3), new Vector3(10, 4, 10), t => t.vendor = vendor);
+        GMRewrite.SetScore(0);
+        Engine.Run(5f);
+        Assert.False(vendor.canThrow);
+
+        dog.transform.position = new Vector3(0, 1, 0);
+        cam.transform.position = new Vector3(0, 5, 1.5f); // the dog's eyes in first person
+        float start = Time.time;
+        Engine.Frame();
+        Assert.True(vendor.canThrow);
+        Assert.True(hud.CatchButton.gameObject.activeSelf);
+
+        Func<GameObject> flying = () => GameObject.FindObjectsOfType<BoxCollider>().Select(b => b.gameObject).FirstOrDefault(g => g.name.StartsWith("Hotdog") && g.activeSelf);
+        Assert.True(Engine.RunUntil(() => flying() != null, 6f));
+        Assert.Equal(4.75f, Time.time - start, 0.1f);
+        Assert.False(seller.canMove);
+
+        Assert.True(Engine.RunUntil(() => { hud.FPCatch(); return dog.catchObject; }, 6f));
+        Engine.Run(1.5f);
+        Assert.Equal(10, GMRewrite.GetScore());
+        Assert.False(dog.catchObject);
+
+        dog.transform.position = new Vector3(0, 1, -20);
+        Engine.Frame();
+        Assert.False(vendor.canThrow);
+        Assert.True(hud.JumpButton.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void J65_FrisbeeFliesBetweenTheTwoThrowers()
+    {
+        Ground();
+        Player(new Vector3(0, 1, -50));
+        Func<string, Vector3, NPCController> thrower = (name, at) => Npc(name, at, n =>
+        {
+            n.HandSocket = new GameObject("Hand").transform;
+            n.HandSocket.SetParent(n.transform);
+            n.HandSocket.localPosition = Vector3.up;
+            new GameObject("Held").transform.SetParent(n.HandSocket);
+        });
+        NPCController a = thrower("A", new Vector3(0, 1, 0)), b = thrower("B", new Vector3(0, 1, 20));
+        var disc = new GameObject("Frisbee");
+        disc.SetActive(false);
+        Make<NPC_FrisbeeToss>("Toss", f => { f.Opponent = a; f.Player = b; f.frisbee = disc; f.loopSpacing = 4f; });
+
+        Assert.True(Engine.RunUntil(() => disc.activeSelf, 3f));
+        Assert.False(a.HandSocket.GetChild(0).gameObject.activeSelf || b.HandSocket.GetChild(0).gameObject.activeSelf);
+        Assert.True(Engine.RunUntil(() => !disc.activeSelf, 3f));
+        Assert.True(Vector3.Distance(disc.transform.position, a.HandSocket.position) < 1f); // B threw to A
+        Assert.True(a.HandSocket.GetChild(0).gameObject.activeSelf);
+        Assert.False(a.anim.GetBool("Tagging"));
+
+        Assert.True(Engine.RunUntil(() => disc.activeSelf, 5f));
+        Assert.True(Engine.RunUntil(() => !disc.activeSelf, 3f));
+        Assert.True(Vector3.Distance(disc.transform.position, b.HandSocket.position) < 1f); // and A back to B
+        Assert.True(b.HandSocket.GetChild(0).gameObject.activeSelf);
     }
 }
