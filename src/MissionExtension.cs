@@ -48,8 +48,15 @@ public class MissionExtension : MonoBehaviour
 	public virtual void ExitToState (MissionState state, bool fade)
 	{
 		exited = true;
-		// The requested state is replaced by a results state built from the context.
-		ExitToState(new ResultsMissionState(context), fade);
+		// Leaving the running state goes to a results state built from the context; any other state
+		// is entered as asked.
+		if (state is InProgressState) {
+			ExitToState(new ResultsMissionState(context), fade);
+			return;
+		}
+		context.state = state;
+		if (fade) Fader.instance.Fade(Color.black, 1.0f, false, () => { context.state.Entry(); });
+		else context.state.Entry();
 	}
 
 	public virtual void OnTriggerEnter (Collider col)
