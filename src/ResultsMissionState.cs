@@ -170,7 +170,7 @@ internal class ResultsMissionState : MissionState {
 
 			if (!context.MissionCompleted && context.MissionType == MissionType.MAINMISSION) {
 				// offer to skip the level if you've failed a mission 5 times
-				if (context.failureCount % 5 == 4) {
+				if (context.failureCount > 0 && context.failureCount % 5 == 0) {
 					context.StartCoroutine (SkipLevel());
 				// otherwise, see if you can show him an ad
 				} else if (AdsWrapper.IsReady ()) {

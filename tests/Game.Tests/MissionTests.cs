@@ -15,7 +15,8 @@ using Xunit;
 /// race ring, and a MissionRehost trigger at the mission's place (GetRehost). Static game state a
 /// mission reads is set afresh. Use it from a test deriving World:
 ///   var ctx = MissionScene.Build&lt;MyExtension&gt;(c => c.missionType = MissionType.MAINMISSION, ext => ...);
-///   MissionScene.Enter(ctx);   // the dog walks into the trigger; then Engine.Run(...)
+///   MissionScene.Start(ctx);   // the dog walks into the trigger; true once the mission runs
+///   ctx.Win = true; ctx.missionExtension.Exit();   // then Engine.RunUntil(() => ctx.state is OutsideMissionState)
 /// </summary>
 public static class MissionScene
 {
@@ -77,6 +78,10 @@ public static class MissionScene
         });
         Make<CenterScreenText>("CenterText", c => c.gameObject.AddComponent<Text>());
         Make<YesNoDialog>("YesNoDialog");
+        Make<AccessoryShop>("Shop", a => a.ScoreDisplay = Ui<Text>("ShopScore", null));
+        // The store listener is static and outlives a test's objects: this scene's Purchaser starts it anew.
+        typeof(Purchaser).GetField("m_StoreController", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+        Make<Purchaser>("Purchaser");
         Make<CityPopManTracker>("PopTracker", p => p.cityPopMans = new CityPopManTracker.PopTracker[0]);
         Make<DayNightManager>("DayNight", d =>
         {
@@ -147,6 +152,13 @@ public static class MissionScene
         return ctx;
     }
 
+    /// <summary>Enters the trigger and runs until the mission is in progress with the fade over.</summary>
+    public static bool Start(MissionContext ctx)
+    {
+        Enter(ctx);
+        return Engine.RunUntil(() => ctx.state is InProgressState && Fader.status == Fader.FaderStatus.ENDFADE, 3f);
+    }
+
     /// <summary>The dog walks into the mission's trigger (one frame runs the physics step).</summary>
     public static void Enter(MissionContext ctx)
     {
@@ -215,5 +227,153 @@ public class MissionTests : World
         Assert.True(ctx.EnableThese[0].activeSelf);
         Assert.Same(ctx.missionExtension, ((InProgressState)ctx.state).GetExtension());
         Assert.Same(ctx, ctx.missionExtension.context);
+    }
+
+    static void Reenter(MissionContext ctx)
+    {
+        GMRewrite.currentCharacter.transform.position = new Vector3(0, 1, -40);
+        Engine.Frame();
+        MissionScene.Enter(ctx);
+    }
+
+    [Theory]
+    [InlineData(2500, "BONES", true, 500)]
+    [InlineData(0, "WATCH AD", true, 0)]
+    [InlineData(2500, "CANCEL", false, 2500)]
+    public void J35_NoHealthPromptRefillsAndStartsOrCancels(int bones, string reply, bool starts, int bonesAfter)
+    {
+        UnityEngine.Advertisements.Advertisement.Initialize("ads", true);
+        MissionContext ctx = MissionScene.Build(c => c.missionType = MissionType.MAINMISSION);
+        Entity dog = GMRewrite.currentCharacter;
+        GMRewrite.SetScore(bones);
+        Engine.Frame();
+        dog.Health.currentValue = 0;   // as the death sequence leaves it
+        dog.GetComponent<PlayerController>().killable = false;
+
+        MissionScene.Enter(ctx);
+        Engine.Frame();
+        Assert.Equal(0f, Time.timeScale);
+        Assert.True(YesNoDialog.instance.IsShowing());
+        Assert.Null(GMRewrite.currentMission);
+
+        MissionScene.Reply(reply);
+        Engine.Frame();
+        Assert.Equal(1f, Time.timeScale);
+        Assert.False(YesNoDialog.instance.IsShowing());
+        Assert.Equal(bonesAfter, GMRewrite.GetScore());
+        Assert.Equal(starts ? dog.Health.maxValue : 0f, dog.Health.currentValue);
+        Assert.Equal(reply == "WATCH AD" ? 1 : 0, UnityEngine.Advertisements.Advertisement.shows.Count);
+        Assert.Equal(starts, Engine.RunUntil(() => ctx.state is InProgressState, 3f));
+        if (starts) return;
+
+        Reenter(ctx);
+        Engine.Frame();
+        Assert.False(YesNoDialog.instance.IsShowing());
+        Engine.Run(30f);
+        Reenter(ctx);
+        Engine.Frame();
+        Assert.True(YesNoDialog.instance.IsShowing());
+        Assert.Equal(0f, Time.timeScale);
+    }
+
+    static void Play(MissionContext ctx) => Assert.True(MissionScene.Start(ctx));
+
+    static bool BackInFreeRoam(MissionContext ctx) => Engine.RunUntil(() => ctx.state is OutsideMissionState, 5f);
+
+    [Fact]
+    public void J36_WinPaysFirstThenRepeatRewardAndRaisesTheEventOnce()
+    {
+        MissionContext ctx = MissionScene.Build();
+        int completed = 0;
+        ctx.OnMissionCompleted.AddListener(() => completed++);
+        GMRewrite.SetScore(1000);
+
+        Play(ctx);
+        ctx.Win = true;
+        ctx.missionExtension.Exit();
+        Assert.True(BackInFreeRoam(ctx));
+        Assert.Equal("WIN", UnityEngine.Object.FindObjectOfType<CenterScreenText>().GetComponent<Text>().text);
+        Assert.Null(GMRewrite.currentMission);
+        Assert.Equal(ctx.PlayerEnd.position, ctx.Player.transform.position);
+        Assert.True(ctx.Player.canMove);
+        Assert.False(ctx.EnableThese[0].activeSelf);
+        Assert.True(ctx.DisableThese[0].activeSelf);
+        Assert.Equal((1, true, 1500, 1, 0), (ctx.CompletionCount, ctx.MissionCompleted, GMRewrite.GetScore(), completed, ctx.FailureCount));
+
+        Engine.Run(1.5f);
+        Play(ctx);
+        ctx.Win = true;
+        ctx.missionExtension.Exit();
+        Assert.True(BackInFreeRoam(ctx));
+        Assert.Equal((2, 1600, 1), (ctx.CompletionCount, GMRewrite.GetScore(), completed));
+    }
+
+    [Theory]
+    [InlineData("lose", 1)]
+    [InlineData("exit", 0)]
+    [InlineData("restart", 0)]
+    public void J36_LossCountsAFailureButLeavingOrRestartingDoesNot(string end, int failures)
+    {
+        MissionContext ctx = MissionScene.Build();
+        GMRewrite.SetScore(1000);
+        Play(ctx);
+        if (end == "lose") ctx.missionExtension.Exit();
+        if (end == "exit") ctx.ExitToFreeroam();
+        if (end == "restart") ctx.RestartMission();
+
+        if (end == "restart")
+        {
+            Engine.Frame();
+            Assert.True(Engine.RunUntil(() => ctx.state is InProgressState, 3f));
+            Assert.Same(ctx, GMRewrite.currentMission);
+            Assert.Equal(ctx.PlayerStart.position, ctx.Player.transform.position);
+        }
+        else
+        {
+            Assert.True(BackInFreeRoam(ctx));
+            Assert.Equal("LOSE", UnityEngine.Object.FindObjectOfType<CenterScreenText>().GetComponent<Text>().text);
+            Assert.Null(GMRewrite.currentMission);
+        }
+        Assert.Equal((failures, 0, false, 1000), (ctx.FailureCount, ctx.CompletionCount, ctx.MissionCompleted, GMRewrite.GetScore()));
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void J37_FifthFailureOffersTheSkipWhichOnlyAPaidPurchaseGrants(bool paid)
+    {
+        MissionContext ctx = MissionScene.Build(c => { c.missionType = MissionType.MAINMISSION; c.FailureCount = 4; });
+        int completed = 0;
+        ctx.OnMissionCompleted.AddListener(() => completed++);
+        Play(ctx);
+        ctx.missionExtension.Exit();
+        Assert.True(BackInFreeRoam(ctx));
+        Engine.Frame();
+        Assert.True(YesNoDialog.instance.IsShowing());
+        Assert.False(ctx.Player.canMove);
+
+        if (paid) UnityEngine.Purchasing.UnityPurchasing.PayNextPurchase();
+        MissionScene.Reply("YES");
+        Engine.Run(2.5f);
+        Assert.Equal(new[] { Purchaser.SKIP_LEVEL_ID }, UnityEngine.Purchasing.UnityPurchasing.purchases);
+        Assert.True(ctx.Player.canMove);
+        Assert.Equal((paid, paid ? 1 : 0), (ctx.MissionCompleted, completed));
+        if (paid) Assert.Equal(1, DayNightManager.currentTimeOfDayID);
+    }
+
+    [Theory]
+    [InlineData(MissionType.MAINMISSION, 3, false)]
+    [InlineData(MissionType.RACE, 4, false)]
+    [InlineData(MissionType.MAINMISSION, 9, true)]
+    public void J37_OnlyEveryFifthFailureOfAMainMissionOffersTheSkip(MissionType type, int failedBefore, bool offered)
+    {
+        UnityEngine.Advertisements.Advertisement.Initialize("ads", true);
+        MissionContext ctx = MissionScene.Build(c => { c.missionType = type; c.FailureCount = failedBefore; });
+        Play(ctx);
+        ctx.missionExtension.Exit();
+        Assert.True(BackInFreeRoam(ctx));
+        Engine.Frame();
+        Assert.Equal(offered, YesNoDialog.instance.IsShowing());
+        Assert.Equal(type == MissionType.MAINMISSION && !offered ? 1 : 0, UnityEngine.Advertisements.Advertisement.shows.Count);
     }
 }
