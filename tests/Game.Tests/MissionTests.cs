@@ -58,6 +58,9 @@ public static class MissionScene
             h.AttackButton = Ui<Button>("Attack", h.GameplayContainer);
             var pad = Ui<Image>("JoystickBase", h.GameplayContainer);
             h.Joystick = Ui<Joystick>("Joystick", pad.gameObject);
+            h.JoystickContainer = pad.gameObject;
+            h.RunButton = new GameObject("Run");
+            h.PadTiltText = Ui<Text>("PadTilt", h.GamepauseContainer);
         });
         Make<DialogueComic>("DialogueComic", d =>
         {
@@ -97,6 +100,7 @@ public static class MissionScene
             m.playerIcon = icon(); m.opponentIcon = icon(); m.missionIcon = icon();
             m.raceIcon = icon(); m.chaseIcon = icon(); m.clueIcon = icon();
         });
+        Make<CameraRewrite>("MainCamera", c => c.gameObject.AddComponent<Camera>());
         var ground = new GameObject("Ground").AddComponent<BoxCollider>();
         ground.size = new Vector3(1000, 1, 1000);
         ground.transform.position = new Vector3(0, -0.5f, 0);
@@ -110,6 +114,13 @@ public static class MissionScene
         });
         GMRewrite.availableCharacters = new Entity[] { dog };
         GMRewrite.currentCharacter = dog;
+        return Mission(setup, extSetup);
+    }
+
+    /// <summary>One more mission in the scene that Build made (Build makes the first): its own
+    /// opponent, starts and ends, props, race ring and trigger; place it with setup (transform).</summary>
+    public static MissionContext Mission<TExt>(Action<MissionContext> setup = null, Action<TExt> extSetup = null) where TExt : MissionExtension
+    {
         NPCController opponent = Make<NPCController>("Opponent", n =>
         {
             n.gameObject.AddComponent<Animator>();
@@ -375,5 +386,36 @@ public class MissionTests : World
         Engine.Frame();
         Assert.Equal(offered, YesNoDialog.instance.IsShowing());
         Assert.Equal(type == MissionType.MAINMISSION && !offered ? 1 : 0, UnityEngine.Advertisements.Advertisement.shows.Count);
+    }
+
+    [Fact]
+    public void J38_SavedProgressComesBackAndReplaysEachCompletedMissionsEventOnce()
+    {
+        MissionContext[] Scene()
+        {
+            var m = new[] { MissionScene.Build(), MissionScene.Mission<MissionExtension>(c => c.transform.position = new Vector3(50, 1, 0)) };
+            Make<MissionTracker>("MissionTracker", t => t.MainMissions = m);
+            return m;
+        }
+        MissionContext[] before = Scene();
+        (before[0].MissionCompleted, before[0].CompletionCount, before[0].FailureCount) = (true, 2, 3);
+        before[1].FailureCount = 1;
+        GMRewrite.SaveGame();
+
+        Engine.Reset(dataPath);
+        MissionContext[] after = Scene();
+        int[] events = new int[2];
+        after[0].OnMissionCompleted.AddListener(() => events[0]++);
+        after[1].OnMissionCompleted.AddListener(() => events[1]++);
+        GMRewrite.ApplyLoadedProperties(GMRewrite.LoadGame());
+        MissionTracker.instance.ActivateMissionsInOrder();
+        Engine.Run(0.1f);
+        MissionTracker.instance.ActivateMissionsInOrder();
+        Engine.Run(0.1f);
+
+        Assert.Equal((true, 2, 3), (after[0].MissionCompleted, after[0].CompletionCount, after[0].FailureCount));
+        Assert.Equal((false, 0, 1), (after[1].MissionCompleted, after[1].CompletionCount, after[1].FailureCount));
+        Assert.Equal(new[] { 1, 0 }, events);
+        Assert.True(after[0].seenIntro && after[0].seenOutro);
     }
 }
