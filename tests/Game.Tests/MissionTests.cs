@@ -64,7 +64,7 @@ public static class MissionScene
         });
         Make<DialogueComic>("DialogueComic", d =>
         {
-            d.headshots = new Sprite[Enum.GetValues(typeof(ComicLine.character)).Length];
+            d.headshots = Enum.GetNames(typeof(ComicLine.character)).Select(n => Resources.Load<Sprite>("Heads/" + n)).ToArray();
             d.mapFragments = new GameObject[0];
             d.playContainer = new GameObject("Play");
             d.buttonContainer = new GameObject("Buttons");
@@ -417,5 +417,90 @@ public class MissionTests : World
         Assert.Equal((false, 0, 1), (after[1].MissionCompleted, after[1].CompletionCount, after[1].FailureCount));
         Assert.Equal(new[] { 1, 0 }, events);
         Assert.True(after[0].seenIntro && after[0].seenOutro);
+    }
+
+    static ComicLine Line(string text, ComicLine.character who, bool left, bool critical = false) =>
+        new ComicLine { line = text, speaker = who, speakerOnLeft = left, critical = critical };
+
+    [Fact]
+    public void J39_ComicDialoguePausesPagesAndRunsItsCallbackAtTheEnd()
+    {
+        MissionScene.Build();
+        Engine.Frame();
+        DialogueComic d = DialogueComic.instance;
+        ExtraDialogue extra = Make<ExtraDialogue>("Talk", x => x.dialogue = new[] {
+            Line("one", ComicLine.character.PUMP, true), Line("two", ComicLine.character.CHLOE, false),
+            Line("three", ComicLine.character.GUS, true, critical: true), Line("four", ComicLine.character.PUMP, true),
+            Line("five", ComicLine.character.CHLOE, false) });
+        int finished = 0;
+        extra.OnFinished.AddListener(() => finished++);
+        string Shown() => d.headLeft.activeSelf ? "L:" + d.headLeft.GetComponent<Image>().sprite.name + ":" + d.textLeft.GetComponent<Text>().text
+                        : d.headRight.activeSelf ? "R:" + d.headRight.GetComponent<Image>().sprite.name + ":" + d.textRight.GetComponent<Text>().text : "";
+
+        extra.DisplayDialogue();
+        Assert.Equal(0f, Time.timeScale);
+        Assert.False(d.playContainer.activeSelf);
+        Assert.True(d.buttonContainer.activeSelf);
+        Assert.Equal("L:PUMP:one", Shown());
+        d.Next();
+        Assert.Equal("R:CHLOE:two", Shown());
+        Assert.False(d.textLeft.transform.parent.gameObject.activeSelf);
+        d.Back();
+        Assert.Equal("L:PUMP:one", Shown());
+        d.Skip();
+        Assert.Equal("L:GUS:three", Shown());
+        d.Skip();
+        Assert.Equal("R:CHLOE:five", Shown());
+        Assert.Equal(0, finished);
+        d.Next();
+        Assert.Equal("", Shown());
+        Assert.Equal((1f, true, false, 1), (Time.timeScale, d.playContainer.activeSelf, d.buttonContainer.activeSelf, finished));
+    }
+
+    [Theory]
+    [InlineData("First", 2)]
+    [InlineData("Second", 1)]
+    [InlineData("Third", 0)]
+    [InlineData("Cancel", -1)]
+    public void J39_ThreeChoiceDialogueReturnsTheChoice(string button, int choice)
+    {
+        MissionScene.Build();
+        Engine.Frame();
+        DialogueComic d = DialogueComic.instance;
+        int got = -99;
+        d.DisplayDialogueFirstSecondThird(new[] { Line("pick", ComicLine.character.FRANK, true) }, 0, () => got = d.feedbackInt);
+        Assert.Equal((0f, true, "pick"), (Time.timeScale, d.buttonContainer123.activeSelf, d.textLeft.GetComponent<Text>().text));
+        typeof(DialogueComic).GetMethod(button).Invoke(d, null);
+        Assert.Equal((choice, 1f, false, true), (got, Time.timeScale, d.buttonContainer123.activeSelf, d.playContainer.activeSelf));
+    }
+
+    [Fact]
+    public void J39_OlderDialogueNamesTheSpeakerAndEndsWithItsAction()
+    {
+        Dialogue d = Make<Dialogue>("Dialogue", x =>
+        {
+            int n = Enum.GetValues(typeof(global::Line.character)).Length;
+            x.headshotsLeft = new Sprite[n];
+            x.textColor = new Color[n];
+            x.playContainer = new GameObject("Play");
+            x.textLeft = new GameObject("TextLeft", typeof(Text));
+            x.textLeft.transform.SetParent(new GameObject("BoxLeft").transform);
+            x.textRight = new GameObject("TextRight", typeof(Text));
+            x.textRight.transform.SetParent(new GameObject("BoxRight").transform);
+            x.headLeft = new GameObject("HeadLeft", typeof(Image));
+            x.headRight = new GameObject("HeadRight", typeof(Image));
+        });
+        var lines = new[] {
+            new global::Line { line = "hi", speaker = global::Line.character.PUMP, inflection = "angry", speakerOnLeft = true },
+            new global::Line { line = "yo", speaker = global::Line.character.MAY, inflection = "" } };
+        int done = 0;
+        d.DisplayDialogue(lines, 0, () => done++);
+        Assert.Equal((0f, "PUMP (angry): \nhi"), (Time.timeScale, d.textRight.GetComponent<Text>().text));
+        d.Next();
+        Assert.Equal("MAY: \nyo", d.textLeft.GetComponent<Text>().text);
+        d.Next();
+        Assert.Equal((1f, 1, true), (Time.timeScale, done, d.playContainer.activeSelf));
+        d.DisplayDialogue(lines, 2, () => done++);
+        Assert.Equal(2, done);
     }
 }
