@@ -79,6 +79,27 @@ public static class MissionScene
                                        d.textLeft.transform.parent.gameObject, d.textRight.transform.parent.gameObject })
                 go.SetActive(false);
         });
+        Make<ComicCutsceneManager>("Cutscenes", m =>
+        {
+            var canvas = Ui<ComicCanvas>("ComicCanvas", null);
+            canvas.mover = canvas.gameObject.AddComponent<ComicPanelMover>();
+            canvas.ComicPanel = Ui<Image>("ComicPanel", canvas.gameObject);
+            canvas.cutsceneNames = new[] { "Comics/Intro1", "Comics/Intro2", "Comics/Outro" };
+            m.comicMan = Ui<ComicManager>("ComicManager", canvas.gameObject);
+            m.comicMan.canvas = canvas;
+            m.comicMan.audioQueues = canvas.cutsceneNames.Select(n =>
+            {
+                var q = Ui<ComicAudioQueue>(n + "Audio", canvas.gameObject);
+                q.segments.Add(new ComicAudioQueue.AudioSegment { startTime = 0.5f, clip = Resources.Load<AudioClip>(n) });
+                return q;
+            }).ToArray();
+            m.comicMan.nav = Ui<ComicNavigation>("ComicNav", canvas.gameObject);
+            m.comicMan.nav.buttons = new[] { Ui<Button>("Close", canvas.gameObject), Ui<Button>("Replay", canvas.gameObject) };
+            m.comicMan.nav.buttons[0].onClick.AddListener(m.CloseComic);
+            m.comicMan.nav.buttons[1].onClick.AddListener(m.Replay);
+            m.DisableThese = new[] { InputController.instance.GameplayContainer };
+            m.EnableThese = new[] { canvas.gameObject };
+        });
         Make<CenterScreenText>("CenterText", c => c.gameObject.AddComponent<Text>());
         Make<YesNoDialog>("YesNoDialog");
         Make<AccessoryShop>("Shop", a => a.ScoreDisplay = Ui<Text>("ShopScore", null));
@@ -187,6 +208,13 @@ public static class MissionScene
         button.OnPointerDown(new PointerEventData(null));
         Engine.Frame();
         if (button) button.OnPointerUp(new PointerEventData(null));
+    }
+
+    /// <summary>Clicks a button as the engine delivers a click: only when it is shown and interactable.</summary>
+    public static void Press(Button button)
+    {
+        Assert.True(button.gameObject.activeInHierarchy && button.interactable);
+        button.onClick.Invoke();
     }
 
     static T Make<T>(string name, Action<T> setup = null) where T : Component
@@ -502,5 +530,61 @@ public class MissionTests : World
         Assert.Equal((1f, 1, true), (Time.timeScale, done, d.playContainer.activeSelf));
         d.DisplayDialogue(lines, 2, () => done++);
         Assert.Equal(2, done);
+    }
+
+    static float Mixer(string name) { AudMgr.instance.mixer.GetFloat(name, out float v); return v; }
+
+    [Fact]
+    public void J40_ComicHidesTheGameMutesShowsItsPanelAndRunsItsCallbackOnClose()
+    {
+        MissionScene.Build();
+        Engine.Frame();
+        ComicManager comic = ComicCutsceneManager.instance.comicMan;
+        GameObject hud = InputController.instance.GameplayContainer;
+        Assert.False(comic.canvas.gameObject.activeSelf);
+        int closed = 0;
+
+        for (int run = 1; run <= 2; run++)
+        {
+            if (run == 1) ComicCutsceneManager.PlayComic(1, () => closed++);
+            else ComicCutsceneManager.instance.Replay();
+            Engine.Run(1.1f);
+            Assert.False(hud.activeSelf);
+            Assert.True(comic.canvas.gameObject.activeSelf);
+            Assert.Equal("Intro2", comic.canvas.ComicPanel.sprite.name);
+            Assert.Equal((-80f, -80f), (Mixer("MusicVolume"), Mixer("SFXVolume")));
+            AudioSource voice = comic.audioQueues[1].source;
+            Assert.True(voice.isPlaying);
+            Assert.Equal("Intro2", voice.clip.name);
+
+            MissionScene.Press(comic.nav.buttons[0]);
+            Engine.Run(1.1f);
+            Assert.Equal(run, closed);
+            Assert.True(hud.activeSelf);
+            Assert.False(comic.canvas.gameObject.activeSelf);
+            Assert.False(voice.isPlaying);
+            Assert.Equal((0f, 0f), (Mixer("MusicVolume"), Mixer("SFXVolume")));
+        }
+    }
+
+    [Fact]
+    public void J40_MissionIntroPlaysItsComicsInTurnButNotOnRestart()
+    {
+        MissionContext ctx = MissionScene.Build(c => { c.playCutsceneIntro = true; c.introToPlay = new[] { 0, 1 }; });
+        ComicManager comic = ComicCutsceneManager.instance.comicMan;
+        MissionScene.Enter(ctx);
+        Engine.Run(1.2f);
+        Assert.Equal("Intro1", comic.canvas.ComicPanel.sprite.name);
+        MissionScene.Press(comic.nav.buttons[0]);
+        Engine.Run(0.5f);
+        Assert.Equal("Intro2", comic.canvas.ComicPanel.sprite.name);
+        Assert.False(ctx.state is InProgressState);
+        MissionScene.Press(comic.nav.buttons[0]);
+        Assert.True(Engine.RunUntil(() => ctx.state is InProgressState && Fader.status == Fader.FaderStatus.ENDFADE, 2f));
+        Assert.False(comic.canvas.gameObject.activeSelf);
+
+        ctx.RestartMission();
+        Assert.True(Engine.RunUntil(() => ctx.state is InProgressState && Fader.status == Fader.FaderStatus.ENDFADE, 3f));
+        Assert.False(comic.canvas.gameObject.activeSelf);
     }
 }
