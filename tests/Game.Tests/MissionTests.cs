@@ -38,6 +38,9 @@ public static class MissionScene
             a.BGMSource = new GameObject("BGM").AddComponent<AudioSource>();
             a.SFXSource = new GameObject("SFX").AddComponent<AudioSource>();
             a.UISource = new GameObject("UI").AddComponent<AudioSource>();
+            a.raceBeep = Resources.Load<AudioClip>("raceBeep");
+            a.raceStart = Resources.Load<AudioClip>("raceStart");
+            a.FreeroamMusic = Resources.Load<AudioClip>("FreeroamMusic");
         });
         Make<InputController>("HUD", h =>
         {
@@ -586,5 +589,31 @@ public class MissionTests : World
         ctx.RestartMission();
         Assert.True(Engine.RunUntil(() => ctx.state is InProgressState && Fader.status == Fader.FaderStatus.ENDFADE, 3f));
         Assert.False(comic.canvas.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void J41_CountdownShowsThreeTwoOneStartThenActsAndTimedTextHides()
+    {
+        MissionScene.Build();
+        CenterScreenText center = CenterScreenText.instance;
+        Text text = center.GetComponent<Text>();
+        int acted = 0;
+        center.Countdown(() => acted++);
+        foreach (string shown in new[] { "3", "2", "1", "START" })
+        {
+            Assert.True(Engine.RunUntil(() => text.text == shown, 1.1f));
+            Assert.Equal(shown == "START" ? "raceStart" : "raceBeep", AudMgr.instance.SFXSource.clip.name);
+            Assert.Equal(0, acted);
+            Engine.Run(0.9f);
+            Assert.Equal(shown, text.text);
+        }
+        Engine.Run(0.2f);
+        Assert.Equal(1, acted);
+
+        center.SetText("GO FETCH", 2f);
+        Engine.Run(1.9f);
+        Assert.Equal(("GO FETCH", true), (text.text, CenterScreenText.showing));
+        Engine.Run(0.2f);
+        Assert.Equal((null, false), (text.text, CenterScreenText.showing));
     }
 }
