@@ -132,8 +132,9 @@ public class NewMission_03_Extension : MissionExtension
                 Checkpoints[checkpointIndex].gameObject.SetActive(false);
                 Checkpoints[i].gameObject.SetActive(false);
 
-                // The test uses the current checkpointIndex, not i, so reaching the final
-                // checkpoint from an earlier index sets checkpointIndex past the end of the array.
+                // The index follows the checkpoint reached, so reaching the last one from an
+                // earlier index opens the finish line.
+                checkpointIndex = i;
                 if (checkpointIndex < Checkpoints.Length - 1)
                 {
                     checkpointIndex = i + 1;
@@ -158,6 +159,7 @@ public class NewMission_03_Extension : MissionExtension
             Checkpoints[checkpointIndex].gameObject.SetActive(false);
             Checkpoints[i].gameObject.SetActive(false);
 
+            checkpointIndex = i;
             if (checkpointIndex < Checkpoints.Length - 1)
             {
                 checkpointIndex = i + 1;
