@@ -255,7 +255,7 @@ public class StoryMissionTests2 : World
     }
 
     [Fact]
-    public void J47_DiggingElsewhereFindsNothingAndLeavingIsNoWin()
+    public void J47_TheDigButtonShowsOnlyAtTheSpotAndLeavingIsNoWin()
     {
         MissionContext ctx = Mission25(out NPCController pup);
         InputController hud = Hud();
@@ -264,7 +264,10 @@ public class StoryMissionTests2 : World
         Go(new Vector3(0, 1, 12));
         Assert.True(hud.JumpButton.gameObject.activeSelf);
         Assert.False(hud.DigButton.gameObject.activeSelf);
-        hud.Dig();                       // the dig the free-roam Dig action still allows
+        Go(new Vector3(0, 1, 20));
+        Assert.True(hud.DigButton.gameObject.activeSelf);
+        Go(new Vector3(0, 1, 12));
+        Assert.True(hud.JumpButton.gameObject.activeSelf);
         Engine.Run(5f);
         Assert.False(pup.gameObject.activeSelf);
         Assert.IsType<InProgressState>(ctx.state);
@@ -326,7 +329,7 @@ public class StoryMissionTests2 : World
         ctx.OnMissionCompleted.AddListener(Ext3(ctx).UnlockGus);
         DayNightManager.SetTimeOfDay(DayNightManager.GetTimeOfDayByName("Day"));
         RaceOn(ctx);
-        Assert.Same(ctx.missionExtension.GetComponent<NewMission_03_Extension>().Checkpoints[0].transform, ObjectiveArrow.instance.target);
+        Assert.Same(Ext3(ctx).Checkpoints[0].transform, ObjectiveArrow.instance.target);
         Assert.IsType<AI_PatrolMovement>(ctx.Opponent.movement);
 
         for (int i = 0; i < 3; i++)
