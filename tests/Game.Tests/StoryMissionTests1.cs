@@ -1,0 +1,148 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+/// <summary>Story missions 1 to 2-3 (J42-J45), each built in the MissionScene and played from its trigger.</summary>
+public class StoryMissionTests1 : World
+{
+    /// <summary>A mission's comic script of n lines; a new section begins at each of starts.</summary>
+    static ComicLine[] Script(int n, params int[] starts) => Enumerable.Range(0, n).Select(i => new ComicLine
+    { line = "line " + i, speaker = ComicLine.character.PUMP, speakerOnLeft = i % 2 == 0, newStart = starts.Contains(i) }).ToArray();
+
+    /// <summary>Taps Next until the dialogue shown closes.</summary>
+    static void Talk()
+    {
+        for (int i = 0; i < 40 && DialogueComic.instance.buttonContainer.activeSelf; i++) DialogueComic.instance.Next();
+        Assert.False(DialogueComic.instance.buttonContainer.activeSelf);
+    }
+
+    static bool Talking => DialogueComic.instance.buttonContainer.activeSelf;
+
+    static BoxCollider Zone(string name, Vector3 at, Vector3 size)
+    {
+        var b = new GameObject(name).AddComponent<BoxCollider>();
+        b.isTrigger = true;
+        b.size = size;
+        b.transform.position = at;
+        return b;
+    }
+
+    static Transform Path(string name, params Vector3[] points)
+    {
+        var parent = new GameObject(name).transform;
+        foreach (Vector3 p in points)
+        {
+            var t = new GameObject(name + "Point").transform;
+            t.position = p;
+            t.SetParent(parent);
+        }
+        return parent;
+    }
+
+    static T Npc<T>(string name, Vector3 at, Action<T> setup = null) where T : Entity => Make<T>(name, n =>
+    {
+        n.gameObject.AddComponent<Animator>();
+        n.gameObject.AddComponent<AudioSource>();
+        n.HandSocket = new GameObject(name + "Hand").transform;
+        n.HandSocket.SetParent(n.transform);
+        n.SetMovement(MovementBase.CreateIdle());
+        n.transform.position = at;
+        setup?.Invoke(n);
+    });
+
+    /// <summary>The finger on the joystick: pushed full ahead, or let go.</summary>
+    static void Stick(bool ahead)
+    {
+        Joystick pad = InputController.instance.Joystick;
+        if (!ahead) { pad.OnPointerUp(new PointerEventData(null)); return; }
+        pad.OnPointerDown(new PointerEventData(null) { position = Vector2.zero });
+        pad.OnDrag(new PointerEventData(null) { position = new Vector2(0, 100) });
+    }
+
+    static bool BackInFreeRoam(MissionContext ctx) => Engine.RunUntil(() => ctx.state is OutsideMissionState && !Talking, 8f);
+
+    // ---------------------------------------------------------------- J42 mission 1: van race
+
+    static MissionContext Mission1(float vanFinishZ = 250)
+    {
+        Mission04Extension.MissionCompleted = false;
+        return MissionScene.Build<NewMission_01_Extension>(c =>
+        {
+            c.missionType = MissionType.MAINMISSION;
+            c.dialogue = Script(2);
+            c.Opponent.gameObject.AddComponent<AudioSource>();
+            c.Opponent.HandSocket = new GameObject("Exhaust").transform;
+            new GameObject("Smoke").AddComponent<ParticleSystem>().transform.SetParent(c.Opponent.HandSocket);
+            c.OpponentStart.position = new Vector3(40, 1, 10);
+            c.PlayerEnd.position = new Vector3(10, 1, 100);
+        }, m =>
+        {
+            m.RaceTrack = Path("Track", new Vector3(40, 1, 60), new Vector3(40, 1, vanFinishZ + 20));
+            m.deadzones = new[] { 5f, 5f };
+            m.additionalSpeed = 15; m.PlayerCloseThreshold = 250;
+            m.FinishLine = Zone("Finish", new Vector3(10, 1, 60), new Vector3(20, 4, 2));
+            m.EnemyFinish = Zone("VanFinish", new Vector3(40, 1, vanFinishZ), new Vector3(20, 4, 2));
+            m.VanHitCollider = Zone("VanHit", Vector3.zero, Vector3.one);
+            m.VanHitCollider.gameObject.SetActive(false);
+            m.BridgeExplosion = new GameObject("Explosion").AddComponent<ParticleSystem>();
+            m.BridgeSmoke = new GameObject("BridgeSmoke").AddComponent<ParticleSystem>();
+            m.BridgeSmoke.gameObject.SetActive(false);
+            m.BridgeSection = new GameObject("Bridge");
+            m.cameraPosition = new GameObject("CinematicView").transform;
+            m.cameraPosition.position = new Vector3(0, 30, 200);
+            var walker = Npc<NPCController>("Walker", new Vector3(-50, 1, 0));
+            m.obstacles = new[] { new NewMission_01_Extension.Obstacle { obstacle = walker, start = Path("WalkerStart", Vector3.zero).GetChild(0),
+                path = Path("WalkerPath", new Vector3(-60, 1, 0), new Vector3(-60, 1, 40)), direction = true, runThreshold = 10 } };
+        });
+    }
+
+    /// <summary>Starts mission 1 and reads its dialogue; the countdown then runs.</summary>
+    static NewMission_01_Extension Race(MissionContext ctx)
+    {
+        Assert.True(MissionScene.Start(ctx));
+        var m = (NewMission_01_Extension)ctx.missionExtension;
+        Assert.False(ctx.Player.canMove || ctx.Opponent.canMove);
+        Talk();
+        Engine.Run(3.9f);
+        Assert.False(ctx.Opponent.canMove);
+        Assert.True(Engine.RunUntil(() => ctx.Opponent.canMove, 0.5f));
+        Assert.True(ctx.Player.canMove && m.VanHitCollider.gameObject.activeSelf);
+        return m;
+    }
+
+    [Fact]
+    public void J42_WinningTheRaceBlowsTheBridgeWhenTheVanArrives()
+    {
+        MissionContext ctx = Mission1();
+        GMRewrite.SetScore(0);
+        BaseCameraMode followMode = CameraRewrite.instance.GetCameraMode;
+        var m = Race(ctx);
+        var walker = m.obstacles[0].obstacle;
+        Assert.IsType<AI_PatrolMovement>(walker.movement);
+
+        Stick(true);
+        Assert.True(Engine.RunUntil(() => ctx.Win, 6f));
+        Stick(false);
+        Assert.False(m.FinishLine.gameObject.activeSelf);
+        Assert.True(m.BridgeSection.activeSelf);   // the race goes on until the van reaches its finish
+        Assert.IsType<InProgressState>(ctx.state);
+
+        Assert.True(Engine.RunUntil(() => !m.EnemyFinish.gameObject.activeSelf, 20f));
+        Engine.Frame();
+        Assert.Equal(m.cameraPosition.position, CameraRewrite.instance.transform.position);
+        Assert.False(InputController.instance.GameplayContainer.activeSelf);
+        Assert.False(m.BridgeSection.activeSelf);
+        Assert.True(m.BridgeSmoke.gameObject.activeSelf);
+        Assert.Equal(200, m.BridgeExplosion.emitted);
+
+        Assert.True(BackInFreeRoam(ctx));
+        Assert.False(m.BridgeSection.activeSelf);
+        Assert.False(m.BridgeSmoke.gameObject.activeSelf);
+        Assert.Same(followMode, CameraRewrite.instance.GetCameraMode);
+        Assert.True(InputController.instance.GameplayContainer.activeSelf);
+        Assert.Equal((true, 1, 500, 0), (ctx.MissionCompleted, ctx.CompletionCount, GMRewrite.GetScore(), ctx.Opponent.Speed.stat));
+        Assert.False(ctx.Opponent.HandSocket.GetComponentInChildren<ParticleSystem>().emission.enabled);
+    }
+}
