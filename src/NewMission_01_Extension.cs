@@ -258,7 +258,7 @@ public class NewMission_01_Extension : MissionExtension
 
 
         context.state = state;
-        // The camera, the smoke and the speed stat are reset inside the action, so with a fade
+        // The camera, the smoke, the speed stat and the base speed are reset inside the action, so with a fade
         // this happens behind the black screen.
         System.Action action = () => {
 
@@ -273,6 +273,7 @@ public class NewMission_01_Extension : MissionExtension
                 BridgeSmoke.gameObject.SetActive(false);
             }
             context.Opponent.Speed.stat = 0;
+            context.Opponent.Speed.SetBaseValue(initialSpeed);
             context.state.Entry();
 
             // The bridge is restored only once both this mission and Mission04Extension are

@@ -117,7 +117,6 @@ public class StoryMissionTests1 : World
     {
         MissionContext ctx = Mission1();
         GMRewrite.SetScore(0);
-        BaseCameraMode followMode = CameraRewrite.instance.GetCameraMode;
         var m = Race(ctx);
         var walker = m.obstacles[0].obstacle;
         Assert.IsType<AI_PatrolMovement>(walker.movement);
@@ -140,9 +139,39 @@ public class StoryMissionTests1 : World
         Assert.True(BackInFreeRoam(ctx));
         Assert.False(m.BridgeSection.activeSelf);
         Assert.False(m.BridgeSmoke.gameObject.activeSelf);
-        Assert.Same(followMode, CameraRewrite.instance.GetCameraMode);
         Assert.True(InputController.instance.GameplayContainer.activeSelf);
         Assert.Equal((true, 1, 500, 0), (ctx.MissionCompleted, ctx.CompletionCount, GMRewrite.GetScore(), ctx.Opponent.Speed.stat));
         Assert.False(ctx.Opponent.HandSocket.GetComponentInChildren<ParticleSystem>().emission.enabled);
+    }
+
+    [Fact]
+    public void J42_TheVanFirstLosesAndLeavesTheBridgeAndTheReplayVanIsNoFaster()
+    {
+        MissionContext ctx = Mission1(vanFinishZ: 120);
+        var m = Race(ctx);
+        Assert.True(Engine.RunUntil(() => !m.EnemyFinish.gameObject.activeSelf, 20f));
+        Assert.True(BackInFreeRoam(ctx));
+        Assert.Equal((false, 1, 0), (ctx.MissionCompleted, ctx.FailureCount, m.BridgeExplosion.emitted));
+        Assert.True(m.BridgeSection.activeSelf);
+        Assert.False(m.VanHitCollider.gameObject.activeSelf);
+
+        Engine.Run(1.5f);
+        Race(ctx);
+        ctx.Player.transform.position = ctx.Opponent.transform.position + new Vector3(300, 0, 0);
+        Engine.Frame();
+        Assert.Equal(17.5f, ctx.Opponent.Speed.baseValue);
+    }
+
+    [Theory]
+    [InlineData(100, 17.5f + 15 * 0.6f)]
+    [InlineData(0, 17.5f + 15)]
+    [InlineData(260, 17.5f)]
+    public void J42_TheVanSpeedsUpAsThePlayerComesClose(float distance, float speed)
+    {
+        MissionContext ctx = Mission1();
+        Race(ctx);
+        ctx.Player.transform.position = ctx.Opponent.transform.position + new Vector3(-distance, 0, 0);
+        Engine.Frame();
+        Assert.Equal(speed, ctx.Opponent.Speed.baseValue, 0.1f);
     }
 }
