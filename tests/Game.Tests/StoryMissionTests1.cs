@@ -174,4 +174,78 @@ public class StoryMissionTests1 : World
         Engine.Frame();
         Assert.Equal(speed, ctx.Opponent.Speed.baseValue, 0.1f);
     }
+
+    // ---------------------------------------------------------------- J43 mission 2-1: park crossing
+
+    static MissionContext Mission21(float throwRatio, params Vector3[] opponents) =>
+        MissionScene.Build<NewMission_02_1_Extension>(c =>
+        {
+            c.missionType = MissionType.MAINMISSION;
+            c.dialogue = Script(12, 5, 10);
+        }, m =>
+        {
+            m.poolSize = 10;
+            m.rockPrefab = new GameObject("Rock");
+            m.throwPunchRatio = throwRatio;
+            m.throwMoveSpeed = 5; m.punchMoveSpeed = 5;
+            m.rocksToThrow = 5; m.rockSpread = 5; m.rockThrowDistance = 75; m.punchDistance = 4;
+            m.AllOpponents = opponents.Select((at, i) => (Entity)Npc<NPCController>("Bully" + i, at)).ToArray();
+            m.FinishLine = Zone("ParkExit", new Vector3(10, 1, 60), new Vector3(20, 4, 2));
+        });
+
+    static NewMission_02_1_Extension Cross(MissionContext ctx)
+    {
+        Assert.True(MissionScene.Start(ctx));
+        Assert.False(ctx.Player.canMove);
+        Talk();
+        Assert.True(ctx.Player.canMove);
+        return (NewMission_02_1_Extension)ctx.missionExtension;
+    }
+
+    [Fact]
+    public void J43_CrossingTheParkWinsAndPutsTheOpponentsBack()
+    {
+        MissionContext ctx = Mission21(0, new Vector3(-40, 1, 30), new Vector3(60, 1, 40));
+        Entity[] bullies = ((NewMission_02_1_Extension)ctx.missionExtension).AllOpponents;
+        Vector3[] start = bullies.Select(b => b.transform.position).ToArray();
+        Vector3 opponentStart = ctx.OpponentStart.position;
+        var m = Cross(ctx);
+        Assert.All(bullies, b => Assert.IsType<AI_PatrolMovement>(b.movement));
+
+        Stick(true);
+        Assert.True(Engine.RunUntil(() => ctx.Win, 6f));
+        Stick(false);
+        Engine.Frame();
+        Assert.Equal("line 5", DialogueComic.instance.textRight.GetComponent<UnityEngine.UI.Text>().text);
+        Assert.NotEqual(start[0], bullies[0].transform.position);
+        Talk();
+        Assert.True(BackInFreeRoam(ctx));
+        Assert.Equal((true, 1, 10f), (ctx.MissionCompleted, ctx.CompletionCount, ctx.Player.Health.currentValue));
+        Assert.Equal(opponentStart, ctx.Player.transform.position);
+        Assert.Equal(start, bullies.Select(b => b.transform.position));
+        Assert.All(bullies, b => Assert.IsType<AI_IdleMovement>(b.movement));
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void J43_APunchKnocksThePlayerOverOnlyWithinReach(bool stays)
+    {
+        MissionContext ctx = Mission21(0, new Vector3(10, 1, 25));
+        Entity bully = ((NewMission_02_1_Extension)ctx.missionExtension).AllOpponents[0];
+        var player = (PlayerController)GMRewrite.currentCharacter;
+        Cross(ctx);
+        Assert.True(Engine.RunUntil(() => !bully.canMove, 5f));   // it reached the player and winds up
+        if (!stays) player.transform.position += new Vector3(8, 0, 0);
+        Engine.Run(0.8f);
+        Assert.Equal((stays, stays ? 9f : 10f), (player.hit, player.Health.currentValue));
+        Assert.Equal(stays, player.anim.GetBool("TakeDamageR") || player.anim.GetBool("TakeDamageL"));
+        Assert.True(bully.canMove);
+
+        ctx.ExitToFreeroam();
+        Assert.True(BackInFreeRoam(ctx));
+        Assert.Equal(new Vector3(10, 1, 25), bully.transform.position);
+        Assert.Equal(ctx.OpponentEnd.position, player.transform.position);
+        Assert.Equal((false, 0), (ctx.Win, ctx.FailureCount));
+    }
 }
