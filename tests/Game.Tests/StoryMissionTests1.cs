@@ -248,4 +248,125 @@ public class StoryMissionTests1 : World
         Assert.Equal(ctx.OpponentEnd.position, player.transform.position);
         Assert.Equal((false, 0), (ctx.Win, ctx.FailureCount));
     }
+
+    // ---------------------------------------------------------------- J44 mission 2-2: sneak past the sweepers
+
+    /// <summary>The dog walks to a spot (two frames, so a physics step sees it there).</summary>
+    static void WalkTo(float x, float z)
+    {
+        GMRewrite.currentCharacter.transform.position = new Vector3(x, 1, z);
+        Engine.Run(2 / 60f);
+    }
+
+    static NPCController Sweeper(string name, Vector3 at) => Npc<NPCController>(name, at, n =>
+    {
+        var eyes = n.gameObject.AddComponent<CapsuleCollider>();
+        eyes.isTrigger = true;
+        eyes.radius = 6;
+        n.gameObject.AddComponent<PlayerDetector>();
+    });
+
+    static PlayerDetector Spot(string name, float x, float z)
+    {
+        var zone = Zone(name, new Vector3(x, 1, z), new Vector3(8, 4, 8));
+        return zone.gameObject.AddComponent<PlayerDetector>();
+    }
+
+    /// <summary>Mission 2-2 in either of its two extensions, whose fields are the same: the sweeper
+    /// (opponent) guards the finish, the victim stands in the way behind the bark spot.</summary>
+    static MissionContext Mission22<T>(Action<T> more = null) where T : MissionExtension
+    {
+        MissionContext ctx = MissionScene.Build<T>(c =>
+        {
+            c.missionType = MissionType.MAINMISSION;
+            c.dialogue = Script(22, Enumerable.Range(10, 12).ToArray());
+            UnityEngine.Object.Destroy(c.Opponent.gameObject);
+            c.Opponent = Sweeper("Sweeper", Vector3.zero);
+            c.OpponentStart.position = new Vector3(10, 1, 55);
+        }, m =>
+        {
+            dynamic x = m;
+            x.Victim = Sweeper("Victim", new Vector3(-30, 1, 0));
+            x.VictimStart = Path("VictimStart", new Vector3(10, 1, 40)).GetChild(0);
+            x.VictimEnd = x.VictimStart;
+            x.VictimRoute = Path("VictimRoute", new Vector3(-60, 1, 40));
+            x.OpponentRoute = Path("SweeperRoute", Vector3.zero, new Vector3(80, 1, 90));
+            x.FinishLine = Zone("Finish", new Vector3(10, 1, 70), new Vector3(20, 4, 2));
+            x.BarkTrigger = Spot("BarkSpot", 10, 28);
+            x.DigTrigger = Spot("DigSpot", 30, 15);
+            more?.Invoke(m);
+        });
+        DialogueComic.instance.mapFragments = new[] { new GameObject("Fragment1"), new GameObject("Fragment2") };
+        return ctx;
+    }
+
+    static void Sneak(MissionContext ctx)
+    {
+        Assert.True(MissionScene.Start(ctx));
+        Talk();
+        Assert.True(ctx.Opponent.anim.GetBool("Sweeping"));
+        Engine.Run(0.1f);
+    }
+
+    [Fact]
+    public void J44_DigAndBarkLureTheSweepersAndTheFinishIsReachedUnseen()
+    {
+        MissionContext ctx = Mission22<BrandNewMission_02_2_Extension>();
+        var m = (BrandNewMission_02_2_Extension)ctx.missionExtension;
+        Entity victim = m.Victim;
+        GMRewrite.SetScore(0);
+        Sneak(ctx);
+
+        WalkTo(30, 15);
+        Assert.True(InputController.instance.DigButton.gameObject.activeSelf);
+        InputController.instance.Dig();
+        Assert.True(Engine.RunUntil(() => Talking, 5f));
+        Assert.Equal(new Vector3(30, 1, 15), m.OpponentRoute.GetChild(0).position);
+        Talk();
+        Assert.True(Engine.RunUntil(() => ctx.Player.canMove, 2f));
+        WalkTo(10, 28);
+        Assert.True(InputController.instance.JumpButton.gameObject.activeSelf);
+        Assert.True(Talking);   // the bark hint
+        Talk();
+        InputController.instance.Bark();
+        Assert.True(Engine.RunUntil(() => Talking, 2f));
+        Talk();
+
+        Assert.True(Engine.RunUntil(() => Vector3.Distance(victim.transform.position, new Vector3(10, 1, 40)) > 20
+                                          && ctx.Opponent.transform.position.x > 40, 10f));
+        WalkTo(10, 50);
+        WalkTo(10, 70);
+        Assert.True(ctx.Win);
+        Assert.True(DialogueComic.instance.mapFragments.All(f => f.activeSelf));
+        Talk();
+        Assert.True(BackInFreeRoam(ctx));
+        Assert.Equal((true, 1, 500, 10f), (ctx.MissionCompleted, ctx.CompletionCount, GMRewrite.GetScore(), ctx.Player.Health.currentValue));
+        Assert.False(m.BarkTrigger.gameObject.activeSelf || m.DigTrigger.gameObject.activeSelf);
+        Assert.False(ctx.Opponent.anim.GetBool("Sweeping") || victim.anim.GetBool("Sweeping"));
+        Assert.True(InputController.instance.JumpButton.gameObject.activeSelf);
+    }
+
+    [Theory]
+    [InlineData("Sweeper")]
+    [InlineData("Victim")]
+    public void J44_BeingSeenByEitherSweeperKnocksThePlayerOverAndLoses(string seenBy)
+    {
+        MissionContext ctx = Mission22<BrandNewMission_02_2_Extension>();
+        var m = (BrandNewMission_02_2_Extension)ctx.missionExtension;
+        Entity sweeper = seenBy == "Sweeper" ? ctx.Opponent : m.Victim;
+        Sneak(ctx);
+        WalkTo(sweeper.transform.position.x + 3, sweeper.transform.position.z);
+        Assert.False(ctx.Player.canMove);
+        Assert.True(sweeper.anim.GetBool("SweepAttack"));
+        Assert.True(Engine.RunUntil(() => Talking, 3f));
+        Assert.Equal(9f, ctx.Player.Health.currentValue);
+        Talk();
+        Assert.True(BackInFreeRoam(ctx));
+        Assert.Equal((false, 1), (ctx.MissionCompleted, ctx.FailureCount));
+
+        Engine.Run(1.5f);
+        Sneak(ctx);   // a retry starts with both sweepers watching again
+        Assert.True(ctx.Opponent.GetComponent<CapsuleCollider>().enabled && m.Victim.GetComponent<CapsuleCollider>().enabled);
+        Assert.True(m.BarkTrigger.gameObject.activeSelf && m.DigTrigger.gameObject.activeSelf);
+    }
 }
