@@ -81,6 +81,7 @@ public class NewMission_02_2_Extension : MissionExtension
         {
             context.Win = true;
             Exit();
+            return;
         }
 
         // The main button shows DIG while the player is inside the dig trigger, and JUMP
@@ -210,7 +211,7 @@ public class NewMission_02_2_Extension : MissionExtension
     
     public override void Exit()
     {
-         base.ExitToState(context.state);
+         ExitToState(new ResultsMissionState(context));
     }
 
     public override void ExitToState(MissionState state)

@@ -369,4 +369,37 @@ public class StoryMissionTests1 : World
         Assert.True(ctx.Opponent.GetComponent<CapsuleCollider>().enabled && m.Victim.GetComponent<CapsuleCollider>().enabled);
         Assert.True(m.BarkTrigger.gameObject.activeSelf && m.DigTrigger.gameObject.activeSelf);
     }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void J44_TheOlderExtensionWinsUnseenLosesSeenAndPutsTheSweepersBack(bool seen)
+    {
+        MissionContext ctx = Mission22<NewMission_02_2_Extension>(m => { m.timeScale = 1; m.delay1 = 0.25f; m.delay2 = 1.5f; });
+        var m = (NewMission_02_2_Extension)ctx.missionExtension;
+        Sneak(ctx);
+        Assert.Equal(m.VictimStart.position, m.Victim.transform.position);
+        WalkTo(30, 15);
+        InputController.instance.Dig();
+        Assert.True(Engine.RunUntil(() => Talking, 5f));
+        Talk();
+        Assert.True(Engine.RunUntil(() => ctx.Player.canMove, 2f));
+        WalkTo(10, 28);
+        Talk();   // the bark hint
+        InputController.instance.Bark();
+        Assert.True(Engine.RunUntil(() => Talking, 4f));
+        Talk();
+        Assert.True(Engine.RunUntil(() => Vector3.Distance(m.Victim.transform.position, new Vector3(10, 1, 40)) > 20
+                                          && Vector3.Distance(ctx.Opponent.transform.position, new Vector3(30, 1, 15)) < 4, 10f));
+        if (seen) WalkTo(ctx.Opponent.transform.position.x, ctx.Opponent.transform.position.z + 3);
+        else { WalkTo(10, 50); WalkTo(10, 70); }
+        Assert.True(Engine.RunUntil(() => Talking, 3f));
+        Assert.Equal("line " + (seen ? 10 : 12), DialogueComic.instance.textLeft.GetComponent<UnityEngine.UI.Text>().text);
+        Talk();
+        Assert.True(BackInFreeRoam(ctx));
+        Assert.Equal((!seen, seen ? 1 : 0), (ctx.MissionCompleted, ctx.FailureCount));
+        Assert.False(ctx.Opponent.anim.GetBool("Sweeping") || m.Victim.anim.GetBool("Sweeping"));
+        Assert.True(ctx.Opponent.GetComponent<CapsuleCollider>().enabled && m.Victim.GetComponent<CapsuleCollider>().enabled);
+        Assert.True(m.DigTrigger.gameObject.activeSelf);
+    }
 }
