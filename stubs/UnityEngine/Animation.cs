@@ -59,6 +59,8 @@ namespace UnityEngine
         public void SetIKRotationWeight(AvatarIKGoal goal, float value) { var g = Goal(goal); g.rotationWeight = value; ik[goal] = g; }
         public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) { var g = Goal(goal); g.position = goalPosition; ik[goal] = g; }
         public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) { var g = Goal(goal); g.rotation = goalRotation; ik[goal] = g; }
+        public float GetIKPositionWeight(AvatarIKGoal goal) => Goal(goal).positionWeight;
+        public Vector3 GetIKPosition(AvatarIKGoal goal) => Goal(goal).position;
         (Vector3 position, float positionWeight, Quaternion rotation, float rotationWeight) Goal(AvatarIKGoal goal) =>
             ik.TryGetValue(goal, out var g) ? g : (Vector3.zero, 0f, Quaternion.identity, 0f);
     }

@@ -60,6 +60,8 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in Behaviours()) Call(mb, "Update", null, false);
             foreach (MonoBehaviour mb in Behaviours(true)) RunInvokes(mb);
             foreach (MonoBehaviour mb in Behaviours(true)) RunCoroutines(mb, false);
+            // The animation step: each enabled animator's IK pass (base layer) calls OnAnimatorIK on its object's scripts.
+            foreach (MonoBehaviour mb in Behaviours()) if (mb.GetComponent<Animator>() is Animator a && a.enabled) Call(mb, "OnAnimatorIK", 0);
             foreach (MonoBehaviour mb in Behaviours()) Call(mb, "LateUpdate", null, false);
             foreach (MonoBehaviour mb in Behaviours(true)) RunCoroutines(mb, true);
             OnFrameEnd?.Invoke();

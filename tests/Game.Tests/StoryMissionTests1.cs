@@ -402,4 +402,123 @@ public class StoryMissionTests1 : World
         Assert.True(ctx.Opponent.GetComponent<CapsuleCollider>().enabled && m.Victim.GetComponent<CapsuleCollider>().enabled);
         Assert.True(m.DigTrigger.gameObject.activeSelf);
     }
+
+    // ---------------------------------------------------------------- J45 mission 2-3: roll to get petted
+
+    static NPCController Petter(string name, Vector3 at) => Npc<NPCController>(name, at, n =>
+    {
+        n.gameObject.AddComponent<NPC_IKAddon>();
+        var talk = n.gameObject.AddComponent<PlayAnimOnAwake>();
+        talk.conditionName = "Talking";
+        talk.animType = PlayAnimOnAwake.AnimType.Bool;
+    });
+
+    static MissionContext Mission23(params int[] smallDogs)
+    {
+        var dog = (PlayerController)null;
+        MissionContext ctx = MissionScene.Build<Mission02_3Extension>(c =>
+        {
+            c.missionType = MissionType.MAINMISSION;
+            c.dialogue = Script(16, 7, 13, 15);
+            UnityEngine.Object.Destroy(c.Opponent.gameObject);
+            c.Opponent = Petter("Owner", Vector3.zero);
+            c.OpponentStart.position = new Vector3(30, 1, 30);
+            dog = (PlayerController)GMRewrite.currentCharacter;
+            dog.anim.Play("idle", 0);
+            dog.LeftHeadIKTarget = Path("Ears", new Vector3(-0.2f, 1.5f, 0.5f), new Vector3(0.2f, 1.5f, 0.5f)).GetChild(0);
+            dog.RightHeadIKTarget = dog.LeftHeadIKTarget.parent.GetChild(1);
+            dog.LeftHeadIKTarget.parent.SetParent(dog.transform, false);
+        }, m =>
+        {
+            m.Victim = Petter("Kid", new Vector3(-30, 1, 0));
+            m.VictimStart = Path("KidStart", new Vector3(20, 1, 40)).GetChild(0);
+            m.VictimEnd = Path("KidEnd", new Vector3(-20, 1, 40)).GetChild(0);
+            m.RollTrigger = Zone("RollZone", new Vector3(10, 1, 30), new Vector3(10, 4, 10));
+            m.FinishLine = Zone("Finish", new Vector3(10, 1, 70), new Vector3(20, 4, 2));
+            m.FinishLine.gameObject.SetActive(false);
+            m.smallDogIDs = smallDogs;
+        });
+        DialogueComic.instance.mapFragments = Enumerable.Range(0, 3).Select(i => new GameObject("Fragment" + i)).ToArray();
+        Assert.True(MissionScene.Start(ctx));
+        Talk();
+        Assert.True(ctx.Player.canMove);
+        return ctx;
+    }
+
+    [Fact]
+    public void J45_RollingInTheZoneGetsThePetThatOpensTheFinish()
+    {
+        MissionContext ctx = Mission23(5);
+        var m = (Mission02_3Extension)ctx.missionExtension;
+        var dog = (PlayerController)ctx.Player;
+        Animator owner = ctx.Opponent.anim;
+        Assert.Equal(m.VictimStart.position, m.Victim.transform.position);
+        WalkTo(10, 30);
+        InputController.instance.Roll();
+        Engine.Frame();
+        Assert.True(dog.rolling);
+        Assert.False(m.RollTrigger.gameObject.activeSelf);
+
+        Assert.True(Engine.RunUntil(() => owner.GetBool("PetDog"), 2.5f));
+        Assert.Equal(6.5f, Vector3.Distance(dog.transform.position, ctx.Opponent.transform.position), 2);
+        Assert.False(dog.canMove);
+        Engine.Run(1.2f);
+        Assert.Equal(1.0, owner.GetIKPositionWeight(AvatarIKGoal.LeftHand), 0.05);
+        Assert.Equal(dog.RightHeadIKTarget.position, owner.GetIKPosition(AvatarIKGoal.LeftHand));
+        Assert.Equal(dog.LeftHeadIKTarget.position, owner.GetIKPosition(AvatarIKGoal.RightHand));
+        Assert.False(m.FinishLine.gameObject.activeSelf);
+
+        Assert.True(Engine.RunUntil(() => Talking, 6f));
+        Assert.Equal(0f, owner.GetIKPositionWeight(AvatarIKGoal.LeftHand));
+        Talk();
+        Assert.True(m.FinishLine.gameObject.activeSelf && dog.canMove);
+        WalkTo(10, 70);
+        Assert.True(ctx.Win);
+        Talk();
+        Assert.True(BackInFreeRoam(ctx));
+        Assert.Equal((true, 1), (ctx.MissionCompleted, ctx.CompletionCount));
+        Assert.True(m.RollTrigger.gameObject.activeSelf);
+        Assert.False(m.FinishLine.gameObject.activeSelf);
+        Assert.Equal(m.VictimEnd.position, m.Victim.transform.position);
+        Assert.True(owner.GetBool("Talking"));
+    }
+
+    [Theory]
+    [InlineData(false, "Owner", 6.5f)]
+    [InlineData(true, "Kid", 3.5f)]
+    public void J45_ASmallDogIsPettedByTheKidAndCloser(bool small, string petter, float distance)
+    {
+        MissionContext ctx = Mission23(small ? new[] { 0 } : new int[0]);
+        var m = (Mission02_3Extension)ctx.missionExtension;
+        Entity who = petter == "Owner" ? ctx.Opponent : m.Victim;
+        WalkTo(10, 30);
+        InputController.instance.Roll();
+        Assert.True(Engine.RunUntil(() => who.anim.GetBool("PetDog"), 2.5f));
+        Assert.Equal(distance, Vector3.Distance(ctx.Player.transform.position, who.transform.position), 2);
+    }
+
+    [Fact]
+    public void J45_RollingOutsideTheZoneGetsNoPetAndLeavingMidPetLetsGo()
+    {
+        MissionContext ctx = Mission23();
+        var m = (Mission02_3Extension)ctx.missionExtension;
+        WalkTo(10, 50);
+        InputController.instance.Roll();
+        Engine.Run(4.5f);
+        Assert.False(ctx.Opponent.anim.GetBool("PetDog") || m.FinishLine.gameObject.activeSelf);
+        WalkTo(10, 70);
+        Assert.False(ctx.Win);
+
+        WalkTo(10, 30);
+        InputController.instance.Roll();
+        Assert.True(Engine.RunUntil(() => ctx.Opponent.anim.GetBool("PetDog"), 2.5f));
+        Engine.Run(0.5f);
+        ctx.ExitToFreeroam();
+        Assert.True(BackInFreeRoam(ctx));
+        Assert.False(ctx.Opponent.anim.GetBool("PetDog"));
+        Assert.Equal(0f, ctx.Opponent.anim.GetIKPositionWeight(AvatarIKGoal.LeftHand));
+        Assert.Equal((false, 0), (ctx.MissionCompleted, ctx.FailureCount));
+        Assert.True(m.RollTrigger.gameObject.activeSelf);
+        Assert.True(ctx.Player.canMove);
+    }
 }
