@@ -104,6 +104,7 @@ public class BombUI : MonoBehaviour
 			}
 
 			components [i].readout.sprite = components [i].digitCycle [Random.Range (0, components [i].possibleDigits - 1)];
+			components [i].result.color = components [i].digitCycle.IndexOf (components [i].readout.sprite) == 0 ? Color.white : Color.black;
 
 			components [i].timer = components [i].interval * Random.Range (0.01f, 0.99f); //stagger the start of the numbers
 		}
