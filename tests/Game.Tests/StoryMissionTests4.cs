@@ -230,4 +230,226 @@ public class StoryMissionTests4 : World
         Engine.Frame();
         Assert.False(DialogueComic.instance.headUpperRight.activeSelf);
     }
+
+    // ---------- J54 mission 8: track run ----------
+
+    static BezierSpline Spline(string name, params Vector3[] p)
+    {
+        var s = new GameObject(name).AddComponent<BezierSpline>();
+        for (int i = 0; i < 4; i++) s[i] = p[i];
+        return s;
+    }
+
+    static T Obstacle<T>(string name, Vector3 from, Vector3 to, Action<T> setup) where T : M8Obstacle
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        T o = go.AddComponent<T>();
+        var start = new GameObject(name + "Start").transform; start.position = from;
+        var end = new GameObject(name + "End").transform; end.position = to;
+        var body = new GameObject(name + "Body");
+        body.transform.position = from;
+        body.AddComponent<Animator>();
+        if (o is M8_HotdogObstacle h) { h.obstacle = body; h.vendor = body.GetComponent<Animator>(); h.startPoint = start; h.endPoint = end; h.duration = 2f; }
+        if (o is M8_SedanObstacle c) { c.obstacle = body; c.vehicle = body.GetComponent<Animator>(); c.startPoint = start; c.endPoint = end; c.duration = 2f; }
+        setup?.Invoke(o);
+        go.SetActive(true);
+        return o;
+    }
+
+    static M8_ObstacleTrigger Trigger(M8Obstacle o, float z) =>
+        Box<M8_ObstacleTrigger>(o.name + "Trigger", new Vector3(0, 1, z), 0, null, false).With(t =>
+        {
+            t.obstacle = o;
+            var box = t.GetComponent<BoxCollider>(); box.size = new Vector3(40, 6, 2);
+            t.gameObject.SetActive(true);
+        });
+
+    /// <summary>Mission 8: a straight track north from z -20 (t = 1) to z 200 (t = 0), the finish at
+    /// z 120, the opponent behind the dog; a sedan that the first car trigger drives at the start, a
+    /// hotdog cart across a side street (trigger at z 20) and an enemy dog ahead (trigger at z 55) with
+    /// its catch box and a bark zone over z 65-95.</summary>
+    static (MissionContext ctx, Mission_08_Extension m8) Track(Easing.Equations cartEasing = Easing.Equations.Linear)
+    {
+        MissionContext ctx = MissionScene.Build<Mission_08_Extension>(c =>
+        {
+            c.dialogue = Lines(1);
+            c.PlayerStart.position = new Vector3(0, 1, 0); c.PlayerStart.rotation = Quaternion.identity;
+            c.OpponentStart.position = new Vector3(0, 1, -20); c.OpponentStart.rotation = Quaternion.identity;
+            c.Opponent.transform.position = new Vector3(30, 1, -40);
+        }, m =>
+        {
+            m.WinExit = Route("WinExit"); m.WinExit.position = new Vector3(5, 1, 130);
+            m.LoseExit = Route("LoseExit"); m.LoseExit.position = new Vector3(-5, 1, -30);
+            m.track = Spline("Track", new Vector3(0, 0, 200), new Vector3(0, 0, 130), new Vector3(0, 0, 60), new Vector3(0, 0, -20));
+            m.CutscenePath = Spline("CutscenePath", new Vector3(10, 1, 110), new Vector3(10, 1, 115), new Vector3(10, 1, 120), new Vector3(10, 1, 125));
+            var finish = new GameObject("FinishLine").AddComponent<BoxCollider>();
+            finish.transform.position = new Vector3(0, 1, 120);
+            finish.size = new Vector3(40, 6, 2);
+            finish.isTrigger = true;
+            finish.gameObject.SetActive(false);
+            m.FinishLine = finish;
+            m.firstCar = Trigger(Obstacle<M8_SedanObstacle>("Sedan", new Vector3(-40, 1, 10), new Vector3(-20, 1, 10), s => s.easingMode = Easing.Equations.QuadEaseOut), -100);
+            var cone = new GameObject("BlastCone");
+            cone.SetActive(false);
+            var mesh = new GameObject("ConeMesh").AddComponent<MeshRenderer>();
+            mesh.transform.SetParent(cone.transform, false);
+            mesh.sharedMaterial = new Material(Shader.Find("Blast"));
+            m.BlastCone = cone.AddComponent<Blast>();
+            cone.SetActive(true);
+            var enemy = MissionSceneNpc("EnemyDog", new Vector3(0, 1, 95));
+            M8_BarkObstacle dog = Obstacle<M8_BarkObstacle>("BarkDog", Vector3.zero, Vector3.zero, b =>
+            {
+                b.enemy = enemy;
+                b.initialPoint = Route("EnemyDogStart"); b.initialPoint.position = enemy.transform.position; b.initialPoint.rotation = enemy.transform.rotation;
+                b.HitCollider = Box<M8_EndMission>("Catch", enemy.transform.position, 4, enemy.transform);
+                b.BarkCollider = Box<M8_BarkTrigger>("BarkZone", new Vector3(0, 1, 80), 0).With(z => { z.obstacle = b; z.GetComponent<BoxCollider>().size = new Vector3(40, 6, 30); }).GetComponent<BoxCollider>();
+            });
+            m.obstacles = new[] { Trigger(Obstacle<M8_HotdogObstacle>("Cart", new Vector3(40, 1, 30), new Vector3(20, 1, 30), h => h.easingMode = cartEasing), 20), null, Trigger(dog, 55) };
+            m.AdditionalDisables = new[] { new GameObject("Traffic") };
+        });
+        Hud();
+        new GameObject("OpponentIcon").AddComponent<MeshRenderer>().gameObject.AddComponent<MinimapOpponentIcon>();
+        var m8 = (Mission_08_Extension)ctx.missionExtension;
+        Assert.True(MissionScene.Start(ctx));
+        return (ctx, m8);
+    }
+
+    static NPCController MissionSceneNpc(string name, Vector3 at)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        go.transform.position = at;
+        go.transform.forward = Vector3.back;
+        go.AddComponent<Animator>();
+        NPCController n = go.AddComponent<NPCController>();
+        go.SetActive(true);
+        n.SetMovement(MovementBase.CreateIdle());
+        return n;
+    }
+
+    static T Get<T>(Mission_08_Extension m8, int i) where T : M8Obstacle => (T)m8.obstacles[i].obstacle;
+
+    [Fact]
+    public void J54_SteeringDownTheTrackBarkingOffTheDogAndReachingTheFinishWins()
+    {
+        var (ctx, m8) = Track();
+        var sedan = (M8_SedanObstacle)m8.firstCar.obstacle;
+        Assert.Equal(2f, sedan.vehicle.GetFloat("Speed"));   // the first car drives off before the dialogue
+        Assert.False(m8.AdditionalDisables[0].activeSelf);
+        Engine.Run(3.1f);
+        CloseDialogue();
+        Assert.IsType<M8TrackMovement>(ctx.Player.movement);
+        Assert.Equal(sedan.endPoint.position, sedan.obstacle.transform.position);
+
+        var enemy = Get<M8_BarkObstacle>(m8, 2).enemy;
+        Assert.True(Engine.RunUntil(() => ctx.Player.transform.position.z > 67f, 10f));
+        Assert.True(enemy.movement is AI_PatrolMovement && enemy.canMove);
+        InputController.instance.Bark();
+        Assert.True(Engine.RunUntil(() => !enemy.canMove, 1f));
+        Assert.False(Get<M8_BarkObstacle>(m8, 2).HitCollider.gameObject.activeSelf);
+        Assert.True(m8.BlastCone.GetComponentInChildren<MeshRenderer>().sharedMaterial.GetFloat("_Alpha") > 0f);
+
+        // Tilting steers the dog off the middle of the track, past the dog on it.
+        Input.SetAcceleration(new Vector3(-0.1f, 0, 0));
+        Assert.True(Engine.RunUntil(() => ctx.Win, 10f));
+        Input.SetAcceleration(Vector3.zero);
+        Assert.False(ctx.Player.canMove);
+        // The cutscene: the opponent runs its path to the end and throws.
+        Assert.True(Engine.RunUntil(() => ctx.Opponent.anim.GetBool("ThrowUnderhand"), 8f));
+        Assert.Equal(m8.CutscenePath.GetPoint(1f), ctx.Opponent.transform.position);
+        Assert.True(Engine.RunUntil(() => ctx.state is OutsideMissionState, 6f));
+        Assert.Equal((1, 0, "WIN"), (ctx.CompletionCount, ctx.FailureCount, UnityEngine.Object.FindObjectOfType<CenterScreenText>().GetComponent<Text>().text));
+        Assert.Equal(m8.WinExit.position, ctx.Player.transform.position);
+        Assert.True(m8.AdditionalDisables[0].activeSelf);
+        Assert.Same(ctx.transform, m8.BlastCone.transform.parent);
+        Assert.Equal(0, GMRewrite._controlMethod);
+        Assert.NotEqual(0, (int)CameraRewrite.instance.collidesWith);
+    }
+
+    static void RunFree((MissionContext ctx, Mission_08_Extension m8) run)
+    {
+        Assert.True(Engine.RunUntil(() => Time.timeScale == 0f, 6f));
+        CloseDialogue();
+    }
+
+    [Fact]
+    public void J54_NotBarkingAtTheDogGetsTheDogCaughtAndLoses()
+    {
+        var (ctx, m8) = Track();
+        RunFree((ctx, m8));
+        M8_BarkObstacle dog = Get<M8_BarkObstacle>(m8, 2);
+        float health = ctx.Player.Health.currentValue;
+        Assert.True(Engine.RunUntil(() => ((PlayerController)ctx.Player).hit, 8f));
+        Assert.Equal(health - 1, ctx.Player.Health.currentValue);
+        Assert.Null(dog.enemy.movement);
+        Assert.False(dog.enemy.canMove);
+        Assert.True(ctx.Player.transform.position.z < 120f);
+        Assert.True(Engine.RunUntil(() => ctx.state is OutsideMissionState, 6f));
+        Assert.Equal((0, 1, "LOSE"), (ctx.CompletionCount, ctx.FailureCount, UnityEngine.Object.FindObjectOfType<CenterScreenText>().GetComponent<Text>().text));
+        Assert.Equal(m8.LoseExit.position, ctx.Player.transform.position);
+        Assert.True(m8.AdditionalDisables[0].activeSelf);
+        Assert.Equal(0, GMRewrite._controlMethod);
+    }
+
+    [Theory]
+    [InlineData(Easing.Equations.Linear, 0.25f, 0.75f)]
+    [InlineData(Easing.Equations.QuadEaseIn, 0.0625f, 0.5625f)]
+    [InlineData(Easing.Equations.QuadEaseInOut, 0.125f, 0.875f)]
+    [InlineData(Easing.Equations.CubicEaseOut, 0.578125f, 0.984375f)]
+    [InlineData(Easing.Equations.SineEaseIn, 0.0761205f, 0.6173166f)]
+    public void J54_TheCartMovesByItsEasingOncePerReset(Easing.Equations easing, float atQuarter, float atThreeQuarters)
+    {
+        var (ctx, m8) = Track(easing);
+        var cart = Get<M8_HotdogObstacle>(m8, 0);
+        float Done() => (cart.startPoint.position.x - cart.obstacle.transform.position.x) / 20f;
+        RunFree((ctx, m8));
+        Assert.True(Engine.RunUntil(() => cart.vendor.GetBool("PurseStolen"), 5f));
+        Engine.Run(0.5f);
+        Assert.InRange(Done(), atQuarter - 0.04f, atQuarter + 0.04f);
+        Engine.Run(1f);
+        Assert.InRange(Done(), atThreeQuarters - 0.04f, atThreeQuarters + 0.04f);
+        Engine.Run(0.6f);
+        Assert.Equal(cart.endPoint.position, cart.obstacle.transform.position);
+
+        // A second pass through its trigger does not move it again.
+        WalkInto(m8.obstacles[0]);
+        Engine.Run(0.5f);
+        Assert.Equal(cart.endPoint.position, cart.obstacle.transform.position);
+
+        // A restart resets every obstacle; the cart moves again when its trigger is reached.
+        ctx.RestartMission();
+        Assert.True(Engine.RunUntil(() => ctx.state is InProgressState, 3f));
+        Assert.Equal((cart.startPoint.position, false), (cart.obstacle.transform.position, cart.vendor.GetBool("PurseStolen")));
+        Assert.Equal(Get<M8_BarkObstacle>(m8, 2).initialPoint.position, Get<M8_BarkObstacle>(m8, 2).enemy.transform.position);
+        RunFree((ctx, m8));
+        Assert.True(Engine.RunUntil(() => cart.vendor.GetBool("PurseStolen"), 5f));
+        Engine.Run(0.5f);
+        Assert.InRange(Done(), atQuarter - 0.04f, atQuarter + 0.04f);
+    }
+
+    [Theory]
+    [InlineData(3f, 0f)]
+    [InlineData(17.5f, 2.5f)]
+    [InlineData(100f, -1f)]
+    [InlineData(300f, -2f)]
+    public void J54_TheOpponentsSpeedFollowsItsDistanceBehindTheDog(float distance, float bonus)
+    {
+        var (ctx, m8) = Track();
+        RunFree((ctx, m8));
+        float initial = ctx.Player.Speed.maxValue;
+        Vector3 dog = ctx.Player.transform.position;
+        ctx.Opponent.transform.position = dog - Vector3.forward * distance;
+        Engine.Frame();
+        float speed = ctx.Opponent.Speed.baseValue;
+        if (bonus == -2f)
+            Assert.InRange(Vector3.Distance(ctx.Opponent.transform.position, ctx.Player.transform.position), 14f, 16f);
+        else
+            Assert.InRange(speed, (bonus == 0f ? 0f : bonus == -1f ? initial * 0.5f + 5f : initial + bonus) - 0.2f, (bonus == 0f ? 0f : bonus == -1f ? initial * 0.5f + 5f : initial + bonus) + 0.2f);
+    }
+}
+
+static class StoryMissionTests4Setup
+{
+    public static T With<T>(this T c, Action<T> setup) { setup(c); return c; }
 }
