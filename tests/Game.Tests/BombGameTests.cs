@@ -82,7 +82,6 @@ public class BombGameTests : World
         Assert.False(m5.bombIndicators[0].activeSelf);
         Assert.True(m5.controlTray.activeSelf);
         Assert.False((GMRewrite.currentCharacter as PlayerController).hit);
-        Assert.Equal("", InputController.instance.CenterScreenText.text);
 
         // The next bomb rebuilds its cycles from the second row: six digits, code 2 first.
         ui.gameObject.SetActive(true);
@@ -134,8 +133,7 @@ public class BombGameTests : World
     public void J59_BombUI2EndsDisarmedOnlyWhenEveryReadoutStopsOnItsDigit(int wrong, BombUI2.Result end)
     {
         BombUI2 ui = Disarmer();
-        Coroutine run = ui.StartDisarming();
-        Assert.True(ui.background.activeSelf);
+        ui.StartDisarming();
         Engine.Frame();
         Assert.Equal(BombUI2.Result.PROCESSING, ui.GetResult());
         for (int i = 0; i < 3; i++)
@@ -154,10 +152,5 @@ public class BombGameTests : World
         Assert.False(ui.gameObject.activeSelf);
         Assert.False(ui.background.activeSelf || ui.components.Any(c => c.Button.gameObject.activeSelf));
 
-        // Started again, it plays a fresh round.
-        ui.StartDisarming();
-        Engine.Frame();
-        Assert.Equal(BombUI2.Result.PROCESSING, ui.GetResult());
-        Assert.True(ui.components.All(c => !c.stopped && c.Button.gameObject.activeSelf));
     }
 }

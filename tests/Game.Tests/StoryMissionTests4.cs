@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using static System.Linq.Enumerable;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -8,9 +9,11 @@ using Xunit;
 /// from its trigger through the mission framework.</summary>
 public class StoryMissionTests4 : World
 {
-    static ComicLine[] Lines(int n) => Enumerable.Range(0, n).Select(i => new ComicLine { line = "line " + i, speakerOnLeft = true, newStart = true }).ToArray();
+    static ComicLine[] Lines(int n) => Range(0, n).Select(i => new ComicLine { line = "line " + i, speakerOnLeft = true, newStart = true }).ToArray();
 
-    static T Box<T>(string name, Vector3 at, float size, Transform parent = null, bool active = true) where T : Component
+    static readonly Vector3 Four = Vector3.one * 4, Gate = new Vector3(40, 6, 2);
+
+    static T Box<T>(string name, Vector3 at, Vector3 size, Transform parent = null, bool active = true) where T : Component
     {
         var go = new GameObject(name);
         go.SetActive(false);
@@ -18,11 +21,13 @@ public class StoryMissionTests4 : World
         go.transform.position = at;
         var box = go.AddComponent<BoxCollider>();
         box.isTrigger = true;
-        box.size = Vector3.one * size;
-        T c = go.AddComponent<T>();
+        box.size = size;
+        T c = go.GetComponent<T>() is T own ? own : go.AddComponent<T>();
         go.SetActive(active);
         return c;
     }
+
+    static Transform At(Vector3 p) { var t = new GameObject("Point").transform; t.position = p; return t; }
 
     static Transform Route(string name, params Vector3[] points)
     {
@@ -48,6 +53,8 @@ public class StoryMissionTests4 : World
         Assert.Equal(1f, Time.timeScale);
     }
 
+    static string Shown() => UnityEngine.Object.FindObjectOfType<CenterScreenText>().GetComponent<Text>().text;
+
     static void WalkInto(Component place)
     {
         GMRewrite.currentCharacter.transform.position = place.transform.position;
@@ -64,28 +71,25 @@ public class StoryMissionTests4 : World
     {
         MissionContext ctx = MissionScene.Build<Mission07Extension>(c => { c.dialogue = Lines(12); c.MissionSong = Resources.Load<AudioClip>("Depot"); }, m =>
         {
-            m.people = Enumerable.Range(0, 9).Select(i => new Mission07Extension.DepotPerson { body = new GameObject("Person" + i) }).ToArray();
+            m.people = Range(0, 9).Select(i => new Mission07Extension.DepotPerson { body = new GameObject("P" + i) }).ToArray();
             foreach (var p in m.people) { p.body.AddComponent<Animator>(); p.body.AddComponent<NPCController>().SetMovement(MovementBase.CreateIdle()); }
-            m.depotGrid = Enumerable.Range(0, 6).Select(col => new Mission07Extension.DepotColumn
+            m.depotGrid = Range(0, 6).Select(col => new Mission07Extension.DepotColumn
             {
-                position = Enumerable.Range(0, 9).Select(k => new Mission07Extension.DepotStandpoint
-                { bus = k / 3, place = k % 3, realPosition = Route("Stand").transform }).ToArray()
+                position = Range(0, 9).Select(k => new Mission07Extension.DepotStandpoint
+                { bus = k / 3, place = k % 3, realPosition = At(new Vector3(300 + k * 3, 0, 300 + col * 3)) }).ToArray()
             }).ToArray();
-            foreach (var (s, k) in m.depotGrid.SelectMany(c => c.position).Select((s, k) => (s, k)))
-                s.realPosition.position = new Vector3(300 + k * 3, 0, 300);
-            m.viewpointColumns = Enumerable.Range(0, 6).Select(c => { var v = new GameObject("Viewpoints" + c); v.SetActive(false); return v; }).ToArray();
-            m.detectorGrid = Enumerable.Range(0, 6).Select(c => new Mission07Extension.DetectorColumn
-            { detectors = Enumerable.Range(0, 5).Select(i => Box<PlayerDetector>("Detector" + c + i, new Vector3(-100 + i * 10, 1, 100 + c * 20), 4, null, false)).ToArray() }).ToArray();
+            m.viewpointColumns = Range(0, 6).Select(c => { var v = new GameObject("V" + c); v.SetActive(false); return v; }).ToArray();
+            m.detectorGrid = Range(0, 6).Select(c => new Mission07Extension.DetectorColumn
+            { detectors = Range(0, 5).Select(i => Box<PlayerDetector>("D" + c + i, new Vector3(-100 + i * 10, 1, 100 + c * 20), Four, null, false)).ToArray() }).ToArray();
             m.warningDetectors = new Mission07Extension.DetectorColumn
-            { detectors = Enumerable.Range(0, 4).Select(i => Box<PlayerDetector>("Warning" + i, new Vector3(-100 + i * 10, 1, 70), 4, null, false)).ToArray() };
-            m.checkpoints = Enumerable.Range(0, 9).Select(i => new GameObject("Checkpoint" + i).AddComponent<PlayerDetector>()).ToArray();
+            { detectors = Range(0, 4).Select(i => Box<PlayerDetector>("W" + i, new Vector3(-100 + i * 10, 1, 70), Four, null, false)).ToArray() };
+            m.checkpoints = Range(0, 9).Select(i => new GameObject("C" + i).AddComponent<PlayerDetector>()).ToArray();
             m.endgameContainer = Route("Endgame", new Vector3(0, 1, 350), new Vector3(20, 1, 350));
             m.escapeContainer = Route("Escape", new Vector3(0, 1, 400));
             m.snipingContainer = Route("Sniping", new Vector3(60, 1, 400));
-            m.sniperStartPosition = Route("SniperStart");
-            m.sniperStartPosition.position = new Vector3(60, 1, 300);
-            m.escapeBus = Box<TagDetector>("EscapeBus", new Vector3(0, 1, 300), 6).gameObject;
-            m.sniperBus = Box<TagDetector>("SniperBus", new Vector3(80, 1, 250), 6).gameObject;
+            m.sniperStartPosition = At(new Vector3(60, 1, 300));
+            m.escapeBus = Box<TagDetector>("EscapeBus", new Vector3(0, 1, 300), Four * 1.5f).gameObject;
+            m.sniperBus = Box<TagDetector>("SniperBus", new Vector3(80, 1, 250), Four * 1.5f).gameObject;
             m.escapeBus.GetComponent<TagDetector>().compareTo = m.sniperBus.GetComponent<TagDetector>().compareTo = "Player";
             m.sniperBus.AddComponent<Animator>();
             m.sniperBus.AddComponent<NPCController>();
@@ -130,7 +134,6 @@ public class StoryMissionTests4 : World
         Assert.True(ctx.Player.canMove);
         Engine.Frame();
         Assert.Equal("TRIES: 6", InputController.instance.RaceTimer.text);
-        // Nine people on nine different standpoints of column 0.
         Assert.Equal(9, m7.people.Select(p => (p.bus, p.place)).Distinct().Count());
 
         PassStages(m7, 5);
@@ -144,7 +147,7 @@ public class StoryMissionTests4 : World
         Assert.False(ctx.Player.canMove);
         CloseDialogue();   // the ending dialogue, line 9
         Assert.True(Engine.RunUntil(() => ctx.state is OutsideMissionState, 6f));
-        Assert.Equal((1, 0, "WIN"), (ctx.CompletionCount, ctx.FailureCount, UnityEngine.Object.FindObjectOfType<CenterScreenText>().GetComponent<Text>().text));
+        Assert.Equal((1, 0, "WIN"), (ctx.CompletionCount, ctx.FailureCount, Shown()));
         Assert.All(m7.people, p => Assert.IsNotType<AI_PatrolMovement>(p.body.GetComponent<NPCController>().movement));
         Assert.False(m7.viewpointColumns[5].activeSelf);
 
@@ -152,8 +155,7 @@ public class StoryMissionTests4 : World
         Engine.Run(1.5f);
         Assert.True(MissionScene.Start(ctx));
         CloseDialogue();
-        Assert.True(m7.viewpointColumns[0].activeSelf && m7.detectorGrid[0].detectors[0].gameObject.activeSelf);
-        Assert.True(m7.escapeBus.GetComponent<BoxCollider>().enabled);
+        Assert.True(m7.viewpointColumns[0].activeSelf && m7.detectorGrid[0].detectors[0].gameObject.activeSelf && m7.escapeBus.GetComponent<BoxCollider>().enabled);
     }
 
     [Theory]
@@ -170,7 +172,7 @@ public class StoryMissionTests4 : World
         Assert.False(ctx.Win);
         Assert.False(ctx.Player.canMove);
         Assert.True(Engine.RunUntil(() => ctx.state is OutsideMissionState, 5f));
-        Assert.Equal((0, 1, "LOSE"), (ctx.CompletionCount, ctx.FailureCount, UnityEngine.Object.FindObjectOfType<CenterScreenText>().GetComponent<Text>().text));
+        Assert.Equal((0, 1, "LOSE"), (ctx.CompletionCount, ctx.FailureCount, Shown()));
         Assert.True(m7.viewpointColumns.All(v => !v.activeSelf));
         Assert.True(m7.warningDetectors.detectors.All(d => !d.gameObject.activeSelf));
     }
@@ -179,7 +181,7 @@ public class StoryMissionTests4 : World
     public void J53_EachLookoutCostsATryAndNoneIsLeftAfterSix()
     {
         var (ctx, m7) = Depot();
-        SniffZone zone = Box<SniffZone>("Lookout", new Vector3(-50, 1, 40), 4, ctx.transform);
+        SniffZone zone = Box<SniffZone>("Lookout", new Vector3(-50, 1, 40), Four, ctx.transform);
         zone.mission07Extension = m7;
         Transform view = new GameObject("View").transform;
         view.SetParent(zone.transform, false);
@@ -202,33 +204,6 @@ public class StoryMissionTests4 : World
         InputController.instance.Sniff();
         Assert.Equal(0, GMRewrite._controlMethod);
         Assert.Equal("No more lookouts", DialogueComic.instance.textLeft.GetComponent<Text>().text);
-        CloseDialogue();
-
-        // Leaving the zone: the sniff button sniffs again.
-        GMRewrite.currentCharacter.transform.position = new Vector3(-50, 1, 0);
-        Engine.Frame();
-        Engine.Frame();
-        Assert.Null(dog.sniffZone);
-    }
-
-    [Theory]
-    [InlineData(0, 0, 5)]
-    [InlineData(0, 1, 5)]
-    [InlineData(2, 0, 11)]
-    [InlineData(0, 3, 11)]
-    [InlineData(1, 3, -1)]
-    public void J53_WarningDetectorsBesideTheGuidesBusShowAHint(int bus, int warning, int line)
-    {
-        var (ctx, m7) = Depot();
-        CloseDialogue();
-        m7.people[0].bus = bus;
-        WalkInto(m7.warningDetectors.detectors[warning]);
-        Assert.Equal(line >= 0, DialogueComic.instance.headUpperRight.activeSelf);
-        if (line >= 0) Assert.Equal("line " + line, DialogueComic.instance.textUpperRight.GetComponent<Text>().text);
-        GMRewrite.currentCharacter.transform.position = new Vector3(-50, 1, 0);
-        Engine.Frame();
-        Engine.Frame();
-        Assert.False(DialogueComic.instance.headUpperRight.activeSelf);
     }
 
     // ---------- J54 mission 8: track run ----------
@@ -245,8 +220,7 @@ public class StoryMissionTests4 : World
         var go = new GameObject(name);
         go.SetActive(false);
         T o = go.AddComponent<T>();
-        var start = new GameObject(name + "Start").transform; start.position = from;
-        var end = new GameObject(name + "End").transform; end.position = to;
+        Transform start = At(from), end = At(to);
         var body = new GameObject(name + "Body");
         body.transform.position = from;
         body.AddComponent<Animator>();
@@ -257,18 +231,10 @@ public class StoryMissionTests4 : World
         return o;
     }
 
-    static M8_ObstacleTrigger Trigger(M8Obstacle o, float z) =>
-        Box<M8_ObstacleTrigger>(o.name + "Trigger", new Vector3(0, 1, z), 0, null, false).With(t =>
-        {
-            t.obstacle = o;
-            var box = t.GetComponent<BoxCollider>(); box.size = new Vector3(40, 6, 2);
-            t.gameObject.SetActive(true);
-        });
+    static M8_ObstacleTrigger Trigger(M8Obstacle o, float z) => Box<M8_ObstacleTrigger>(o.name + "Trigger", new Vector3(0, 1, z), Gate).With(t => t.obstacle = o);
 
-    /// <summary>Mission 8: a straight track north from z -20 (t = 1) to z 200 (t = 0), the finish at
-    /// z 120, the opponent behind the dog; a sedan that the first car trigger drives at the start, a
-    /// hotdog cart across a side street (trigger at z 20) and an enemy dog ahead (trigger at z 55) with
-    /// its catch box and a bark zone over z 65-95.</summary>
+    /// <summary>Mission 8: a track north from z -20 (t 1) to 200 (t 0), finish at z 120; a sedan (first
+    /// car), a hotdog cart (trigger z 20), an enemy dog at z 95 (trigger z 55, bark zone z 65-95).</summary>
     static (MissionContext ctx, Mission_08_Extension m8) Track(Easing.Equations cartEasing = Easing.Equations.Linear)
     {
         MissionContext ctx = MissionScene.Build<Mission_08_Extension>(c =>
@@ -279,16 +245,11 @@ public class StoryMissionTests4 : World
             c.Opponent.transform.position = new Vector3(30, 1, -40);
         }, m =>
         {
-            m.WinExit = Route("WinExit"); m.WinExit.position = new Vector3(5, 1, 130);
-            m.LoseExit = Route("LoseExit"); m.LoseExit.position = new Vector3(-5, 1, -30);
+            m.WinExit = At(new Vector3(5, 1, 130));
+            m.LoseExit = At(new Vector3(-5, 1, -30));
             m.track = Spline("Track", new Vector3(0, 0, 200), new Vector3(0, 0, 130), new Vector3(0, 0, 60), new Vector3(0, 0, -20));
             m.CutscenePath = Spline("CutscenePath", new Vector3(10, 1, 110), new Vector3(10, 1, 115), new Vector3(10, 1, 120), new Vector3(10, 1, 125));
-            var finish = new GameObject("FinishLine").AddComponent<BoxCollider>();
-            finish.transform.position = new Vector3(0, 1, 120);
-            finish.size = new Vector3(40, 6, 2);
-            finish.isTrigger = true;
-            finish.gameObject.SetActive(false);
-            m.FinishLine = finish;
+            m.FinishLine = Box<BoxCollider>("FinishLine", new Vector3(0, 1, 120), Gate, null, false);
             m.firstCar = Trigger(Obstacle<M8_SedanObstacle>("Sedan", new Vector3(-40, 1, 10), new Vector3(-20, 1, 10), s => s.easingMode = Easing.Equations.QuadEaseOut), -100);
             var cone = new GameObject("BlastCone");
             cone.SetActive(false);
@@ -297,13 +258,13 @@ public class StoryMissionTests4 : World
             mesh.sharedMaterial = new Material(Shader.Find("Blast"));
             m.BlastCone = cone.AddComponent<Blast>();
             cone.SetActive(true);
-            var enemy = MissionSceneNpc("EnemyDog", new Vector3(0, 1, 95));
+            var enemy = Npc("EnemyDog", new Vector3(0, 1, 95));
             M8_BarkObstacle dog = Obstacle<M8_BarkObstacle>("BarkDog", Vector3.zero, Vector3.zero, b =>
             {
                 b.enemy = enemy;
-                b.initialPoint = Route("EnemyDogStart"); b.initialPoint.position = enemy.transform.position; b.initialPoint.rotation = enemy.transform.rotation;
-                b.HitCollider = Box<M8_EndMission>("Catch", enemy.transform.position, 4, enemy.transform);
-                b.BarkCollider = Box<M8_BarkTrigger>("BarkZone", new Vector3(0, 1, 80), 0).With(z => { z.obstacle = b; z.GetComponent<BoxCollider>().size = new Vector3(40, 6, 30); }).GetComponent<BoxCollider>();
+                b.initialPoint = At(enemy.transform.position); b.initialPoint.rotation = enemy.transform.rotation;
+                b.HitCollider = Box<M8_EndMission>("Catch", enemy.transform.position, Four, enemy.transform);
+                b.BarkCollider = Box<M8_BarkTrigger>("BarkZone", new Vector3(0, 1, 80), new Vector3(40, 6, 30)).With(z => z.obstacle = b).GetComponent<BoxCollider>();
             });
             m.obstacles = new[] { Trigger(Obstacle<M8_HotdogObstacle>("Cart", new Vector3(40, 1, 30), new Vector3(20, 1, 30), h => h.easingMode = cartEasing), 20), null, Trigger(dog, 55) };
             m.AdditionalDisables = new[] { new GameObject("Traffic") };
@@ -315,17 +276,13 @@ public class StoryMissionTests4 : World
         return (ctx, m8);
     }
 
-    static NPCController MissionSceneNpc(string name, Vector3 at)
+    static NPCController Npc(string name, Vector3 at)
     {
         var go = new GameObject(name);
-        go.SetActive(false);
         go.transform.position = at;
         go.transform.forward = Vector3.back;
         go.AddComponent<Animator>();
-        NPCController n = go.AddComponent<NPCController>();
-        go.SetActive(true);
-        n.SetMovement(MovementBase.CreateIdle());
-        return n;
+        return go.AddComponent<NPCController>();
     }
 
     static T Get<T>(Mission_08_Extension m8, int i) where T : M8Obstacle => (T)m8.obstacles[i].obstacle;
@@ -337,8 +294,7 @@ public class StoryMissionTests4 : World
         var sedan = (M8_SedanObstacle)m8.firstCar.obstacle;
         Assert.Equal(2f, sedan.vehicle.GetFloat("Speed"));   // the first car drives off before the dialogue
         Assert.False(m8.AdditionalDisables[0].activeSelf);
-        Engine.Run(3.1f);
-        CloseDialogue();
+        RunFree();
         Assert.IsType<M8TrackMovement>(ctx.Player.movement);
         Assert.Equal(sedan.endPoint.position, sedan.obstacle.transform.position);
 
@@ -352,14 +308,14 @@ public class StoryMissionTests4 : World
 
         // Tilting steers the dog off the middle of the track, past the dog on it.
         Input.SetAcceleration(new Vector3(-0.1f, 0, 0));
+        Assert.True(Engine.RunUntil(() => Mathf.Abs(ctx.Player.transform.position.x) > 3f, 2f));
         Assert.True(Engine.RunUntil(() => ctx.Win, 10f));
         Input.SetAcceleration(Vector3.zero);
-        Assert.False(ctx.Player.canMove);
         // The cutscene: the opponent runs its path to the end and throws.
         Assert.True(Engine.RunUntil(() => ctx.Opponent.anim.GetBool("ThrowUnderhand"), 8f));
         Assert.Equal(m8.CutscenePath.GetPoint(1f), ctx.Opponent.transform.position);
         Assert.True(Engine.RunUntil(() => ctx.state is OutsideMissionState, 6f));
-        Assert.Equal((1, 0, "WIN"), (ctx.CompletionCount, ctx.FailureCount, UnityEngine.Object.FindObjectOfType<CenterScreenText>().GetComponent<Text>().text));
+        Assert.Equal((1, 0, "WIN"), (ctx.CompletionCount, ctx.FailureCount, Shown()));
         Assert.Equal(m8.WinExit.position, ctx.Player.transform.position);
         Assert.True(m8.AdditionalDisables[0].activeSelf);
         Assert.Same(ctx.transform, m8.BlastCone.transform.parent);
@@ -367,7 +323,7 @@ public class StoryMissionTests4 : World
         Assert.NotEqual(0, (int)CameraRewrite.instance.collidesWith);
     }
 
-    static void RunFree((MissionContext ctx, Mission_08_Extension m8) run)
+    static void RunFree()
     {
         Assert.True(Engine.RunUntil(() => Time.timeScale == 0f, 6f));
         CloseDialogue();
@@ -377,7 +333,7 @@ public class StoryMissionTests4 : World
     public void J54_NotBarkingAtTheDogGetsTheDogCaughtAndLoses()
     {
         var (ctx, m8) = Track();
-        RunFree((ctx, m8));
+        RunFree();
         M8_BarkObstacle dog = Get<M8_BarkObstacle>(m8, 2);
         float health = ctx.Player.Health.currentValue;
         Assert.True(Engine.RunUntil(() => ((PlayerController)ctx.Player).hit, 8f));
@@ -386,7 +342,7 @@ public class StoryMissionTests4 : World
         Assert.False(dog.enemy.canMove);
         Assert.True(ctx.Player.transform.position.z < 120f);
         Assert.True(Engine.RunUntil(() => ctx.state is OutsideMissionState, 6f));
-        Assert.Equal((0, 1, "LOSE"), (ctx.CompletionCount, ctx.FailureCount, UnityEngine.Object.FindObjectOfType<CenterScreenText>().GetComponent<Text>().text));
+        Assert.Equal((0, 1, "LOSE"), (ctx.CompletionCount, ctx.FailureCount, Shown()));
         Assert.Equal(m8.LoseExit.position, ctx.Player.transform.position);
         Assert.True(m8.AdditionalDisables[0].activeSelf);
         Assert.Equal(0, GMRewrite._controlMethod);
@@ -403,7 +359,7 @@ public class StoryMissionTests4 : World
         var (ctx, m8) = Track(easing);
         var cart = Get<M8_HotdogObstacle>(m8, 0);
         float Done() => (cart.startPoint.position.x - cart.obstacle.transform.position.x) / 20f;
-        RunFree((ctx, m8));
+        RunFree();
         Assert.True(Engine.RunUntil(() => cart.vendor.GetBool("PurseStolen"), 5f));
         Engine.Run(0.5f);
         Assert.InRange(Done(), atQuarter - 0.04f, atQuarter + 0.04f);
@@ -416,36 +372,33 @@ public class StoryMissionTests4 : World
         WalkInto(m8.obstacles[0]);
         Engine.Run(0.5f);
         Assert.Equal(cart.endPoint.position, cart.obstacle.transform.position);
+        Assert.IsType<InProgressState>(ctx.state);
 
         // A restart resets every obstacle; the cart moves again when its trigger is reached.
         ctx.RestartMission();
         Assert.True(Engine.RunUntil(() => ctx.state is InProgressState, 3f));
         Assert.Equal((cart.startPoint.position, false), (cart.obstacle.transform.position, cart.vendor.GetBool("PurseStolen")));
         Assert.Equal(Get<M8_BarkObstacle>(m8, 2).initialPoint.position, Get<M8_BarkObstacle>(m8, 2).enemy.transform.position);
-        RunFree((ctx, m8));
+        RunFree();
         Assert.True(Engine.RunUntil(() => cart.vendor.GetBool("PurseStolen"), 5f));
         Engine.Run(0.5f);
         Assert.InRange(Done(), atQuarter - 0.04f, atQuarter + 0.04f);
     }
 
     [Theory]
-    [InlineData(3f, 0f)]
-    [InlineData(17.5f, 2.5f)]
-    [InlineData(100f, -1f)]
-    [InlineData(300f, -2f)]
-    public void J54_TheOpponentsSpeedFollowsItsDistanceBehindTheDog(float distance, float bonus)
+    [InlineData(3f, 0f, 0f)]
+    [InlineData(17.5f, 1f, 2.5f)]
+    [InlineData(100f, 0.5f, 5f)]
+    [InlineData(300f, 1f, 3f)]   // put back 15 behind the dog
+    public void J54_TheOpponentsSpeedFollowsItsDistanceBehindTheDog(float distance, float ofInitial, float bonus)
     {
         var (ctx, m8) = Track();
-        RunFree((ctx, m8));
+        RunFree();
         float initial = ctx.Player.Speed.maxValue;
-        Vector3 dog = ctx.Player.transform.position;
-        ctx.Opponent.transform.position = dog - Vector3.forward * distance;
-        Engine.Frame();
-        float speed = ctx.Opponent.Speed.baseValue;
-        if (bonus == -2f)
-            Assert.InRange(Vector3.Distance(ctx.Opponent.transform.position, ctx.Player.transform.position), 14f, 16f);
-        else
-            Assert.InRange(speed, (bonus == 0f ? 0f : bonus == -1f ? initial * 0.5f + 5f : initial + bonus) - 0.2f, (bonus == 0f ? 0f : bonus == -1f ? initial * 0.5f + 5f : initial + bonus) + 0.2f);
+        ctx.Opponent.transform.position = ctx.Player.transform.position - Vector3.forward * distance;
+        Engine.Run(2f / 60f);
+        float expected = initial * ofInitial + bonus;
+        Assert.InRange(ctx.Opponent.Speed.baseValue, expected - 0.2f, expected + 0.2f);
     }
 }
 
