@@ -117,6 +117,7 @@ namespace GuitarHero {
             currentTrack = track;
             clip = track.clip;
             initialTime = Time.time;
+            elapsedTime = -track.startTime; // a run started from an action must not judge its notes by the last run's time
 
             // Scroll length scales with track speed: speed 2 gives 1600 units.
             var ScrollRectLength = currentTrack.speed * TRACK_SIZE;
