@@ -24,6 +24,7 @@ public class DragRaceExtension : MissionExtension
         base.PreEntry();
 
         GMRewrite.canChangeControl = false;
+        timer = 0;
         // Opponent is optional; without one the race becomes a solo run against the clock.
         if (context.Opponent)
         {
@@ -64,8 +65,6 @@ public class DragRaceExtension : MissionExtension
 
     public override void UpdateExtension()
     {
-        // The timer is never reset in this class, so subclasses have to zero it themselves before
-        // a new attempt.
         timer += Time.deltaTime;
         if (FinishLine.GetComponent<Collider>().bounds.Intersects(context.Player.ccont.bounds))
         {

@@ -1,0 +1,205 @@
+using System;
+using System.Linq;
+using GooglePlayGames;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Side missions (J55-J57) in the scene of MissionTests, with the HUD parts they read:
+/// race timer and placement, the catch button wired to InputController.Catch, the objective arrow,
+/// a signed-in SocialWrapper. The dog runs by the joystick and tackles by the catch button.</summary>
+public class SideMissionTests : World
+{
+    static MissionContext Scene<T>(Action<MissionContext> setup, Action<T> ext) where T : MissionExtension
+    {
+        PlayGamesPlatform.Reset();
+        MissionContext ctx = MissionScene.Build<T>(c =>
+        {
+            c.missionType = MissionType.RACE;
+            c.MissionTime = 30;
+            c.Opponent.gameObject.AddComponent<AudioSource>();
+            c.Opponent.HandSocket = Point("ThiefHand", Vector3.zero, c.Opponent.transform);
+            setup?.Invoke(c);
+        }, ext);
+        InputController hud = InputController.instance;
+        hud.RaceTimer = new GameObject("RaceTimer").AddComponent<Text>();
+        hud.RacePlacement = new GameObject("RacePlacement").AddComponent<Text>();
+        hud.CatchButton.onClick.AddListener(hud.Catch);
+        ((RectTransform)hud.Joystick.transform.parent).sizeDelta = new Vector2(200, 200);
+        Make<ObjectiveArrow>("Arrow");
+        Dog.HandSocket = Point("DogMouth", Vector3.zero, Dog.transform);
+        _ = SocialWrapper.instance;
+        Engine.Frame();
+        return ctx;
+    }
+
+    static PlayerController Dog => (PlayerController)GMRewrite.currentCharacter;
+    static InputController Hud => InputController.instance;
+
+    static Transform Point(string name, Vector3 at, Transform parent = null)
+    {
+        var t = new GameObject(name).transform;
+        t.position = at;
+        if (parent) t.SetParent(parent, true);
+        return t;
+    }
+
+    /// <summary>A track: a parent whose children are its waypoints, in order.</summary>
+    static Transform Track(string name, params Vector3[] points)
+    {
+        Transform track = new GameObject(name).transform;
+        for (int i = 0; i < points.Length; i++) Point(name + i, points[i], track);
+        return track;
+    }
+
+    static Transform Line(string name, Vector3 at)
+    {
+        var box = new GameObject(name).AddComponent<BoxCollider>();
+        box.isTrigger = true;
+        box.size = new Vector3(40, 4, 2);
+        box.transform.position = at;
+        return box.transform;
+    }
+
+    /// <summary>A finger holds the joystick pushed by (x, y); (0, 0) lets go.</summary>
+    static void Stick(float x, float y)
+    {
+        Joystick stick = Hud.Joystick;
+        stick.OnPointerUp(new PointerEventData(null));
+        if (x == 0 && y == 0) return;
+        stick.OnPointerDown(new PointerEventData(null) { position = Vector2.zero });
+        stick.OnDrag(new PointerEventData(null) { position = new Vector2(x, y) });
+    }
+
+    static bool Over(MissionContext ctx) => Engine.RunUntil(() => ctx.state is OutsideMissionState, 12f);
+    static string Center => CenterScreenText.instance.GetComponent<Text>().text;
+    static string[] Granted => PlayGamesPlatform.reported.Select(r => r.Key).ToArray();
+    static void NoErrors() => Assert.DoesNotContain(Debug.logged, l => l.StartsWith("Error") || l.StartsWith("Exception"));
+
+    // ---------------------------------------------------------------- J55 drag races
+
+    static NPCController Racer(string name, float speed) => Make<NPCController>(name, n =>
+    {
+        n.gameObject.AddComponent<Animator>();
+        n.gameObject.AddComponent<AudioSource>();
+        n.Speed.baseValue = speed;
+    });
+
+    static MissionContext DragRace(float opponentSpeed, bool opponent = true, float time = 30)
+    {
+        MissionContext ctx = Scene<DragRaceExtension>(c => { c.MissionTime = time; if (!opponent) c.Opponent = null; }, d =>
+        {
+            (d.direction, d.deadzone) = (true, 10);   // as the scene sets them
+            d.RaceTrack = Track("Track", new Vector3(12, 1, 30), new Vector3(12, 1, 70));
+            d.FinishLine = Line("Finish", new Vector3(10, 1, 50));
+        });
+        if (opponent) ctx.Opponent.Speed.baseValue = opponentSpeed;
+        return ctx;
+    }
+
+    [Fact]
+    public void J55_DragRaceWonByReachingTheFinishFirst()
+    {
+        MissionContext ctx = DragRace(8);
+        Assert.True(MissionScene.Start(ctx));
+        Stick(0, 100);
+        Engine.Run(2f);
+        Assert.Equal(ctx.PlayerStart.position, Dog.transform.position);   // held by the countdown
+        Assert.True(Engine.RunUntil(() => ctx.state is ResultsMissionState, 5f));
+        Assert.InRange(Dog.transform.position.z, 48f, 51f);
+        Assert.True(ctx.Opponent.transform.position.z < 40f);
+        Assert.True(Over(ctx));
+        Assert.Equal(("WIN", true, 1), (Center, ctx.Win, ctx.CompletionCount));
+        Assert.Equal(new[] { "ACHIEVEMENT_RACE_WIN_ID" }, Granted);
+        Assert.IsType<AI_WanderMovement>(ctx.Opponent.movement);
+        NoErrors();
+    }
+
+    [Fact]
+    public void J55_DragRaceLostWhenTheOpponentFinishesFirst()
+    {
+        MissionContext ctx = DragRace(40);
+        Assert.True(MissionScene.Start(ctx));
+        Stick(0, 60);   // a walk: the opponent runs past
+        Assert.True(Engine.RunUntil(() => ctx.state is ResultsMissionState, 10f));
+        Assert.InRange(ctx.Opponent.transform.position.z, 47f, 53f);
+        Assert.True(Over(ctx));
+        Assert.Equal(("LOSE", false, 1), (Center, ctx.Win, ctx.FailureCount));
+        Assert.Empty(Granted);
+        NoErrors();
+    }
+
+    /// <summary>Alone against the clock: standing loses when the time runs out; the next try has
+    /// the full time again and a run to the line wins it.</summary>
+    [Fact]
+    public void J55_SoloRaceLostOnTimeOutAndTheNextTryHasTheFullTime()
+    {
+        MissionContext ctx = DragRace(0, opponent: false, time: 9);
+        Assert.True(MissionScene.Start(ctx));
+        Engine.Run(7f);
+        Assert.IsType<InProgressState>(ctx.state);
+        Assert.True(Over(ctx));
+        Assert.Equal(("LOSE", 1), (Center, ctx.FailureCount));
+
+        Engine.Run(1f);
+        Assert.True(MissionScene.Start(ctx));
+        Stick(0, 100);
+        Assert.True(Over(ctx));
+        Assert.Equal(("WIN", 1), (Center, ctx.CompletionCount));
+        NoErrors();
+    }
+
+    static MissionContext MultiRace(float opponentSpeed, float time = 30)
+    {
+        NPCController[] racers = { Racer("Racer1", opponentSpeed), Racer("Racer2", opponentSpeed) };
+        return Scene<DragRaceMultiOpponent>(c => { c.MissionTime = time; c.Opponent = null; }, d =>
+        {
+            (d.direction, d.deadzone) = (true, 10);   // as the scene sets them
+            d.RaceTrack = Track("Track", new Vector3(12, 1, 30), new Vector3(12, 1, 70));
+            d.FinishLine = Line("Finish", new Vector3(10, 1, 50));
+            d.Opponents = racers.Select((r, i) => new DragRaceMultiOpponent.MultiOpponent
+            {
+                opponent = r, horizontalOffset = 2 * i,
+                start = Point("RacerStart" + i, new Vector3(14 + 2 * i, 1, 10)),
+                end = Point("RacerEnd" + i, new Vector3(-14 - 2 * i, 1, -10)),
+            }).ToArray();
+        });
+    }
+
+    [Fact]
+    public void J55_MultiOpponentRaceShowsTheTimeLeftAndIsWonAheadOfAll()
+    {
+        MissionContext ctx = MultiRace(8);
+        var race = (DragRaceMultiOpponent)ctx.missionExtension;
+        Assert.True(MissionScene.Start(ctx));
+        Assert.Equal("0:30.00", Hud.RaceTimer.text);
+        Assert.Equal(new Vector3(16, 1, 10), race.Opponents[1].opponent.transform.position);
+        Stick(0, 100);
+        Assert.True(Engine.RunUntil(() => Dog.canMove, 5f));
+        Engine.Run(1f);
+        Assert.InRange(float.Parse(Hud.RaceTimer.text.Substring(2)), 28.5f, 29.5f);
+        Assert.True(Engine.RunUntil(() => ctx.state is ResultsMissionState, 5f));
+        Assert.True(race.Opponents.All(o => o.opponent.transform.position.z is > 12f and < 40f));
+        Assert.True(Over(ctx));
+        Assert.Equal(("WIN", 1, ""), (Center, ctx.CompletionCount, Hud.RaceTimer.text));
+        Assert.Equal(new[] { "ACHIEVEMENT_RACE_WIN_ID" }, Granted);
+        Assert.InRange(Vector3.Distance(race.Opponents[1].end.position, race.Opponents[1].opponent.transform.position), 0f, 10f);
+        Assert.IsType<AI_WanderMovement>(race.Opponents[1].opponent.movement);
+        NoErrors();
+    }
+
+    [Theory]
+    [InlineData(40, 30)]   // an opponent reaches the line first
+    [InlineData(0, 3)]     // nobody does before the time runs out
+    public void J55_MultiOpponentRaceLostToAnOpponentOrTheClock(float opponentSpeed, float time)
+    {
+        MissionContext ctx = MultiRace(opponentSpeed, time);
+        Assert.True(MissionScene.Start(ctx));
+        Assert.True(Engine.RunUntil(() => Dog.canMove, 5f));
+        Stick(0, 60);
+        Assert.True(Over(ctx));
+        Assert.Equal(("LOSE", 1, 0), (Center, ctx.FailureCount, ctx.CompletionCount));
+        NoErrors();
+    }
+}
