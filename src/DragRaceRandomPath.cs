@@ -30,9 +30,8 @@ public class DragRaceRandomPath : DragRaceExtension
 
     RacePaths RandomPath()
     {
-        // Random.value can return exactly 1.0, which makes index == Length and goes out of range;
-        // an empty array fails the same way.
-        int path = Mathf.FloorToInt(Random.value * racePaths.Length);
+        // An empty array throws.
+        int path = Random.Range(0, racePaths.Length);
         return racePaths[path];
     }
 

@@ -14,8 +14,8 @@ public class PurseSnatchRandomPath : PurseSnatchExtension
 
     RacePaths RandomPath()
     {
-        // Random.value of 1.0 gives index Length, and an empty array throws.
-        int path = Mathf.FloorToInt(Random.value * racePaths.Length);
+        // An empty array throws.
+        int path = Random.Range(0, racePaths.Length);
         return racePaths[path];
     }
     public override void PreEntry()

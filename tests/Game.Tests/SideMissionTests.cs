@@ -202,4 +202,38 @@ public class SideMissionTests : World
         Assert.Equal(("LOSE", 1, 0), (Center, ctx.FailureCount, ctx.CompletionCount));
         NoErrors();
     }
+
+    /// <summary>Two paths, each with its own track, finish line and props; the draw of the seeded
+    /// Random picks one (seed 24917099 draws a Random.value of exactly 1).</summary>
+    static RacePaths[] Paths(int count = 2) => Enumerable.Range(0, count).Select(i =>
+    {
+        var props = new GameObject("PathProps" + i);
+        props.SetActive(false);
+        return new RacePaths
+        {
+            raceTrack = Track("Track" + i, new Vector3(12 - 24 * i, 1, 30), new Vector3(12 - 24 * i, 1, 70)),
+            finishLine = Line("Finish" + i, new Vector3(10, 1, 30 + 30 * i)),
+            EnableThese = new[] { props },
+        };
+    }).ToArray();
+
+    [Theory]
+    [InlineData(1, 0)]
+    [InlineData(0, 1)]
+    [InlineData(24917099, 1)]
+    public void J55_RandomPathRaceRunsOnTheOnePathItPicks(int seed, int picked)
+    {
+        RacePaths[] paths = Paths();
+        MissionContext ctx = Scene<DragRaceRandomPath>(null, d => { (d.direction, d.deadzone, d.racePaths) = (true, 10, paths); });
+        ctx.Opponent.Speed.baseValue = 8;
+        UnityEngine.Random.InitState(seed);
+        Assert.True(MissionScene.Start(ctx));
+        Assert.Equal(new[] { picked == 0, picked == 1 }, paths.Select(p => p.EnableThese[0].activeSelf));
+        Stick(0, 100);
+        Assert.True(Engine.RunUntil(() => ctx.state is ResultsMissionState, 10f));
+        Assert.InRange(Dog.transform.position.z, 28f + 30 * picked, 31f + 30 * picked);
+        Assert.True(Over(ctx));
+        Assert.Equal(("WIN", false), (Center, paths[picked].EnableThese[0].activeSelf));
+        NoErrors();
+    }
 }
