@@ -236,4 +236,109 @@ public class SideMissionTests : World
         Assert.Equal(("WIN", false), (Center, paths[picked].EnableThese[0].activeSelf));
         NoErrors();
     }
+
+    // ---------------------------------------------------------------- J56 graffiti chases
+
+    static MissionContext Graffiti(float taggerSpeed, float time = 30)
+    {
+        MissionContext ctx = Scene<GraffitiExtension>(c => { c.MissionTime = time; c.OpponentStart.position = new Vector3(12, 1, 20); }, g =>
+        {
+            (g.opponentDeadZone, g.minimumDistance) = (1, 10);
+            g.RaceTrack = Track("TagTrack", new Vector3(12, 1, 40), new Vector3(12, 1, 300));
+        });
+        ctx.Opponent.Speed.baseValue = taggerSpeed;
+        return ctx;
+    }
+
+    /// <summary>Runs at the tagger until the catch button shows in place of jump, then presses it.</summary>
+    static void Tackle(float runFor = 8f)
+    {
+        Assert.True(Engine.RunUntil(() => Hud.CatchButton.gameObject.activeSelf, runFor));
+        Assert.False(Hud.JumpButton.gameObject.activeSelf);
+        Stick(0, 0);
+        MissionScene.Press(Hud.CatchButton);
+        Engine.Frame();
+        Assert.False(Dog.canMove);   // the takedown holds the dog
+    }
+
+    [Fact]
+    public void J56_GraffitiChaseWonByTacklingTheTagger()
+    {
+        MissionContext ctx = Graffiti(6);
+        Assert.True(MissionScene.Start(ctx));
+        Assert.True(Engine.RunUntil(() => Dog.canMove, 5f));
+        Assert.True(ctx.Opponent.transform.position.z > 25f);   // it ran off its tag
+        Assert.True(Hud.JumpButton.gameObject.activeSelf && !Hud.CatchButton.gameObject.activeSelf);
+        Assert.StartsWith("0:2", Hud.RaceTimer.text);
+        Stick(0, 100);
+        Tackle();
+        Assert.True(Engine.RunUntil(() => ctx.state is ResultsMissionState, 4f));
+        Assert.True(Over(ctx));
+        Assert.Equal(("WIN", 1, ""), (Center, ctx.CompletionCount, Hud.RaceTimer.text));
+        Assert.Equal(new[] { "YOUR_ACHIEVEMENT_ID_CAUGHT" }, Granted);
+        Assert.True(ctx.Opponent.anim.GetBool("Tagging"));
+        NoErrors();
+    }
+
+    [Fact]
+    public void J56_GraffitiChaseLostWhenTheTimeRunsOut()
+    {
+        MissionContext ctx = Graffiti(6, time: 8);
+        Assert.True(MissionScene.Start(ctx));
+        Engine.Run(5f);
+        Assert.IsType<InProgressState>(ctx.state);
+        Assert.True(Over(ctx));
+        Assert.Equal(("LOSE", 1, 0), (Center, ctx.FailureCount, ctx.CompletionCount));
+        Assert.Empty(Granted);
+        NoErrors();
+    }
+
+    /// <summary>Tagger A flees ahead of the dog; tagger B comes down the street toward it.</summary>
+    static MissionContext Taggers(float time = 40)
+    {
+        NPCController[] taggers = { Racer("TaggerA", 6), Racer("TaggerB", 3) };
+        return Scene<GraffitiMultiTagger>(c => { c.MissionTime = time; c.Opponent = null; }, g =>
+        {
+            (g.opponentDeadZone, g.minimumDistance, g.Opponents) = (1, 10, taggers);
+            g.OpponentStartEndPositions = new[] { Point("TagA", new Vector3(12, 1, 20)), Point("TagB", new Vector3(8, 1, 110)) };
+            g.OpponentPathParents = new[] { Track("PathA", new Vector3(12, 1, 40), new Vector3(12, 1, 300)),
+                                            Track("PathB", new Vector3(8, 1, 100), new Vector3(8, 1, -300)) };
+        });
+    }
+
+    [Fact]
+    public void J56_MultiTaggerChaseWonByTacklingEachTagger()
+    {
+        MissionContext ctx = Taggers();
+        var chase = (GraffitiMultiTagger)ctx.missionExtension;
+        Assert.True(MissionScene.Start(ctx));
+        Assert.True(Engine.RunUntil(() => Dog.canMove, 5f));
+        Stick(0, 100);
+        Tackle();
+        Assert.True(Engine.RunUntil(() => Dog.canMove, 3f));
+        Engine.Frame();
+        Assert.IsType<InProgressState>(ctx.state);
+        Assert.Same(chase.Opponents[1], ctx.Opponent);   // the arrow and the tackle turn to the one left
+        Tackle(20f);
+        Assert.True(Engine.RunUntil(() => ctx.state is ResultsMissionState, 4f));
+        Assert.True(Over(ctx));
+        Assert.Equal(("WIN", 1), (Center, ctx.CompletionCount));
+        Assert.Equal(new[] { "ACHIEVEMENT_TAGGERS_ID" }, Granted);
+        Assert.Equal(new Vector3(8, 1, 110), chase.Opponents[1].transform.position);
+        NoErrors();
+    }
+
+    [Fact]
+    public void J56_MultiTaggerChaseLostWithATaggerStillFree()
+    {
+        MissionContext ctx = Taggers(time: 12);
+        Assert.True(MissionScene.Start(ctx));
+        Assert.True(Engine.RunUntil(() => Dog.canMove, 5f));
+        Stick(0, 100);
+        Tackle();
+        Assert.True(Over(ctx));
+        Assert.Equal(("LOSE", 1, 0), (Center, ctx.FailureCount, ctx.CompletionCount));
+        Assert.Empty(Granted);
+        NoErrors();
+    }
 }
