@@ -341,4 +341,119 @@ public class SideMissionTests : World
         Assert.Empty(Granted);
         NoErrors();
     }
+
+    [Theory]
+    [InlineData(1, 0)]
+    [InlineData(0, 1)]
+    public void J56_RandomPathChaseSendsTheTaggerDownThePathItPicks(int seed, int picked)
+    {
+        RacePaths[] paths = Paths();
+        MissionContext ctx = Scene<GraffitiRandomPath>(c => c.OpponentStart.position = new Vector3(12, 1, 20),
+            g => (g.opponentDeadZone, g.minimumDistance, g.racePaths) = (1, 10, paths));
+        ctx.Opponent.Speed.baseValue = 3;
+        UnityEngine.Random.InitState(seed);
+        Assert.True(MissionScene.Start(ctx));
+        Assert.True(Engine.RunUntil(() => Dog.canMove, 5f));
+        Assert.Equal(new[] { picked == 0, picked == 1 }, paths.Select(p => p.EnableThese[0].activeSelf));
+        Assert.Equal(picked == 1, ctx.Opponent.transform.position.x < 11);   // path 1 runs off to the left
+        Stick(0, 100);
+        Tackle();
+        Assert.True(Over(ctx));
+        Assert.Equal("WIN", Center);
+        NoErrors();
+    }
+
+
+    // ---------------------------------------------------------------- J57 purse snatches
+
+    /// <summary>The victim stands ahead holding the purse; the thief's track leads on up the street.</summary>
+    static MissionContext PurseSnatch<T>(float time = 40, Action<T> ext = null) where T : PurseSnatchExtension
+    {
+        NPCController victim = Racer("Victim", 0);
+        victim.HandSocket = Point("VictimHand", Vector3.zero, victim.transform);
+        var purse = new GameObject("Purse");
+        purse.transform.SetParent(victim.HandSocket, false);
+        return Scene<T>(c => { c.MissionTime = time; c.StolenItem = purse; c.Opponent.Speed.baseValue = 6; }, p =>
+        {
+            (p.minimumDistance, p.Victim) = (10, victim);
+            p.VictimStart = Point("VictimStart", new Vector3(14, 1, 25));
+            p.VictimEnd = Point("VictimEnd", new Vector3(-30, 1, 0));
+            p.RaceTrack = Track("Getaway", new Vector3(14, 1, 60), new Vector3(14, 1, 300));
+            ext?.Invoke(p);
+        });
+    }
+
+    static Transform Purse(MissionContext ctx) => ctx.StolenItem.transform.parent;
+    static Entity Victim(MissionContext ctx) => ((PurseSnatchExtension)ctx.missionExtension).Victim;
+
+    /// <summary>Steers the dog at a target with the joystick, as a thumb would, until done.</summary>
+    static bool RunTo(Transform target, Func<bool> done, float seconds) => Engine.RunUntil(() =>
+    {
+        float angle = Vector3.SignedAngle(Dog.transform.forward, target.position - Dog.transform.position, Vector3.up);
+        float turn = Mathf.Clamp(angle, -80, 80) * Mathf.Deg2Rad, push = Mathf.Abs(angle) > 30 ? 60 : 100;   // slows to turn
+        Stick(push * Mathf.Sin(turn), push * Mathf.Cos(turn));
+        return done();
+    }, seconds);
+
+    /// <summary>Past the snatch and the countdown, the dog chases the thief and tackles him.</summary>
+    static void CatchThief(MissionContext ctx)
+    {
+        Assert.True(MissionScene.Start(ctx));
+        Assert.True(Engine.RunUntil(() => Dog.canMove, 8f));
+        Assert.Same(ctx.Opponent.HandSocket, Purse(ctx));
+        Assert.True(Victim(ctx).anim.GetBool("PurseStolen"));
+        Assert.True(RunTo(ctx.Opponent.transform, () => Hud.CatchButton.gameObject.activeSelf, 8f));
+        Tackle();
+        Assert.True(Engine.RunUntil(() => Dog.canMove, 3f));
+        Assert.Same(Dog.HandSocket, Purse(ctx));
+    }
+
+    [Fact]
+    public void J57_PurseSnatchWonByCatchingTheThiefAndBringingThePurseBack()
+    {
+        MissionContext ctx = PurseSnatch<PurseSnatchExtension>();
+        CatchThief(ctx);
+        Assert.Same(Victim(ctx).transform, ObjectiveArrow.instance.target);
+        Assert.True(RunTo(Victim(ctx).transform, () => ctx.state is ResultsMissionState, 12f));
+        Assert.True(Over(ctx));
+        Assert.Equal(("WIN", 1), (Center, ctx.CompletionCount));
+        Assert.Equal(new[] { GPGSIds.achievement_catch_the_purse_snatcher }, Granted);
+        Assert.Same(Victim(ctx).HandSocket, Purse(ctx));
+        Assert.False(Victim(ctx).anim.GetBool("PurseStolen"));
+        NoErrors();
+    }
+
+    [Theory]
+    [InlineData(false, 6)]   // the thief gets away
+    [InlineData(true, 12)]   // caught, but the purse never gets back to her
+    public void J57_PurseSnatchLostWhenTheTimeRunsOutAndThePurseGoesBack(bool caught, float time)
+    {
+        MissionContext ctx = PurseSnatch<PurseSnatchExtension>(time);
+        if (caught) CatchThief(ctx);
+        else Assert.True(MissionScene.Start(ctx));
+        Stick(0, 0);
+        Assert.True(Over(ctx));
+        Assert.Equal(("LOSE", 1, 0), (Center, ctx.FailureCount, ctx.CompletionCount));
+        Assert.Empty(Granted);
+        Assert.Same(Victim(ctx).HandSocket, Purse(ctx));
+        Assert.InRange(Vector3.Distance(Victim(ctx).transform.position, new Vector3(-30, 1, 0)), 0f, 10f);
+        NoErrors();
+    }
+
+    [Theory]
+    [InlineData(1, 0)]
+    [InlineData(0, 1)]
+    public void J57_RandomPathSnatchSendsTheThiefDownThePathItPicks(int seed, int picked)
+    {
+        RacePaths[] paths = Paths();
+        MissionContext ctx = PurseSnatch<PurseSnatchRandomPath>(ext: p => p.racePaths = paths);
+        UnityEngine.Random.InitState(seed);
+        CatchThief(ctx);
+        Assert.Equal(new[] { picked == 0, picked == 1 }, paths.Select(p => p.EnableThese[0].activeSelf));
+        Assert.Equal(picked == 1, ((AI_PatrolMovement)ctx.Opponent.movement).waypoints.Contains(paths[1].raceTrack.GetChild(0)));
+        Assert.True(RunTo(Victim(ctx).transform, () => ctx.state is ResultsMissionState, 12f));
+        Assert.True(Over(ctx));
+        Assert.Equal("WIN", Center);
+        NoErrors();
+    }
 }
