@@ -19,7 +19,7 @@ namespace UnityEngine
             Engine.OnReset += () =>
             {
                 runtimePlatform = RuntimePlatform.Android;
-                targetFrameRate = -1; runInBackground = false; quitRequested = false;
+                targetFrameRate = -1; quitRequested = false;
                 openedURLs.Clear();
             };
         }
@@ -33,12 +33,8 @@ namespace UnityEngine
         /// <summary>Android unless the host or a test sets another with SetPlatform.</summary>
         public static RuntimePlatform platform => runtimePlatform;
         public static void SetPlatform(RuntimePlatform p) => runtimePlatform = p;
-        public static bool isEditor => false;
         public static bool isPlaying => true;
-        public static int loadedLevel => SceneManager.GetActiveScene().buildIndex;
-        public static string loadedLevelName => SceneManager.GetActiveScene().name;
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
         /// <summary>Whether Quit was called.</summary>
         public static bool quitRequested { get; internal set; }
         /// <summary>Every URL that OpenURL was asked to open, in order.</summary>
@@ -59,12 +55,10 @@ namespace UnityEngine
         static Debug() { Engine.OnReset += logged.Clear; }
         public static void Log(object message) { logged.Add(message?.ToString()); if (!quiet) Console.WriteLine(message); }
         public static void Log(object message, Object context) => Log(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Log("Warning: " + message);
         public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Log("Error: " + message);
         public static void LogError(object message, Object context) => LogError(message);
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
         public static void LogException(Exception e) => Log("Exception: " + e);
         public static void DrawLine(Vector3 a, Vector3 b) { }
         public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
@@ -72,7 +66,6 @@ namespace UnityEngine
         public static void DrawRay(Vector3 a, Vector3 d) { }
         public static void DrawRay(Vector3 a, Vector3 d, Color c) { }
         public static void DrawRay(Vector3 a, Vector3 d, Color c, float t) { }
-        public static void Break() { }
     }
 }
 
@@ -82,7 +75,6 @@ namespace UnityEngine.SceneManagement
     {
         public int buildIndex { get; internal set; }
         public string name { get; internal set; }
-        public bool isLoaded => true;
         public override string ToString() => buildIndex >= 0 ? buildIndex + " (" + name + ")" : name;
     }
 
@@ -90,16 +82,13 @@ namespace UnityEngine.SceneManagement
 
     public static class SceneManager
     {
-        static Scene active;
         /// <summary>The scenes of the build, by index; a name not listed loads with index -1.</summary>
         public static string[] buildScenes = new string[0];
         public static event UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
-        internal static void Reset() { active = new Scene { buildIndex = 0, name = SceneName(0) }; sceneLoaded = null; }
+        internal static void Reset() { sceneLoaded = null; }
         static string SceneName(int i) => i >= 0 && i < buildScenes.Length ? buildScenes[i] : "Scene" + i;
 
-        public static Scene GetActiveScene() => active;
-        public static int sceneCountInBuildSettings => buildScenes.Length;
         public static void LoadScene(int index) => Engine.RequestScene(new Scene { buildIndex = index, name = SceneName(index) });
         public static void LoadScene(string name) => Engine.RequestScene(new Scene { buildIndex = Array.IndexOf(buildScenes, name), name = name });
         public static void LoadScene(int index, LoadSceneMode mode) => LoadScene(index);
@@ -116,7 +105,6 @@ namespace UnityEngine.SceneManagement
             return new AsyncOperation { isDone = true };
         }
 
-        internal static void SetActive(Scene s) { active = s; Time.levelLoadTime = Time.time; }
         internal static void RaiseLoaded(Scene s) => sceneLoaded?.Invoke(s, LoadSceneMode.Single);
     }
 }

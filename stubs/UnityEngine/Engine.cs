@@ -232,7 +232,6 @@ namespace UnityEngine
             Scene scene = pendingScene.Value;
             pendingScene = null;
             foreach (GameObject go in objects.Where(g => g.transform.parent == null && !g.keepOnLoad && !g.destroyed).ToList()) DestroyNow(go);
-            SceneManager.SetActive(scene);
             foreach (MonoBehaviour mb in Behaviours()) Call(mb, "OnLevelWasLoaded", scene.buildIndex, false);
             SceneManager.RaiseLoaded(scene);
         }

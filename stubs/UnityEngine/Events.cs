@@ -12,8 +12,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction a) => listeners.Add(a);
-        public void RemoveListener(UnityAction a) => listeners.Remove(a);
-        public void RemoveAllListeners() => listeners.Clear();
         public void Invoke() { foreach (UnityAction a in listeners.ToArray()) a(); }
     }
 
@@ -22,8 +20,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> a) => listeners.Add(a);
-        public void RemoveListener(UnityAction<T0> a) => listeners.Remove(a);
-        public void RemoveAllListeners() => listeners.Clear();
         public void Invoke(T0 v) { foreach (UnityAction<T0> a in listeners.ToArray()) a(v); }
     }
 }

@@ -14,7 +14,6 @@ namespace UnityEngine
         bool active = true;
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
-        public bool isStatic { get; set; }
         public Transform transform { get; private set; }
         public GameObject gameObject => this;
 
@@ -122,15 +121,6 @@ namespace UnityEngine
             if (!found && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + method + " has no receiver!");
         }
-        public void SendMessageUpwards(string method, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            for (Transform t = transform; t != null; t = t.parent) t.gameObject.SendMessage(method, null, SendMessageOptions.DontRequireReceiver);
-        }
-        public void BroadcastMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (GameObject g in Descendants(false).ToList()) g.SendMessage(method, value, SendMessageOptions.DontRequireReceiver);
-        }
-        public void BroadcastMessage(string method, SendMessageOptions options) => BroadcastMessage(method, null, options);
 
         public static GameObject Find(string name)
         {
@@ -147,8 +137,6 @@ namespace UnityEngine
             }
             return Engine.AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag) => Engine.AllObjects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
         public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.AllObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
     }
 
@@ -214,9 +202,6 @@ namespace UnityEngine
         public void SendMessage(string method, object value) => gameObject.SendMessage(method, value);
         public void SendMessage(string method, SendMessageOptions o) => gameObject.SendMessage(method, o);
         public void SendMessage(string method, object value, SendMessageOptions o) => gameObject.SendMessage(method, value, o);
-        public void SendMessageUpwards(string method, SendMessageOptions o = SendMessageOptions.RequireReceiver) => gameObject.SendMessageUpwards(method, o);
-        public void BroadcastMessage(string method, object value = null, SendMessageOptions o = SendMessageOptions.RequireReceiver) => gameObject.BroadcastMessage(method, value, o);
-        public void BroadcastMessage(string method, SendMessageOptions o) => gameObject.BroadcastMessage(method, o);
     }
 
     public class Behaviour : Component

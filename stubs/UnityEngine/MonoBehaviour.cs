@@ -10,7 +10,6 @@ namespace UnityEngine
         internal bool awoken, started;
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal readonly List<Engine.Invocation> invokes = new List<Engine.Invocation>();
-        public bool useGUILayout { get; set; } = true;
 
         internal override void ResetState()
         {
@@ -44,17 +43,9 @@ namespace UnityEngine
             if (c != null) c.methodName = methodName;
             return c;
         }
-        public void StopCoroutine(Coroutine c) { if (c != null) c.Stop(); }
-        public void StopCoroutine(IEnumerator routine) { foreach (Coroutine c in coroutines.ToArray()) if (c.Root == routine) c.Stop(); }
-        public void StopCoroutine(string methodName) { foreach (Coroutine c in coroutines.ToArray()) if (c.methodName == methodName) c.Stop(); }
         public void StopAllCoroutines() { foreach (Coroutine c in coroutines.ToArray()) c.Stop(); }
 
         public void Invoke(string methodName, float time) => invokes.Add(new Engine.Invocation(methodName, Time.time + time, -1));
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => invokes.Add(new Engine.Invocation(methodName, Time.time + time, repeatRate));
-        public void CancelInvoke() => invokes.Clear();
-        public void CancelInvoke(string methodName) => invokes.RemoveAll(i => i.method == methodName);
-        public bool IsInvoking() => invokes.Count > 0;
-        public bool IsInvoking(string methodName) => invokes.Exists(i => i.method == methodName);
     }
 
     public class YieldInstruction { }
@@ -156,12 +147,6 @@ namespace UnityEngine
         readonly Func<bool> predicate;
         public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
         public override bool keepWaiting => !predicate();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
     }
     public class AsyncOperation : YieldInstruction
     {

@@ -8,16 +8,13 @@ namespace UnityEngine
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
-        public static float timeSinceLevelLoad => time - levelLoadTime;
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime => time;
         public static int frameCount { get; private set; }
-        internal static float levelLoadTime;
 
         internal static void ResetClock()
         {
-            time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = levelLoadTime = 0;
+            time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = 0;
             timeScale = 1f; fixedDeltaTime = 0.02f; frameCount = 0;
         }
 

@@ -11,7 +11,6 @@ namespace UnityEngine.UI
     {
         public Color color { get; set; } = Color.white;
         public Material material { get; set; }
-        public bool raycastTarget { get; set; } = true;
         /// <summary>The alpha that cross-fades set (the canvas renderer's alpha in the engine).</summary>
         public float canvasAlpha { get; private set; } = 1f;
 
