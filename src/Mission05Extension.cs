@@ -446,7 +446,7 @@ public class Mission05Extension : MissionExtension
 
 	public override void Exit()
 	{
-		base.ExitToState(context.state);
+		ExitToState(new ResultsMissionState(context));
 	}
 
 	public override void ExitToState(MissionState state)
