@@ -485,7 +485,8 @@ public class Mission05Extension : MissionExtension
 			{
 				GMRewrite.currentCharacter.transform.GetChild(0).GetComponent<SkinnedMeshRenderer>().enabled = false;
 
-                GMRewrite.ChangeControlMethod((int)GMRewrite._previousMethod);
+                GMRewrite.ChangeControlMethod(tiltIsolated ? (int)CMRewrite.TILT : (int)GMRewrite._previousMethod);
+				tiltIsolated = false;
 				GMRewrite.canChangeControl = false;
 
 				explosions.Clear();
