@@ -275,7 +275,7 @@ public class Mission05Tests : World
     [InlineData(true, CMRewrite.TILT)]   // the mission swaps tilt for the stick; tilt comes back after
     public void J50_TheTimerRunningOutLosesAndGivesBackControlCameraAndSniffRate(bool isolateFromTilt, CMRewrite control)
     {
-        MissionContext ctx = Scene(out Mission05Extension m5, out _, startTime: 3, isolateFromTilt: isolateFromTilt);
+        MissionContext ctx = Scene(out _, out _, startTime: 3, isolateFromTilt: isolateFromTilt);
         GMRewrite._controlMethod = (int)control;
         Begin(ctx);
         Assert.Equal((int)CMRewrite.TOP, GMRewrite._controlMethod);
