@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: inspector attributes, Random, input, preferences, resources and
+// Stand-in for the Unity engine: inspector attributes, Random, resources and
 // the other small types the scripts name.
 using System;
 using System.Collections.Generic;
