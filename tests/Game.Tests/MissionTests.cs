@@ -5,6 +5,7 @@ using UnityEngine.Audio;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static World;
 
 /// <summary>
 /// A free-roam scene holding one mission, built as the scene file holds it: Fader, AudMgr (mixer and
@@ -218,16 +219,6 @@ public static class MissionScene
     {
         Assert.True(button.gameObject.activeInHierarchy && button.interactable);
         button.onClick.Invoke();
-    }
-
-    static T Make<T>(string name, Action<T> setup = null) where T : Component
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        T c = go.AddComponent<T>();
-        setup?.Invoke(c);
-        go.SetActive(true);
-        return c;
     }
 
     static T Ui<T>(string name, GameObject parent) where T : Component

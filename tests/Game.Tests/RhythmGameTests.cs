@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static World;
 
 /// <summary>The rhythm game as its canvas holds it: GHUI_Manager (rects, sliders, counters, three
 /// strike marks, five lanes with their buttons, glows and note prefabs) and GH_Manager with its
@@ -98,16 +99,6 @@ public static class RhythmScene
         go.AddComponent<Image>();
         go.SetActive(false);
         T c = go.AddComponent<T>();
-        return c;
-    }
-
-    static T Make<T>(string name, Action<T> setup) where T : Component
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        T c = go.AddComponent<T>();
-        setup(c);
-        go.SetActive(true);
         return c;
     }
 }

@@ -23,7 +23,7 @@ public abstract class World : IDisposable
     }
 
     /// <summary>Builds an object the way a scene holds it: fields set before Awake runs.</summary>
-    protected static T Make<T>(string name, Action<T> setup = null) where T : Component
+    public static T Make<T>(string name, Action<T> setup = null) where T : Component
     {
         var go = new GameObject(name);
         go.SetActive(false);
