@@ -23,7 +23,7 @@ public class TitleScreenController : MonoBehaviour
     IEnumerator fadeInStartButton()
     {
         yield return new WaitForSeconds(3.0f);
-        startButton.targetGraphic.CrossFade(1.0f, 1.0f, true);
+        startButton.targetGraphic.CrossFadeAlpha(1.0f, 1.0f, true);
         yield return new WaitForSeconds(1.5f);
         // The 1.5 s wait gives the 1 s crossfade time to complete first.
         startButton.interactable = true;

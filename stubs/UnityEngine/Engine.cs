@@ -48,7 +48,7 @@ namespace UnityEngine
         public static void Frame(float dt = 1f / 60f)
         {
             Time.BeginFrame(dt);
-            foreach (MonoBehaviour mb in Behaviours()) if (!mb.started) { mb.started = true; Call(mb, "Start", null, false); }
+            StartNew();
             fixedAccumulator += Time.deltaTime;
             while (fixedAccumulator >= Time.fixedDeltaTime && Time.fixedDeltaTime > 0)
             {
@@ -62,12 +62,24 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in Behaviours(true)) RunCoroutines(mb, false);
             // The animation step: each enabled animator's IK pass (base layer) calls OnAnimatorIK on its object's scripts.
             foreach (MonoBehaviour mb in Behaviours()) if (mb.GetComponent<Animator>() is Animator a && a.enabled) Call(mb, "OnAnimatorIK", 0);
+            StartNew();
             foreach (MonoBehaviour mb in Behaviours()) Call(mb, "LateUpdate", null, false);
+            // The GUI pass: one event for every script's OnGUI, the one a test set or a plain one.
+            Event.current ??= new Event();
+            foreach (MonoBehaviour mb in Behaviours()) Call(mb, "OnGUI", null, false);
+            Event.current = null;
+            StartNew();
             foreach (MonoBehaviour mb in Behaviours(true)) RunCoroutines(mb, true);
             OnFrameEnd?.Invoke();
             foreach (var d in pendingDestroy.ToList())
                 if (d.at <= Time.time) { pendingDestroy.Remove(d); DestroyNow(d.obj); }
             if (pendingScene.HasValue) FinishSceneLoad();
+        }
+
+        // Scripts woken and not yet started get Start: at the frame's beginning, before LateUpdate and before the end of the frame.
+        static void StartNew()
+        {
+            foreach (MonoBehaviour mb in Behaviours()) if (!mb.started) { mb.started = true; Call(mb, "Start", null, false); }
         }
 
         /// <summary>Runs frames for the given seconds of real time.</summary>

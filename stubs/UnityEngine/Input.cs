@@ -47,7 +47,7 @@ namespace UnityEngine
         public static Vector3 acceleration => accel;
     }
 
-    /// <summary>The IMGUI event that OnGUI reads; a test sets Event.current before it calls OnGUI.</summary>
+    /// <summary>The IMGUI event that OnGUI reads; a test sets Event.current before a frame (or before it calls OnGUI).</summary>
     public class Event
     {
         static Event() { Engine.OnReset += () => current = null; }

@@ -128,13 +128,13 @@ public class SocialTests : World
     {
         FB.AppId = "1234";
         MenuBase menu = Menu(kind);
-        Engine.Call(menu, "OnGUI");
+        Engine.Frame();
         Assert.Contains(button, GUILayout.buttons);
         Assert.Empty(FB.requests);
 
         GUILayout.typed = "bone-pack";
         GUILayout.pressed = button;
-        Engine.Call(menu, "OnGUI");
+        Engine.Frame();
         var req = Assert.Single(FB.requests);
         Assert.Equal(method, req.Key);
         Assert.Equal(status, menu.Status);

@@ -244,8 +244,10 @@ public class WorldTests : World
         Assert.True(GMRewrite.LoadGame().StarterBonusPoints);
     }
 
-    [Fact]
-    public void J70_ZoneSwitchesToItsCharacterUnlockedAndOwnedWhereTheOldStood()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void J70_ZoneSwitchesToItsCharacterUnlockedAndOwnedWhereTheOldStood_KeepingTilt(bool dialogueShown)
     {
         Make<CameraRewrite>("Camera", c => c.gameObject.AddComponent<Camera>());
         CameraRewrite.instance = null;
@@ -253,21 +255,29 @@ public class WorldTests : World
         Make<AccessoryInstanceContainer>("Accessories");
         GMRewrite.availableCharacters = dogs;
         GMRewrite.ChangeCharacter(0);
-        Hud();
+        var hud = Hud();
         var comic = Comic();
         GMRewrite.unlockedCharacters[1] = GMRewrite.purchasedCharacters[1] = false;
         GMRewrite._controlMethod = 0;
-        Zone<PlayAsRobotTrigger>(Vector3.zero, 4, z => { z.CharacterID = 1; z.dialogue = Lines(1); z.dialogueIndex = 0; });
+        hud.ToggleControlMethod();
+        Zone<PlayAsRobotTrigger>(Vector3.zero, 4, z => { z.CharacterID = 1; z.dialogue = Lines(1); z.dialogueIndex = 0; z.triggered = dialogueShown; });
         Engine.Frame();
 
         dogs[0].transform.position = new Vector3(1, 0, 0);
         Engine.Frame();
-        comic.Next();
+        if (!dialogueShown) comic.Next();
         Engine.Run(0.1f);
         Assert.Same(dogs[1], GMRewrite.currentCharacter);
         Assert.False(dogs[0].gameObject.activeSelf);
         Assert.Equal(new Vector3(1, 0, 0), dogs[1].transform.position);
         Assert.True(GMRewrite.unlockedCharacters[1] && GMRewrite.purchasedCharacters[1]);
+
+        // The new dog's Start runs before the frame's end, where the swap applies tilt to it.
+        Assert.IsType<TiltMovement>(dogs[1].movement);
+        Input.SetAcceleration(new Vector3(0.3f, 0, 0));
+        hud.Running(true);
+        Engine.Run(1f);
+        Assert.True(Vector3.Distance(new Vector3(1, 0, 0), dogs[1].transform.position) > 1f);
     }
 
     [Fact]

@@ -14,7 +14,6 @@ namespace UnityEngine.UI
         /// <summary>The alpha that cross-fades set (the canvas renderer's alpha in the engine).</summary>
         public float canvasAlpha { get; private set; } = 1f;
 
-        public void CrossFade(float alpha, float duration, bool ignoreTimeScale) => CrossFadeAlpha(alpha, duration, ignoreTimeScale);
         public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
         {
             if (duration <= 0 || !gameObject.activeInHierarchy) { canvasAlpha = alpha; return; }
