@@ -82,7 +82,7 @@ public class FirstPersonCameraMode : BaseCameraMode
 
         switch (mode)
         {
-            case CMRewrite.TILT:
+            case CMRewrite.PAD:
                 defaultValue = slerping;
                 break;
             default:

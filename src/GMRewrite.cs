@@ -313,7 +313,7 @@ public static class GMRewrite
         data.CurrentCharacter = _currentCharacterI;
         
         // Save default control method
-        if (_controlMethod == 1 || _previousMethod == 1)
+        if (_controlMethod == 1 || (_controlMethod == 2 && _previousMethod == 1))
         {
             data.ControlMethod = 1;
         }

@@ -87,15 +87,19 @@ public class Mission02_3Extension : MissionExtension {
 		petter.transform.rotation = Quaternion.LookRotation(-dir.normalized);
 
 		if (firstPerson) {
+			GMRewrite.canChangeControl = true;
 			GMRewrite.ChangeControlMethod(2);
+			GMRewrite.canChangeControl = false;
 		}
 
 		// Waits for the whole pet coroutine; in first person the control method is switched to 2
-		// for its duration and then restored.
+		// for its duration and then restored, the flag raised just for each switch.
 		yield return Pet(petter as NPCController, context.Player as PlayerController);
 
 		if (firstPerson) {
+			GMRewrite.canChangeControl = true;
 			GMRewrite.ChangeControlMethod(GMRewrite._previousMethod);
+			GMRewrite.canChangeControl = false;
 		}
 
 		yield return new WaitForSeconds(0.5f);

@@ -152,6 +152,21 @@ public class CameraTests : PlayerScene
     }
 
     [Fact]
+    public void J18_LookEnteredFromTiltTurnsWithThePhone()
+    {
+        Input.SetAcceleration(new Vector3(0, -1, 0));
+        Engine.Run(0.5f);
+        hud.ToggleControlMethod();
+        hud.FPLook();
+        Assert.False(hud.JoystickContainer.activeSelf);
+        Engine.Run(1f);
+        float level = cam.transform.eulerAngles.y;
+        Input.SetAcceleration(new Vector3(0.5f, -1, 0));   // tilted right
+        Engine.Run(1f);
+        Assert.True(Mathf.Abs(Mathf.DeltaAngle(level, cam.transform.eulerAngles.y)) > 10f);
+    }
+
+    [Fact]
     public void J18_FirstPersonModeWalksWhereTheCameraFaces()
     {
         Input.SetAcceleration(new Vector3(0, -1, 0));

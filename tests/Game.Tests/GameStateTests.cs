@@ -170,6 +170,22 @@ public class GameStateTests : GameWorld
     }
 
     [Fact]
+    public void J5_SaveKeepsTiltOnlyInTiltOrInLookEnteredFromTilt()
+    {
+        Roam();
+        GMRewrite.ChangeCharacter(0);
+        InputController hud = InputController.instance;
+        hud.ToggleControlMethod();
+        hud.FPLook();
+        GMRewrite.SaveGame();
+        Assert.Equal(1, GMRewrite.LoadGame().ControlMethod);
+        hud.FPLook();
+        hud.ToggleControlMethod();
+        GMRewrite.SaveGame();
+        Assert.Equal(0, GMRewrite.LoadGame().ControlMethod);
+    }
+
+    [Fact]
     public void J5_CompletedMissionsComeBackThroughTheTracker()
     {
         Roam();

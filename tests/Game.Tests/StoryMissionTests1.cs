@@ -498,6 +498,19 @@ public class StoryMissionTests1 : World
     }
 
     [Fact]
+    public void J45_InFirstPersonThePetIsSeenInLookModeAndThePadComesBack()
+    {
+        MissionContext ctx = Mission23();
+        ((Mission02_3Extension)ctx.missionExtension).firstPerson = true;
+        WalkTo(10, 30);
+        InputController.instance.Roll();
+        Assert.True(Engine.RunUntil(() => ctx.Opponent.anim.GetBool("PetDog"), 2.5f));
+        Assert.Equal(2, GMRewrite._controlMethod);
+        Assert.True(Engine.RunUntil(() => Talking, 8f));
+        Assert.Equal(0, GMRewrite._controlMethod);
+    }
+
+    [Fact]
     public void J45_RollingOutsideTheZoneGetsNoPetAndLeavingMidPetLetsGo()
     {
         MissionContext ctx = Mission23();

@@ -131,11 +131,13 @@ public class StoryMissionTests2 : World
         ToTheThrowZone(ctx);
         Assert.True(hud.CatchButton.gameObject.activeSelf);
 
-        // Look (first person), phone tilted up toward the arc, and tap Catch until the hotdog is in the hand.
+        // Look (first person) from the pad, pad pushed up toward the arc, and tap Catch until the hotdog is in the hand.
         hud.FPLook();
         Assert.Equal(2, GMRewrite._controlMethod);
-        Input.SetAcceleration(new Vector3(0, -0.42f, 0.91f));
+        hud.Joystick.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null) { position = Vector2.zero });
+        hud.Joystick.OnDrag(new UnityEngine.EventSystems.PointerEventData(null) { position = new Vector2(0, 100) });
         Assert.True(Engine.RunUntil(() => { MissionScene.Press(hud.CatchButton); return ctx.Player.catchObject; }, 15f));
+        hud.Joystick.OnPointerUp(null);
         Engine.Frame();
         Assert.Equal("L26", DialogueComic.instance.textLeft.GetComponent<Text>().text);
         Talk();
