@@ -119,9 +119,9 @@ public class UI_ShopAccessoryButton : MonoBehaviour, IPointerClickHandler
 
 		GMRewrite.GetAccessoryDataByID(currentEntity.GetEntityID(), accessory.ID).purchased = true;
 
-		GMRewrite.SaveGame();
-
 		Equip();
+
+		GMRewrite.SaveGame();
 
 		context.UpdateScore();
 	}

@@ -301,6 +301,21 @@ public class ShopTests : ShopWorld
     }
 
     [Fact]
+    public void J27_BuyingAnItemIncompatibleWithTheShirt_SavesTheShirtOff()
+    {
+        GMRewrite.accessories[0][1].purchased = true;
+        GMRewrite.accessories[0][0].SetIncompatibilities(new[] { 300 });
+        Bones(1000);
+        shop.ShowAccessoriesPanel(panel);
+        UI_ShopAccessoryButton[] rows = Rows<UI_ShopAccessoryButton>();
+        Click(rows[1]);                                   // owned vest: equip
+        Click(rows[0]);                                   // cap, incompatible with the vest: buy
+        Reply("YES");
+        Assert.Equal(-1, dogs[0].equippedShirt);
+        Assert.Equal(-1, Saved().EquippedShirt[0]);
+    }
+
+    [Fact]
     public void J27_NotEnoughBones_NothingBought()
     {
         Bones(100);
