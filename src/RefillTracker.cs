@@ -61,8 +61,8 @@ public class RefillTracker : MonoBehaviour
 
         // Only one period is added, so timers stay in (0, max] only if the saved timer was within
         // range.
-        if (timerHealth <= 0) timerHealth += HealthRefillMaxTime;
-        if (timerStamina <= 0) timerStamina += StaminaRefillMaxTime;
+        if (timerHealth <= 0) { timerHealth += HealthRefillMaxTime; passesHealth++; }
+        if (timerStamina <= 0) { timerStamina += StaminaRefillMaxTime; passesStamina++; }
         SetEffectiveTimes(timerHealth, timerStamina);
 
         for (int i = 0; i < passesHealth; i++)

@@ -382,7 +382,7 @@ public class GameStateTests : GameWorld
     [Theory]
     [InlineData(100f, 400f, 60f, true)]
     [InlineData(100f, 50f, 50f, false)]
-    [InlineData(100f, 100f, 360f, false)]
+    [InlineData(100f, 100f, 360f, true)]
     public void J11_TimeAwayShiftsTheTimerAndCountsPasses(float timer, float away, float left, bool restored)
     {
         PlayerController[] dogs = Roam();
