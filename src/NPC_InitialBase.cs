@@ -76,6 +76,7 @@ public class NPC_InitialBase : MonoBehaviour
 			patrol.track = track;
 			patrol.boolValues = boolValues;
 			patrol.floatValues = floatValues;
+			patrol.actionOnPoint = actionOnPoint;
 			break;
 		}
 

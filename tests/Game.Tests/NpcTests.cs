@@ -163,6 +163,25 @@ public class NpcTests : World
         }
     }
 
+    [Fact]
+    public void J60_PatrolSetUpHandsOnItsPointAction()
+    {
+        Ground();
+        Player(new Vector3(0, 1, -50));
+        int reached = 0;
+        Npc("Guard", new Vector3(0, 1, 0), n =>
+        {
+            var init = n.gameObject.AddComponent<NPC_InitialBase>();
+            init.mode = NPCMovement.Patrol;
+            init.track = Route(new Vector3(0, 0, 10));
+            init.boolValues = new[] { true, false, false, false };
+            init.floatValues = new[] { 400f, 6f, 2f, 0f, 0f };
+            init.actionOnPoint.AddListener(() => reached++);
+        });
+
+        Assert.True(Engine.RunUntil(() => reached > 0, 10f));
+    }
+
     [Theory]
     [InlineData(100f, false, true)]
     [InlineData(300f, false, false)]
