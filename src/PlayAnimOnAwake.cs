@@ -74,8 +74,7 @@ public class PlayAnimOnAwake : MonoBehaviour
             switch (animType)
             {
                 case AnimType.Bool:
-                    // Bool mode always sets true; boolValue is not used.
-                    anim.SetBool(conditionName, true);
+                    anim.SetBool(conditionName, boolValue);
                     break;
                 case AnimType.Trigger:
                     anim.SetTrigger(conditionName);

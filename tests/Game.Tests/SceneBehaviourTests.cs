@@ -59,6 +59,18 @@ public class SceneBehaviourTests : World
     }
 
     [Fact]
+    public void PlayAnimOnAwake_BoolModeSetsItsValue()
+    {
+        var p = Make<PlayAnimOnAwake>("Door", a =>
+        {
+            a.gameObject.AddComponent<Animator>();
+            a.conditionName = "Open"; a.boolValue = false;
+        });
+        Engine.Run(0.1f);
+        Assert.False(p.anim.GetBool("Open"));
+    }
+
+    [Fact]
     public void AutoPilots_SetSweepingAndSitting()
     {
         var a = Make<autoPilot>("Sweeper", x => x.gameObject.AddComponent<Animator>());

@@ -411,6 +411,7 @@ public class StoryMissionTests1 : World
         var talk = n.gameObject.AddComponent<PlayAnimOnAwake>();
         talk.conditionName = "Talking";
         talk.animType = PlayAnimOnAwake.AnimType.Bool;
+        talk.boolValue = true;
     });
 
     static MissionContext Mission23(params int[] smallDogs)
