@@ -210,7 +210,8 @@ public class StoryMissionTests3 : World
         ReadOn();
     }
 
-    static void WalkTo(Vector3 at) { GMRewrite.currentCharacter.transform.position = at; Engine.Frame(); }
+    // Long enough for a physics step, so triggers see the dog whatever the frame's phase.
+    static void WalkTo(Vector3 at) { GMRewrite.currentCharacter.transform.position = at; Engine.Run(Time.fixedDeltaTime); }
 
     static void Dig() { InputController.instance.Dig(); Assert.True(Engine.RunUntil(() => ((PlayerController)GMRewrite.currentCharacter).digTick, 5f)); }
 
