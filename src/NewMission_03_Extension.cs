@@ -229,6 +229,7 @@ public class NewMission_03_Extension : MissionExtension
         GMRewrite.canChangeControl = false;
         context.Player.canMove = false;
         FinishLine.gameObject.SetActive(false);
+        Checkpoints[checkpointIndex].gameObject.SetActive(false);
         if (context.Opponent)
         {
             context.Opponent.SetMovement(MovementBase.CreateIdle());

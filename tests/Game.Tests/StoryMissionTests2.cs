@@ -384,9 +384,9 @@ public class StoryMissionTests2 : World
     }
 
     [Fact]
-    public void J48_ReachingTheLastCheckpointFromAnEarlierOneOpensTheFinish()
+    public void J48_AQuitTurnsTheLitCheckpointOffSoTheRetryStartsAtTheFirst()
     {
-        // A first try left the last checkpoint lit; on the retry the first is lit again with it.
+        // A first try is quit with the last checkpoint lit; the retry lights only the first.
         MissionContext ctx = Mission3(FarRoute);
         Hud();
         RaceOn(ctx);
@@ -397,16 +397,11 @@ public class StoryMissionTests2 : World
         Engine.Run(1.5f);
         Go(new Vector3(0, 1, -40));
         RaceOn(ctx);
-        Assert.True(Ext3(ctx).Checkpoints[0].gameObject.activeSelf && Ext3(ctx).Checkpoints[2].gameObject.activeSelf);
+        Assert.Equal(new[] { true, false, false }, Ext3(ctx).Checkpoints.Select(c => c.gameObject.activeSelf));
 
-        Go(new Vector3(0, 1, 40));
+        Go(new Vector3(0, 1, 40));       // the last one, unlit, opens nothing
         Engine.Frame();
-        Assert.True(Ext3(ctx).FinishLine.gameObject.activeSelf);
-        Assert.Same(Ext3(ctx).FinishLine.transform, ObjectiveArrow.instance.target);
-        Engine.Run(20f);                 // the time runs out: nothing is lit again
-        Assert.IsType<InProgressState>(ctx.state);
-        Assert.DoesNotContain(Ext3(ctx).Checkpoints, c => c.gameObject.activeSelf);
-        Assert.True(Ext3(ctx).FinishLine.gameObject.activeSelf);
+        Assert.False(Ext3(ctx).FinishLine.gameObject.activeSelf);
         NoErrors();
     }
 
