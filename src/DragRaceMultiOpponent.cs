@@ -26,6 +26,7 @@ public class DragRaceMultiOpponent : DragRaceExtension
     {
         base.PreEntry();
         InitOpponents();
+        FinishLine.gameObject.SetActive(true);
         timer = 0;
 
         AudMgr.FadeMixerVolume(AudMgr.Mixer.MUSIC, AudMgr.GetMinimumVolume);
@@ -129,7 +130,6 @@ public class DragRaceMultiOpponent : DragRaceExtension
     public override void ExitToState(MissionState state, bool fade)
     {
         RaceStarted = false;
-        // The finish line is deactivated and not reactivated in this class.
         FinishLine.gameObject.SetActive(false);
         ObjectiveArrow.SetTarget(null);
 

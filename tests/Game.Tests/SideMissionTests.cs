@@ -203,6 +203,20 @@ public class SideMissionTests : World
         NoErrors();
     }
 
+    [Fact]
+    public void J55_MultiOpponentRaceHasItsFinishLineAgainOnTheNextTry()
+    {
+        MissionContext ctx = MultiRace(8);
+        for (int round = 1; round <= 2; round++)
+        {
+            Assert.True(MissionScene.Start(ctx));
+            Stick(0, 100);
+            Assert.True(Over(ctx));
+            Assert.Equal(("WIN", round), (Center, ctx.CompletionCount));
+            Engine.Run(1f);
+        }
+    }
+
     /// <summary>Two paths, each with its own track, finish line and props; the draw of the seeded
     /// Random picks one (seed 24917099 draws a Random.value of exactly 1).</summary>
     static RacePaths[] Paths(int count = 2) => Enumerable.Range(0, count).Select(i =>
