@@ -34,4 +34,10 @@ public class GraffitiRandomPath : GraffitiExtension
 
         AudMgr.FadeMixerVolume(AudMgr.Mixer.MUSIC, AudMgr.GetMinimumVolume);
     }
+
+    public override void ExitToState(MissionState state, bool fade)
+    {
+        selectedPath.ToggleThese(false);
+        base.ExitToState(state, fade);
+    }
 }

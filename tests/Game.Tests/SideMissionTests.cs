@@ -231,6 +231,21 @@ public class SideMissionTests : World
         };
     }).ToArray();
 
+    /// <summary>Two tries, each quit from the pause menu, seeded to pick path 0 and then path 1:
+    /// each try shows the props of its own path only.</summary>
+    static void TwoTries(MissionContext ctx, RacePaths[] paths)
+    {
+        foreach (int seed in new[] { 1, 0 })
+        {
+            UnityEngine.Random.InitState(seed);
+            Assert.True(MissionScene.Start(ctx));
+            Assert.Equal(new[] { seed == 1, seed == 0 }, paths.Select(p => p.EnableThese[0].activeSelf));
+            ctx.ExitToFreeroam();
+            Assert.True(Over(ctx));
+            Engine.Run(1f);
+        }
+    }
+
     [Theory]
     [InlineData(1, 0)]
     [InlineData(0, 1)]
@@ -377,6 +392,12 @@ public class SideMissionTests : World
         NoErrors();
     }
 
+    [Fact]
+    public void J56_RandomPathChaseTurnsItsPropsOffSoTheNextTryShowsOnlyItsOwn()
+    {
+        RacePaths[] paths = Paths();
+        TwoTries(Scene<GraffitiRandomPath>(null, g => (g.opponentDeadZone, g.minimumDistance, g.racePaths) = (1, 10, paths)), paths);
+    }
 
     // ---------------------------------------------------------------- J57 purse snatches
 
