@@ -32,4 +32,10 @@ public class PurseSnatchRandomPath : PurseSnatchExtension
         }
         AudMgr.FadeMixerVolume(AudMgr.Mixer.MUSIC, AudMgr.GetMinimumVolume);
     }
+
+    public override void ExitToState(MissionState state, bool fade)
+    {
+        selectedPath.ToggleThese(false);
+        base.ExitToState(state, fade);
+    }
 }

@@ -491,4 +491,11 @@ public class SideMissionTests : World
         Assert.Equal("WIN", Center);
         NoErrors();
     }
+
+    [Fact]
+    public void J57_RandomPathSnatchTurnsItsPropsOffSoTheNextTryShowsOnlyItsOwn()
+    {
+        RacePaths[] paths = Paths();
+        TwoTries(PurseSnatch<PurseSnatchRandomPath>(ext: p => p.racePaths = paths), paths);
+    }
 }
