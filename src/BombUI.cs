@@ -83,6 +83,7 @@ public class BombUI : MonoBehaviour
 	{
 		for (int i = 0; i < components.Length; i++) {
 			innerContainer.SetActive(true);
+			background.SetActive(true);
 			components [i].stopped = false;
 			components[i].button.interactable = true;
 			// Row is chosen by bombComplete, so difficulty rises per bomb. x, y and z hold the

@@ -262,6 +262,21 @@ public class Mission05Tests : World
     }
 
     [Fact]
+    public void J50_EachBombDugUpShowsThePanelWithItsBackground()
+    {
+        MissionContext ctx = Scene(out Mission05Extension m5, out BombUI ui);
+        Begin(ctx);
+        for (int i = 0; i < 2; i++)
+        {
+            SniffTo(m5.sniffTargets[i]);
+            Dig();
+            Assert.True(Engine.RunUntil(() => ui.gameObject.activeSelf, 2f));
+            Assert.True(ui.background.activeSelf);
+            Disarm(ui, m5);
+        }
+    }
+
+    [Fact]
     public void J50_StayingInTheBlastZoneLoses()
     {
         MissionContext ctx = Scene(out Mission05Extension m5, out BombUI ui);
