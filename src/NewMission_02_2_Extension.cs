@@ -214,8 +214,9 @@ public class NewMission_02_2_Extension : MissionExtension
          ExitToState(new ResultsMissionState(context));
     }
 
-    public override void ExitToState(MissionState state)
+    public override void ExitToState(MissionState state, bool fade)
     {
+        if (state is InProgressState) state = new ResultsMissionState(context);
         context.Opponent.anim.SetBool("Sweeping", false);
         context.Opponent.GetComponent<AudioSource>().enabled = false;
         Victim.anim.SetBool("Sweeping", false);

@@ -403,6 +403,25 @@ public class StoryMissionTests1 : World
         Assert.True(m.DigTrigger.gameObject.activeSelf);
     }
 
+    [Fact]
+    public void J44_TheOlderExtensionCleansUpAfterAQuitSoTheRetryCanLureTheSweeperAgain()
+    {
+        MissionContext ctx = Mission22<NewMission_02_2_Extension>();
+        var m = (NewMission_02_2_Extension)ctx.missionExtension;
+        Sneak(ctx);
+        WalkTo(30, 15);
+        InputController.instance.Dig();
+        Assert.True(Engine.RunUntil(() => Talking, 5f));
+        Talk();                 // the sweeper is lured to the dig spot
+        ctx.ExitToFreeroam();   // quit from the pause menu
+        Assert.True(Engine.RunUntil(() => { Talk(); return ctx.state is OutsideMissionState; }, 8f));
+        Assert.False(ctx.Opponent.anim.GetBool("Sweeping") || m.Victim.anim.GetBool("Sweeping"));
+
+        Engine.Run(1.5f);
+        Sneak(ctx);
+        Assert.True(m.DigTrigger.gameObject.activeSelf);
+    }
+
     // ---------------------------------------------------------------- J45 mission 2-3: roll to get petted
 
     static NPCController Petter(string name, Vector3 at) => Npc<NPCController>(name, at, n =>
