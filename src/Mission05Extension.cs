@@ -449,8 +449,9 @@ public class Mission05Extension : MissionExtension
 		ExitToState(new ResultsMissionState(context));
 	}
 
-	public override void ExitToState(MissionState state)
+	public override void ExitToState(MissionState state, bool fade)
 	{
+		if (state is InProgressState) state = new ResultsMissionState(context);
 		// The last bomb's collider is turned back on here because carrying it disabled that
 		// collider.
 		foreach (Transform t in sniffTargets)

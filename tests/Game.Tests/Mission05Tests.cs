@@ -298,4 +298,19 @@ public class Mission05Tests : World
         Assert.Equal(("LOSE", 1, 0), (CenterText, ctx.FailureCount, ctx.CompletionCount));
         AssertGivenBack((int)control);
     }
+
+    [Fact]
+    public void J50_AQuitFromThePauseMenuGivesBackControlCameraAndSniffRate()
+    {
+        MissionContext ctx = Scene(out _, out _, startTime: 3);
+        Begin(ctx);
+        ctx.ExitToFreeroam();   // quit from the pause menu
+        Assert.True(Engine.RunUntil(() => ctx.state is OutsideMissionState, 12f));
+        AssertGivenBack((int)CMRewrite.PAD);
+
+        Engine.Run(1.5f);
+        Begin(ctx);             // the retry: its time runs out
+        Assert.True(Engine.RunUntil(() => ctx.state is OutsideMissionState, 12f));
+        AssertGivenBack((int)CMRewrite.PAD);
+    }
 }
