@@ -262,6 +262,21 @@ public class Mission05Tests : World
     }
 
     [Fact]
+    public void J50_EachBombDugUpShowsThePanelWithItsBackground()
+    {
+        MissionContext ctx = Scene(out Mission05Extension m5, out BombUI ui);
+        Begin(ctx);
+        for (int i = 0; i < 2; i++)
+        {
+            SniffTo(m5.sniffTargets[i]);
+            Dig();
+            Assert.True(Engine.RunUntil(() => ui.gameObject.activeSelf, 2f));
+            Assert.True(ui.background.activeSelf);
+            Disarm(ui, m5);
+        }
+    }
+
+    [Fact]
     public void J50_StayingInTheBlastZoneLoses()
     {
         MissionContext ctx = Scene(out Mission05Extension m5, out BombUI ui);
@@ -282,5 +297,20 @@ public class Mission05Tests : World
         Assert.True(Engine.RunUntil(() => ctx.state is OutsideMissionState, 12f));
         Assert.Equal(("LOSE", 1, 0), (CenterText, ctx.FailureCount, ctx.CompletionCount));
         AssertGivenBack((int)control);
+    }
+
+    [Fact]
+    public void J50_AQuitFromThePauseMenuGivesBackControlCameraAndSniffRate()
+    {
+        MissionContext ctx = Scene(out _, out _, startTime: 3);
+        Begin(ctx);
+        ctx.ExitToFreeroam();   // quit from the pause menu
+        Assert.True(Engine.RunUntil(() => ctx.state is OutsideMissionState, 12f));
+        AssertGivenBack((int)CMRewrite.PAD);
+
+        Engine.Run(1.5f);
+        Begin(ctx);             // the retry: its time runs out
+        Assert.True(Engine.RunUntil(() => ctx.state is OutsideMissionState, 12f));
+        AssertGivenBack((int)CMRewrite.PAD);
     }
 }

@@ -203,6 +203,20 @@ public class SideMissionTests : World
         NoErrors();
     }
 
+    [Fact]
+    public void J55_MultiOpponentRaceHasItsFinishLineAgainOnTheNextTry()
+    {
+        MissionContext ctx = MultiRace(8);
+        for (int round = 1; round <= 2; round++)
+        {
+            Assert.True(MissionScene.Start(ctx));
+            Stick(0, 100);
+            Assert.True(Over(ctx));
+            Assert.Equal(("WIN", round), (Center, ctx.CompletionCount));
+            Engine.Run(1f);
+        }
+    }
+
     /// <summary>Two paths, each with its own track, finish line and props; the draw of the seeded
     /// Random picks one (seed 24917099 draws a Random.value of exactly 1).</summary>
     static RacePaths[] Paths(int count = 2) => Enumerable.Range(0, count).Select(i =>
@@ -216,6 +230,21 @@ public class SideMissionTests : World
             EnableThese = new[] { props },
         };
     }).ToArray();
+
+    /// <summary>Two tries, each quit from the pause menu, seeded to pick path 0 and then path 1:
+    /// each try shows the props of its own path only.</summary>
+    static void TwoTries(MissionContext ctx, RacePaths[] paths)
+    {
+        foreach (int seed in new[] { 1, 0 })
+        {
+            UnityEngine.Random.InitState(seed);
+            Assert.True(MissionScene.Start(ctx));
+            Assert.Equal(new[] { seed == 1, seed == 0 }, paths.Select(p => p.EnableThese[0].activeSelf));
+            ctx.ExitToFreeroam();
+            Assert.True(Over(ctx));
+            Engine.Run(1f);
+        }
+    }
 
     [Theory]
     [InlineData(1, 0)]
@@ -363,6 +392,12 @@ public class SideMissionTests : World
         NoErrors();
     }
 
+    [Fact]
+    public void J56_RandomPathChaseTurnsItsPropsOffSoTheNextTryShowsOnlyItsOwn()
+    {
+        RacePaths[] paths = Paths();
+        TwoTries(Scene<GraffitiRandomPath>(null, g => (g.opponentDeadZone, g.minimumDistance, g.racePaths) = (1, 10, paths)), paths);
+    }
 
     // ---------------------------------------------------------------- J57 purse snatches
 
@@ -455,5 +490,12 @@ public class SideMissionTests : World
         Assert.True(Over(ctx));
         Assert.Equal("WIN", Center);
         NoErrors();
+    }
+
+    [Fact]
+    public void J57_RandomPathSnatchTurnsItsPropsOffSoTheNextTryShowsOnlyItsOwn()
+    {
+        RacePaths[] paths = Paths();
+        TwoTries(PurseSnatch<PurseSnatchRandomPath>(ext: p => p.racePaths = paths), paths);
     }
 }
