@@ -53,7 +53,7 @@ public class StoryMissionTests1 : World
     });
 
     /// <summary>The finger on the joystick: pushed full ahead, or let go.</summary>
-    static void Stick(bool ahead)
+    internal static void Stick(bool ahead)
     {
         Joystick pad = InputController.instance.Joystick;
         if (!ahead) { pad.OnPointerUp(new PointerEventData(null)); return; }

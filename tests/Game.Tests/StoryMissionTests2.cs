@@ -134,10 +134,9 @@ public class StoryMissionTests2 : World
         // Look (first person) from the pad, pad pushed up toward the arc, and tap Catch until the hotdog is in the hand.
         hud.FPLook();
         Assert.Equal(2, GMRewrite._controlMethod);
-        hud.Joystick.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null) { position = Vector2.zero });
-        hud.Joystick.OnDrag(new UnityEngine.EventSystems.PointerEventData(null) { position = new Vector2(0, 100) });
+        StoryMissionTests1.Stick(ahead: true);
         Assert.True(Engine.RunUntil(() => { MissionScene.Press(hud.CatchButton); return ctx.Player.catchObject; }, 15f));
-        hud.Joystick.OnPointerUp(null);
+        StoryMissionTests1.Stick(ahead: false);
         Engine.Frame();
         Assert.Equal("L26", DialogueComic.instance.textLeft.GetComponent<Text>().text);
         Talk();
