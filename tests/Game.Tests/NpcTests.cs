@@ -442,20 +442,27 @@ public class NpcTests : World
         return van;
     }
 
-    [Fact]
-    public void J63_VehicleStopsForAPedestrianAndGoesOnWhenTheyLeave()
+    /// <summary>A van with its stop trigger ahead, past the trigger's first 5 s, held up by a walker stepped in front.</summary>
+    NPCController HeldUpVan(out NPCController walker)
     {
         Ground();
         Player(new Vector3(50, 1, 0));
         NPCController van = Van(new Vector3(0, 1, 0), 400);
         Trigger<NPC_VehicleStopTrigger>("Stop", van.transform, new Vector3(0, 0, 4), new Vector3(3, 2, 4), t => t.vehicle = van);
-        NPCController walker = Npc("Walker", new Vector3(30, 1, 0));
-        NPCController second = Npc("Second", new Vector3(-30, 1, 0));
+        walker = Npc("Walker", new Vector3(30, 1, 0));
         Engine.Run(5.5f); // the stop trigger lets the vehicle through its first 5 s
 
         walker.transform.position = van.transform.position + new Vector3(0, 0, 8);
         Engine.Run(1f);
         Assert.False(van.canMove);
+        return van;
+    }
+
+    [Fact]
+    public void J63_VehicleStopsForAPedestrianAndGoesOnWhenTheyLeave()
+    {
+        NPCController van = HeldUpVan(out NPCController walker);
+        NPCController second = Npc("Second", new Vector3(-30, 1, 0));
         float z = van.transform.position.z;
         Engine.Run(1f);
         Assert.True(van.transform.position.z - z < 0.1f);
@@ -474,16 +481,7 @@ public class NpcTests : World
     [Fact]
     public void J63_VehicleHeldUpGoesOnAfterEightSeconds()
     {
-        Ground();
-        Player(new Vector3(50, 1, 0));
-        NPCController van = Van(new Vector3(0, 1, 0), 400);
-        Trigger<NPC_VehicleStopTrigger>("Stop", van.transform, new Vector3(0, 0, 4), new Vector3(3, 2, 4), t => t.vehicle = van);
-        NPCController walker = Npc("Walker", new Vector3(30, 1, 0));
-        Engine.Run(5.5f);
-        walker.transform.position = van.transform.position + new Vector3(0, 0, 8);
-        Engine.Run(1f);
-        Assert.False(van.canMove);
-
+        NPCController van = HeldUpVan(out _);
         Engine.Run(6.5f);
         Assert.False(van.canMove);
         Engine.Run(1f);
