@@ -62,8 +62,8 @@ public class AI_PatrolMovement : MovementBase
             }
             
 
-            // Stuck check: if the entity moves less than stuckMargin units per second for longer
-            // than stuckTimeOut, the path is dropped and the point actions fire as if it had
+            // Stuck check: if the entity keeps moving less than stuckMargin units per second for
+            // longer than stuckTimeOut, the path is dropped and the point actions fire as if it had
             // arrived. A negative stuckTimeOut turns the check off.
             if (e.canMove && !performedAction && stuckTimeOut >= 0)
             {
@@ -84,6 +84,10 @@ public class AI_PatrolMovement : MovementBase
                         stickTimer = 0;
                     }
 
+                }
+                else
+                {
+                    stickTimer = 0;
                 }
                 // The position is stored every frame, so the delta above always covers exactly one
                 // frame.
@@ -325,11 +329,10 @@ public class AI_PatrolMovement : MovementBase
         }
 
  
-        if (deadzones.Count > 0)
+        if (next < deadzones.Count)
         {
-            // This reads the deadzone at the current index + 1. Moving backward from index 0 reads
-            // deadzones[0].
-            deadzone = deadzones[waypoints.IndexOf(currentWaypoint) + 1];
+            // The deadzone set for the waypoint headed to, in either direction.
+            deadzone = deadzones[next];
         }
 
         timer = baseWaitTime;
@@ -408,15 +411,16 @@ public class AI_PatrolMovement : MovementBase
             timer = baseWaitTime;
         }
 
-        // dir picks the first child or the last child. This line runs even when the parent has no
-        // children, and then the list is empty.
-        currentTarget = waypoints[(dir ? 0 : waypoints.Count - 1) ];
+        // dir picks the first child or the last child. A parent with no children leaves no target.
+        currentTarget = waypoints.Count > 0 ? waypoints[(dir ? 0 : waypoints.Count - 1) ] : null;
 
     }
 
     public void SetWaypoints(Transform parent, float[] f)
     {
         waypoints.Clear();
+        deadzones.Clear();
+        currentTarget = null;
 
         if (parent.childCount > 0)
         {
@@ -426,10 +430,8 @@ public class AI_PatrolMovement : MovementBase
             
                 waypoints.Add(parent.GetChild(i));
 
-                // f must have at least as many entries as parent has children whenever it is
-                // non-empty. Deadzones are appended without clearing, so repeated calls add more
-                // entries.
-                if (f.Length > 0)
+                // Child i takes f[i]; children past the end of f keep the current deadzone.
+                if (i < f.Length)
                 {
                     deadzones.Add(f[i]);
                 }
