@@ -61,6 +61,10 @@ public class AI_WanderMovement : MovementBase
                     }
                       
                 }
+                else
+                {
+                    stickTimer = 0;
+                }
                 oldPosition = e.transform.position;
             }
 
@@ -232,6 +236,8 @@ public class AI_WanderMovement : MovementBase
 
         // With base 5 and extra 5, the wait falls in [5, 5).
         timer = baseWaitTime + Random.Range(0, additionalRandomWaitTime);
+        // Without an anchor (unassigned or destroyed) the current target is kept.
+        if (waypoint == null) return randomTarget;
         return waypoint.position +( direction * distance);
     }
 
