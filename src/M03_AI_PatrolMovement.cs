@@ -72,8 +72,9 @@ public class M03_AI_PatrolMovement : IMovement{
 						Transform t = FindNextWaypoint (currentTarget, waypoints, direction, looping);
 						// There are no more waypoints to head towards
 						if (t == currentTarget) {
-							// FindNextWaypoint hands back the current point when the next slot is
-							// null, which ends the path.
+							// FindNextWaypoint hands back the current point at either end of a
+							// path that does not loop, or when the next slot is null, which ends
+							// the path.
 							hasPath = false;
 						} else {
 							currentTarget = t;
@@ -171,8 +172,8 @@ public class M03_AI_PatrolMovement : IMovement{
 			// With looping the index wraps, e.g. stepping back from 0 in a list of 5 gives 4.
 			indexNext = eMath.mod (index + dir, waypoints.Count);
 		} else {
-			// Without looping the index is clamped to Count, not Count minus 1.
-			indexNext = Mathf.Clamp (index + dir, 0, waypoints.Count);
+			// Without looping the index is clamped to the list, so an end gives the same waypoint back.
+			indexNext = Mathf.Clamp (index + dir, 0, waypoints.Count - 1);
 		}
 
 		if (waypoints [indexNext] != null) {
@@ -180,9 +181,10 @@ public class M03_AI_PatrolMovement : IMovement{
 		} else {
 			nextWaypoint = currentWaypoint;
 		}
-		// Deadzones are read one slot past the current waypoint, so the list needs an entry for
-		// that index.
-		deadzone = deadzones [waypoints.IndexOf (currentWaypoint)+1];
+		// The deadzone set for the waypoint headed to, where the path has one.
+		if (indexNext < deadzones.Count) {
+			deadzone = deadzones [indexNext];
+		}
 		// Shows the marker one ahead of the new target and hides the one two behind it, both
 		// clamped to the list ends.
 		waypoints [Mathf.Min (waypoints.Count - 1, indexNext + 1)].gameObject.GetComponent<MeshRenderer> ().enabled = true;
@@ -213,6 +215,7 @@ public class M03_AI_PatrolMovement : IMovement{
 
 	public void SetWaypoint(Transform t){
 		waypoints.Clear ();
+		currentTarget = null;
 		// A transform with children is rejected and leaves the list empty, with hasPath unchanged.
 		if (t.childCount <= 0) {
 			waypoints.Add (t);
@@ -223,6 +226,7 @@ public class M03_AI_PatrolMovement : IMovement{
 
 	public void SetWaypoints(Transform[] t){
 		waypoints.Clear ();
+		currentTarget = null;
 		for (int i = 0; i < t.Length; i++) {
 			waypoints.Add (t [i]);
 		}
@@ -232,12 +236,14 @@ public class M03_AI_PatrolMovement : IMovement{
 
 	public void SetWaypoints(Transform parent, float[] f){
 		waypoints.Clear ();
+		currentTarget = null;
+		deadzones.Clear ();
 		if (parent.childCount > 0) {
 			for (int i = 0; i < parent.childCount; i++) {
 				waypoints.Add (parent.GetChild (i));
-				if (f.Length > 0) {
-					// One deadzone is added per child, so f must be at least as long as the child
-					// count; an empty array adds none.
+				if (i < f.Length) {
+					// One deadzone is added per child that f has an entry for; an empty array adds
+					// none.
 					deadzones.Add (f [i]);
 				}
 			}
@@ -248,6 +254,7 @@ public class M03_AI_PatrolMovement : IMovement{
 
 	public void SetWaypoints(Transform parent){
 		waypoints.Clear ();
+		currentTarget = null;
 		if (parent.childCount > 0) {
 			for (int i = 0; i < parent.childCount; i++) {
 				waypoints.Add (parent.GetChild (i));
