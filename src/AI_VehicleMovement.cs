@@ -310,6 +310,7 @@ public class AI_VehicleMovement : MovementBase
         }
 
         waypoints.Clear();
+        currentTarget = null;
 
         // A transform that has children is not added as a waypoint, so hasPath stays unchanged.
         if (t.childCount <= 0)  // If child count is more than 0, we should have no waypoint
@@ -332,6 +333,7 @@ public class AI_VehicleMovement : MovementBase
         }
 
         waypoints.Clear();
+        currentTarget = null;
 
         for (int i = 0; i < t.Length; i++)
         {
@@ -356,6 +358,8 @@ public class AI_VehicleMovement : MovementBase
 
 
         waypoints.Clear();
+        currentTarget = null;
+        deadzones.Clear();
 
         if (parent.childCount > 0)
         {
@@ -364,7 +368,7 @@ public class AI_VehicleMovement : MovementBase
                 waypoints.Add(parent.GetChild(i));
 
 
-                if (f.Length > 0)
+                if (i < f.Length)
                 {
                     deadzones.Add(f[i]);
                 }
@@ -382,6 +386,7 @@ public class AI_VehicleMovement : MovementBase
             waypoints = new List<Transform>();
         }
         waypoints.Clear();
+        currentTarget = null;
 
         if (parent.childCount > 0)
         {
