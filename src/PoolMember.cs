@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Linq;
 
 /// <summary>
 /// Goes back to its pool by deactivating itself once it is both out of range and out of view.
@@ -9,7 +10,7 @@ public class PoolMember : MonoBehaviour {
     void Start()
     {
         // Combined with += , a delegate with return values returns only the last handler's result,
-        // so the range check does not decide anything.
+        // so Update asks each handler in turn.
         conditions += () => OutOfRange(transform, GMRewrite.currentCharacter.transform, 350);
         conditions += () => OutOfFrustum(transform, CameraRewrite.instance.GetComponent<Camera>());
     }
@@ -32,7 +33,7 @@ public class PoolMember : MonoBehaviour {
 
     void Update()
     {
-    if(conditions())gameObject.SetActive(false);
+    if(conditions.GetInvocationList().All(c => ((Test)c)()))gameObject.SetActive(false);
     }
 
     /// <summary>
