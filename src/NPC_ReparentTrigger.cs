@@ -73,11 +73,12 @@ public class NPC_ReparentTrigger : MonoBehaviour
 		if (stay)
 		{
 			// Carry the player by this frame's delta: the rotation change is applied to the
-			// player, then the position delta is rotated by it.
+			// player, and the player's offset from the pivot is turned by it, then moved with the
+			// pivot's position delta.
 			var d = pos - oldPosition;
 			var r = Quaternion.Inverse(oldRotation) * rot;
 			GMRewrite.currentCharacter.transform.rotation *= r;
-			GMRewrite.currentCharacter.transform.position += r * d;
+			GMRewrite.currentCharacter.transform.position = oldPosition + d + r * (GMRewrite.currentCharacter.transform.position - oldPosition);
 		}
 		
 		// Stored every frame even when not intersecting, so the first stay frame moves the player
