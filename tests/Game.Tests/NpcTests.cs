@@ -235,6 +235,45 @@ public class NpcTests : World
         }
     }
 
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void J61_PatrolTakesTheDeadzoneOfEachWaypointItHeadsFor(bool forward)
+    {
+        Ground();
+        Player(new Vector3(0, 1, -20));
+        NPCController npc = Npc("Guard", new Vector3(0, 1, 0));
+        var patrol = MovementBase.CreatePatrol();
+        patrol.direction = forward;
+        patrol.horizontalOffset = 0;
+        patrol.SetWaypoints(Route(), true); // a route with no points gives no path
+        Assert.False(patrol.hasPath);
+        patrol.SetWaypoints(Route(new Vector3(0, 0, 50)), new[] { 9f });
+        patrol.SetWaypoints(Route(new Vector3(0, 0, 10), new Vector3(10, 0, 10), new Vector3(10, 0, 20)), new[] { 3f, 2f, 4f });
+        var reached = new List<(int at, float deadzone)>();
+        patrol.actionOnIndex = i => reached.Add((i, patrol.deadzone));
+        npc.SetMovement(patrol);
+
+        Assert.True(Engine.RunUntil(() => reached.Count >= 5, 40f));
+        Assert.All(reached.Skip(1), r => Assert.Equal(new[] { 3f, 2f, 4f }[r.at], r.deadzone));
+    }
+
+    [Fact]
+    public void J61_PatrolKeepsItsPathThroughOccasionalSlowFrames()
+    {
+        Ground();
+        Player(new Vector3(0, 1, -20));
+        NPCController npc = Npc("Walker", new Vector3(0, 1, 0));
+        var patrol = MovementBase.CreatePatrol();
+        patrol.horizontalOffset = 0;
+        patrol.SetWaypoint(Route(new Vector3(0, 0, 200)).GetChild(0));
+        npc.SetMovement(patrol);
+
+        for (int i = 0; i < 20; i++) { Engine.Run(0.25f); Engine.Frame(0.2f); }
+
+        Assert.True(patrol.hasPath);
+    }
+
     [Fact]
     public void J61_WanderStaysWithinItsRadiusOfTheAnchor()
     {
@@ -268,6 +307,11 @@ public class NpcTests : World
 
         Assert.All(points, p => Assert.True(p >= 1));
         Assert.True(farthest <= 3.5f, "went " + farthest + " from the anchor");
+
+        // One whose anchor is unassigned stands still.
+        Movement<AI_WanderMovement>(npcs[0]).waypoint = null;
+        Engine.Run(4f);
+        Assert.True(npcs[0].Speed.currentValue < 0.01f);
     }
 
     [Fact]
@@ -325,6 +369,41 @@ public class NpcTests : World
         Assert.Contains(audio.drivebyLarge, clips);
         Assert.Contains(audio.tireScreech, clips);
         Assert.True(smoked);
+
+        // A new route replaces the old one's target and deadzones: it starts at its closest point.
+        Transform next = Route(new Vector3(0, 0, 150), new Vector3(60, 0, 150));
+        drive.SetWaypoints(next, new[] { 5f, 6f });
+        Engine.Frame();
+        Assert.Same(next.GetChild(1), drive.currentTarget);
+        Assert.Equal(new[] { 5f, 6f }, drive.deadzones);
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void J61_MissionPatrolEndsAtItsLastWaypointOrLoops_TakingEachDeadzone(bool looping)
+    {
+        Ground();
+        Player(new Vector3(0, 1, -20));
+        Make<ObjectiveArrow>("Arrow");
+        NPCController npc = Npc("Guard", new Vector3(0, 1, 0), n => n.enabled = false); // moved by the test's own calls
+        Transform route = Route(new Vector3(0, 0, 10), new Vector3(10, 0, 10), new Vector3(10, 0, 20));
+        foreach (Transform p in route) p.gameObject.AddComponent<MeshRenderer>();
+        var patrol = new M03_AI_PatrolMovement { direction = true, looping = looping, horizontalOffset = 0 };
+        patrol.SetWaypoints(route, new[] { 9f });
+        patrol.SetWaypoints(route, new[] { 3f, 2f, 4f });
+        var targets = new List<(int at, float deadzone)>();
+
+        Assert.True(Engine.RunUntil(() =>
+        {
+            patrol.Move(npc);
+            if (patrol.currentTarget && (targets.Count == 0 || targets[^1].at != patrol.currentTarget.GetSiblingIndex()))
+                targets.Add((patrol.currentTarget.GetSiblingIndex(), patrol.deadzone));
+            return !patrol.hasPath || targets.Count >= 4;
+        }, 30f));
+        Assert.Equal(looping ? new[] { 0, 1, 2, 0 } : new[] { 0, 1, 2 }, targets.Select(t => t.at));
+        Assert.All(targets.Skip(1), t => Assert.Equal(new[] { 3f, 2f, 4f }[t.at], t.deadzone));
+        Assert.Equal(looping, patrol.hasPath);
     }
 
     // ---- J62 City population and pooling ----
@@ -429,6 +508,24 @@ public class NpcTests : World
         Assert.Same(r, runner.TakeFromPool());
     }
 
+    [Fact]
+    public void J62_PoolMemberGoesBackOnlyWhenBothOutOfRangeAndOutOfView()
+    {
+        Player(new Vector3(0, 1, 0));
+        Cam(); // at the origin, looking along +z
+        var pool = new ObjectPool(1, new GameObject("Bench"));
+        GameObject bench = pool.GetNext();
+        bench.transform.position = new Vector3(0, 1, -30); // behind the camera, near the player
+        bench.AddComponent<PoolMember>().pool = pool;
+        Engine.Run(0.5f);
+        Assert.True(bench.activeSelf);
+
+        bench.transform.position = new Vector3(0, 1, -400);
+        Engine.Frame();
+        Assert.False(bench.activeSelf);
+        Assert.Same(bench, pool.GetNext());
+    }
+
     // ---- J63 Traffic ----
 
     NPCController Van(Vector3 at, float z)
@@ -531,6 +628,23 @@ public class NpcTests : World
         float moved = bus.transform.position.z - busZ;
         Assert.True(moved > 5f);
         Assert.Equal(moved, dog.transform.position.z, 0.5f);
+    }
+
+    [Fact]
+    public void J63_TurningPlatformCarriesThePlayerRoundItsPivot()
+    {
+        Ground();
+        PlayerController dog = Player(new Vector3(0, 4.5f, 2));
+        NPCController bus = Npc("Bus", new Vector3(0, 1, 0));
+        bus.SetMovement(MovementBase.CreateIdle());
+        Trigger<NPC_ReparentTrigger>("Roof", bus.transform, new Vector3(0, 2.5f, 0), new Vector3(4, 2, 6), t => t.vehicle = bus);
+        Engine.Frame();
+
+        for (int i = 1; i <= 30; i++) { bus.transform.rotation = Quaternion.Euler(0, i, 0); Engine.Frame(); }
+
+        Vector3 onBus = bus.transform.InverseTransformPoint(dog.transform.position);
+        Assert.Equal(0f, onBus.x, 0.2f);
+        Assert.Equal(2f, onBus.z, 0.2f);
     }
 
     // ---- J64 NPC reactions ----
