@@ -387,7 +387,7 @@ public class AI_PatrolMovement : MovementBase
 
         hasPath = true;
         timer = baseWaitTime;
-        currentTarget = waypoints[0];
+        currentTarget = waypoints.Count > 0 ? waypoints[0] : null;
     }
 
     public void SetWaypoints(Transform parent)
