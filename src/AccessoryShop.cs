@@ -392,7 +392,7 @@ public class AccessoryShop : MonoBehaviour {
 				Accessory acc = (Accessory)GMRewrite.GetAccessoryData((int)character.GetEntityID(), i);
 				int accID = acc.ID;
 				
-				AccessoriesList[i].Initialize(this, acc, accID, (i == character.equippedAccessory));
+				AccessoriesList[i].Initialize(this, acc, accID, (accID == (acc.type == Accessory.AccessoryType.SHIRT ? character.equippedShirt : character.equippedAccessory)));
 			}
 		} catch(System.IndexOutOfRangeException) {
 		}

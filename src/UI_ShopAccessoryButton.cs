@@ -23,6 +23,7 @@ public class UI_ShopAccessoryButton : MonoBehaviour, IPointerClickHandler
 	{
 		this.context = context;
 		this.accessory = accessory;
+		this.accessory.equipped = equipped;
 		this.name = accessory.name;
 
 		price = accessory.price;
@@ -157,8 +158,8 @@ public class UI_ShopAccessoryButton : MonoBehaviour, IPointerClickHandler
 	}
 
 	/// <summary>
-	/// For every accessory of this character whose ID appears in incompatibleIDs, that accessory is
-	/// unequipped first.
+	/// For every worn accessory of this character whose ID appears in incompatibleIDs, that
+	/// accessory is unequipped first.
 	/// </summary>
 	void CheckForIDConflicts(Entity e)
 	{
@@ -168,7 +169,7 @@ public class UI_ShopAccessoryButton : MonoBehaviour, IPointerClickHandler
 			{
 				int incompatableIDItem = accessory.incompatibleIDs[j];
 
-				if (GMRewrite.GetAccessoryData(e.GetEntityID(), i).ID == incompatableIDItem)
+				if (GMRewrite.GetAccessoryData(e.GetEntityID(), i).ID == incompatableIDItem && (incompatableIDItem == e.equippedAccessory || incompatableIDItem == e.equippedShirt))
 				{
 					UnequipByID(e, incompatableIDItem);
 				}

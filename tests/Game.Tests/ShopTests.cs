@@ -316,6 +316,29 @@ public class ShopTests : ShopWorld
     }
 
     [Fact]
+    public void J27_PanelMarksTheWornItemsByTheirIDs()
+    {
+        GMRewrite.accessories[0][0].purchased = GMRewrite.accessories[0][1].purchased = true;
+        dogs[0].equippedShirt = 300;                      // as a load leaves it
+        shop.ShowAccessoriesPanel(panel);
+        UI_ShopAccessoryButton[] rows = Rows<UI_ShopAccessoryButton>();
+        Assert.Equal(new[] { "EQUIP", "UNEQUIP" }, rows.Select(r => r.Price.text));
+        Click(rows[1]);
+        Assert.Equal(-1, dogs[0].equippedShirt);
+    }
+
+    [Fact]
+    public void J27_EquipKeepsItsSlotWhenTheHatItClashesWithIsNotWorn()
+    {
+        var beret = GMRewrite.accessories[0][1].SetAccessoryType(global::Accessory.AccessoryType.HAT);
+        GMRewrite.accessories[0][0].SetIncompatibilities(new[] { beret.ID }).purchased = true;
+        shop.ShowAccessoriesPanel(panel);
+        Click(Rows<UI_ShopAccessoryButton>()[0]);         // cap: equip
+        Assert.Equal(200, dogs[0].equippedAccessory);
+        Assert.NotNull(dogs[0].accessoryReference);
+    }
+
+    [Fact]
     public void J27_NotEnoughBones_NothingBought()
     {
         Bones(100);
