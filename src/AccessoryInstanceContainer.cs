@@ -62,6 +62,8 @@ public class AccessoryInstanceContainer : MonoBehaviour{
 
 	private void Initialize(){
 		Container = new GameObject("AIC");
+		// A child, so a kept container keeps its instances over a scene load.
+		Container.transform.SetParent(transform, false);
 
 		List<AccessoryMB[]> allPrefabs = new List<AccessoryMB[]>{PAPrefabs, BAPrefabs, MAPrefabs, GAPrefabs, CAPrefabs};
 		allAccessories = new List<AccessoryMB[]>{PAInstances, BAInstances, MAInstances, GAInstances, CAInstances};

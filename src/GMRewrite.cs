@@ -37,18 +37,17 @@ public static class GMRewrite
     /// </summary>
     public static readonly bool[] defaultUnlockedCharacters = new bool[] { true, true, true, false, false, false, true, false };
     /// <summary>
-    /// This holds the same array instance as the defaults, so writing an element here also changes
-    /// defaultUnlockedCharacters.
+    /// Starts as a copy of the defaults, so an unlock here leaves defaultUnlockedCharacters as it is.
     /// </summary>
-    public static bool[] unlockedCharacters = defaultUnlockedCharacters;
+    public static bool[] unlockedCharacters = (bool[])defaultUnlockedCharacters.Clone();
 
 
     public static bool[] purchasedCharacters = new bool[] { true, false, false ,false,false,false, false, false };
 
 
     /// <summary>
-    /// Per-character accessory IDs used when saving; SaveGame writes the live equipment into this
-    /// very array, so it does not stay at these values after a save.
+    /// Per-character accessory IDs used when saving; SaveGame writes the live equipment into a
+    /// copy, so they stay at these values after a save.
     /// </summary>
     public static int[] defaultEquippedAccessories = new int[]
     {
@@ -264,9 +263,8 @@ public static class GMRewrite
         currentSave = null;
         availableCharacters = null;
 
-        // Shares the default array rather than copying it, so later unlocks also change the
-        // defaults.
-        unlockedCharacters = defaultUnlockedCharacters;
+        // A copy of the defaults, so later unlocks leave the defaults as they are.
+        unlockedCharacters = (bool[])defaultUnlockedCharacters.Clone();
         // Left null here; SaveGame will then store a null PurchasedDogs, which
         // ApplyLoadedProperties skips on load.
         purchasedCharacters = null;
@@ -341,10 +339,9 @@ public static class GMRewrite
         // loading skips null stat rows.
         data.Stats = new Stat[NUMBER_OF_CHARACTERS][];
 
-        // These are the shared default arrays, so the loop below overwrites the defaults
-        // themselves.
-        data.EquippedAccessory = defaultEquippedAccessories;
-        data.EquippedShirt = defaultEquippedShirts;
+        // Copies of the default arrays, so the loop below leaves the defaults as they are.
+        data.EquippedAccessory = (int[])defaultEquippedAccessories.Clone();
+        data.EquippedShirt = (int[])defaultEquippedShirts.Clone();
         if (availableCharacters != null && availableCharacters.Length == NUMBER_OF_CHARACTERS)
         {
             for (int i = 0; i < NUMBER_OF_CHARACTERS; i++)

@@ -228,6 +228,32 @@ public class GameStateTests : GameWorld
     }
 
     [Fact]
+    public void J5_NewSaveAfterPlayStartsFromTheDefaults()
+    {
+        PlayerController[] dogs = Roam();
+        GMRewrite.NewSaveData();
+        GMRewrite.unlockedCharacters[3] = true;
+        dogs[1].equippedAccessory = 250;
+        GMRewrite.SaveGame();
+        GMRewrite.ChangeCharacter(0);                    // only the chosen dog active, as on the select screen
+        GMRewrite.NewSaveData();
+        SaveData d = GMRewrite.LoadGame();
+        Assert.Equal(new[] { true, true, true, false, false, false, true, false }, d.UnlockedDogs);
+        Assert.Equal(200, d.EquippedAccessory[1]);
+    }
+
+    [Fact]
+    public void J27_KeptAccessoryContainerKeepsItsItemsOverASceneLoad()
+    {
+        var cap = Make<AccessoryMB>("Cap", m => m.accessory = new Accessory(200, "cap", 100));
+        var aic = Make<AccessoryInstanceContainer>("Accessories", a => { a.PAPrefabs = new[] { cap }; a.persist = true; });
+        UnityEngine.SceneManagement.SceneManager.LoadScene(5);
+        Engine.Frame();
+        Assert.True(aic != null);
+        Assert.True(GMRewrite.GetAccessoryByID(0, 200) != null);
+    }
+
+    [Fact]
     public void J8_FreeRoamLoadRestoresTheSaveAtItsSpawnPoint()
     {
         GMRewrite.SetCurrentCharacterID(2);
