@@ -130,6 +130,7 @@ public class YesNoDialog : MonoBehaviour {
     public void Initialize(string prompt, string[] replies, Sprite[] sprites, _callbacks[] callbacks) {
         this.prompt = prompt;
         this.replies = replies;
+        this.sprites = sprites;
         this.callbacks = callbacks;
         DestroyWindow = false;
     }

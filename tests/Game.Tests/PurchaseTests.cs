@@ -94,6 +94,16 @@ public class PurchaseTests : ShopWorld
     }
 
     [Fact]
+    public void J31_DialogGivesEachReplyItsSprite()
+    {
+        Sprite yes = new Sprite(), no = new Sprite();
+        YesNoDialog.instance.Initialize("SURE?", new[] { "YES", "NO" }, new[] { yes, no }, new _callbacks[2]);
+        YesNoDialog.instance.ShowDialog();
+        Engine.Frame();
+        Assert.Equal(new[] { yes, no }, System.Array.ConvertAll(Object.FindObjectsOfType<YNDButton>(), b => b.image.sprite));
+    }
+
+    [Fact]
     public void J32_PurchaserInitialisesItsProducts_DeclinedReported()
     {
         var p = Make<Purchaser>("Purchaser");
