@@ -172,6 +172,7 @@ public class CharacterSelectController : MonoBehaviour
             ue.OnExit += () => { };
         }
         totalHeight += StatVerticalOffset;
+        StatContainer.sizeDelta = new Vector2(StatContainer.sizeDelta.x, -totalHeight);
         return builder;
     }
 

@@ -52,8 +52,8 @@ public class DEBUG_SwitchCharacters : MonoBehaviour {
 	void OnGUI() {
 		Event e = Event.current;
 		
-		// Any Alt event switches character, and an unmatched key falls back to character 0.
-		if(e.alt) {
+		// Alt with a number key switches to that key's character.
+		if(e.alt && System.Array.IndexOf(nums, e.keyCode) >= 0) {
 			int chara = 0;
 			for(int i = 0; i < nums.Length; i++) if(e.keyCode == nums[i]) chara = i;
 			

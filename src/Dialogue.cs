@@ -150,7 +150,7 @@ public class Dialogue : MonoBehaviour
             { 
                 storedAction(); 
             }
-            catch (System.NullReferenceException e) 
+            catch (System.NullReferenceException e) when (storedAction == null)
             { 
                 Debug.LogWarning("Action is Null: \n" + e.Message); 
             }

@@ -123,9 +123,7 @@ public class FTLL : MonoBehaviour {
             if (!t.gameObject.GetComponent<Shadow>())
             {
                 Shadow s = t.gameObject.AddComponent<Shadow>();
-                // effectDistance is a Vector2 property, so Set changes only a copy and the shadow
-                // keeps its default distance.
-                s.effectDistance.Set(2, -2);
+                s.effectDistance = new Vector2(2, -2);
             }
             if (!t.gameObject.GetComponent<Outline>())
             {

@@ -12,6 +12,7 @@ public class SplashScreen : MonoBehaviour
     public int levelToLoad;
     public float fadeDur = 1.0f;
     public float waitDur = 3.0f;
+    System.Action<bool> onPermission;
 
     void Awake()
     {
@@ -60,9 +61,9 @@ public class SplashScreen : MonoBehaviour
     {
         alert.gameObject.SetActive(false);
         alert2.gameObject.SetActive(false);
-        // The handler is added on every press, so repeated presses can stack handlers and load
-        // more than once.
-        NoodlePermissionGranter.PermissionRequestCallback += (bool granted) =>
+        // The last press's handler is the only one, so the level loads once; it goes with the screen.
+        NoodlePermissionGranter.PermissionRequestCallback -= onPermission;
+        onPermission = (bool granted) =>
         {
             if (granted)
             {
@@ -75,8 +76,11 @@ public class SplashScreen : MonoBehaviour
                 alert2.gameObject.SetActive(true);
             }
         };
+        NoodlePermissionGranter.PermissionRequestCallback += onPermission;
 
         // Send permission request. It only asks for external storage permission. Remove WRITE_EXTERNAL_STORAGE parameter if there are other permissions that you need, so the code will ask for your required permissions.
         NoodlePermissionGranter.GrantPermission(NoodlePermissionGranter.NoodleAndroidPermission.WRITE_EXTERNAL_STORAGE);
     }
+
+    void OnDestroy() { NoodlePermissionGranter.PermissionRequestCallback -= onPermission; }
 }

@@ -35,4 +35,9 @@ public class UI_ShopButtonMaterial : MonoBehaviour
 		myMaterial.SetColor("_FillColor", FillColor);
 	}
 
+	void OnDestroy ()
+	{
+		Destroy(myMaterial);
+	}
+
 }
