@@ -199,7 +199,7 @@ public class DialogueComic : MonoBehaviour
                 {
                     storedAction();
                 }
-                catch (System.NullReferenceException e)
+                catch (System.NullReferenceException e) when (storedAction == null)
                 {
                     Debug.LogWarning("Action is Null: \n" + e.Message);
                 }
@@ -276,7 +276,7 @@ public class DialogueComic : MonoBehaviour
         {
             storedAction();
         }
-        catch (System.NullReferenceException e)
+        catch (System.NullReferenceException e) when (storedAction == null)
         {
             Debug.LogWarning("Action is Null: \n" + e.Message);
         }
