@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// A single cubic Bezier. The four points are stored as offsets from this object's position, and
-/// the indexer getter returns them in world space.
+/// the indexer gets and sets them in world space.
 /// </summary>
 public class Bezier : MonoBehaviour {
 
@@ -22,7 +22,7 @@ public class Bezier : MonoBehaviour {
 			return transform.position + points[i];
 		}
 		set {
-			points[i] = value;
+			points[i] = value - transform.position;
 		}
 	}
 
@@ -113,7 +113,7 @@ public class Bezier : MonoBehaviour {
 		Vector3 oldPoint = GetPosition(0.0f);
 		float arcLength = 0.0f;
 		for (int i = 1; i <= resolution; i++) {
-			Vector3 point = GetPosition((float)i / (float)resPlusOne);
+			Vector3 point = GetPosition((float)i / (float)resolution);
 			arcLength += Vector3.Distance(oldPoint, point);
 			arcLengths[i] = arcLength;
 			oldPoint = point;
@@ -164,13 +164,13 @@ public class Bezier : MonoBehaviour {
 		if (sList[idx] > moo) {
 			idx--;
 		}
-		// Interpolates linearly between neighbouring table entries, then divides by the table
-		// length. With 101 entries, index 50 plus half a step gives 50.5 / 101, about 0.5.
+		// Interpolates linearly between neighbouring table entries, then divides by the last
+		// index. With 101 entries, index 50 plus half a step gives 50.5 / 100, about 0.5.
 		float x0 = sList[idx];
 		if (x0 == moo) {
-			return (float)idx / (float)sList.Length;
+			return (float)idx / (float)(sList.Length - 1);
 		}
-		return (idx + (moo - x0) / (arcLengths[idx + 1] - x0)) / (float)arcLengths.Length;
+		return (idx + (moo - x0) / (arcLengths[idx + 1] - x0)) / (float)(arcLengths.Length - 1);
 	}
 
 	public bool fixedLength;
@@ -212,6 +212,7 @@ public class Bezier : MonoBehaviour {
 	/// length.
 	/// </summary>
 	void DrawFixedLength() {
+		GetArcLength(100);
 		var time = GetArcLengthParamaterizedTime(0f);
 		var oldPoint = GetPosition(time);
 		for (var i = 1; i <= SegmentResolution; ++i) {

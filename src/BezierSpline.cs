@@ -31,6 +31,7 @@ public class BezierSpline : MonoBehaviour {
 		}
 	}
 
+	[SerializeField]
 	bool loop;
 
 	public bool Loop {

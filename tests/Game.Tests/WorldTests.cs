@@ -447,6 +447,9 @@ public class WorldTests : World
         Assert.Equal(0.5f, spline.ClosestTimeOnBezier(new Vector3(4, 3, 0)), 3);
         Assert.True(Vector3.Distance(new Vector3(4, 1, 0), spline.ClosestPointOnBezier(new Vector3(4, 3, 0))) < 1e-3f);
 
+        var curve = Make<Bezier>("Curve", b => b.transform.position = new Vector3(0, 1, 0));
+        curve.END = new Vector3(6, 1, 0);
+        Assert.Equal(new Vector3(6, 1, 0), curve[3]);
     }
 
     static T Pad<T>() where T : Component => Make<T>("Pad", p => p.gameObject.AddComponent<RectTransform>().sizeDelta = new Vector2(400, 400));
