@@ -148,6 +148,19 @@ public class WorldTests : World
         Assert.Equal(0, Cell(1, 1).transform.childCount);
     }
 
+    [Theory]
+    [InlineData(0f, 0f, 0, 0)]       // the start cell at the origin is entered at once
+    [InlineData(100f, 100f, 1, 2)]   // cells 50 deep: z 100 is the third column
+    public void J67_LevelGridLoadsThePlayersCell(float x, float z, int row, int col)
+    {
+        Dog(new Vector3(x, 0, z));
+        var grid = Make<LoadLevelGrid>("Grid");
+        grid.Initialize(100f, 100f, 50f, 3, 3);
+        grid.BoxDict2.Find(p => p.Key.x == row && p.Key.y == col).Value.LevelPrefab = new GameObject("Block");
+        Engine.Run(0.1f);
+        Assert.Equal(1, grid.container.transform.childCount);
+    }
+
     [Fact]
     public void J67_OcclusionCellsSwitchTheirRenderers()
     {

@@ -41,7 +41,7 @@ namespace Dravavex.Grids
         /// The cell the player has been closest to in the previous update.
         /// ... well the one the active cell was before it was changed. Get it? :D
         /// </summary>
-        Point2D PreviousCell = Point2D.zero;
+        Point2D PreviousCell = null;
         List<Point2D> storedKeys = new List<Point2D>();
 
         /// <summary>
@@ -117,8 +117,10 @@ namespace Dravavex.Grids
         public virtual void UpdateGrid()
         {
             // The cells are refreshed for the cell found on the previous frame, before the new
-            // position is read, so visibility trails the player by one frame.
-            if (!ActiveCell.Equals(PreviousCell))
+            // position is read, so visibility trails the player by one frame. The first frame
+            // reads the position first, so the start cell is entered at once.
+            if (PreviousCell == null) ActiveCell = (Point2D)FindPlayerPosition();
+            if (PreviousCell == null || !ActiveCell.Equals(PreviousCell))
             {
                 UpdateCells();
                 PreviousCell = ActiveCell;
@@ -292,8 +294,8 @@ namespace Dravavex.Grids
             Vector3 tPos = player.transform.position;
             Vector2 playerPlanarCoords = new Vector2(tPos.x, tPos.z);
 
-            // GridRows appears on both sides and cancels, so this is round(x/CellWidth); with
-            // width 100, x 149 gives cell 1 and x 151 gives cell 2.
+            // GridRows appears on both sides and cancels, so this is round(x/CellWidth) and
+            // round(z/CellDepth); with width 100, x 149 gives cell 1 and x 151 gives cell 2.
             float WorldGridSize = CellWidth * GridRows;
 
             float posX = playerPlanarCoords.x * GridRows;
@@ -301,7 +303,7 @@ namespace Dravavex.Grids
 
 
             float fX = Mathf.Round(posX / WorldGridSize);
-            float fY = Mathf.Round(posY / WorldGridSize);
+            float fY = Mathf.Round(posY / (CellDepth * GridRows));
 
 
 
