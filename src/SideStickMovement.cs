@@ -49,7 +49,7 @@ public class SideStickMovement : MovementBase
 		}
 		// Ground probe reaches only stepOffset below the pivot, so inAir turns true soon after
 		// leaving a ledge.
-		e.inAir = !Physics.Raycast(new Ray(e.transform.position, Vector3.down), e.ccont.stepOffset, LayerMask.NameToLayer("default"));
+		e.inAir = !Physics.Raycast(new Ray(e.transform.position, Vector3.down), e.ccont.stepOffset, 1 << LayerMask.NameToLayer("Default"));
 		e.ccont.Move(moveDirection * Time.deltaTime);
 	}
 
@@ -114,7 +114,7 @@ public class SideStickMovement : MovementBase
 		{
 			moveDirection.y += e.LocalGravity * Time.deltaTime;
 		}
-		e.inAir = !Physics.Raycast(new Ray(e.transform.position, Vector3.down), e.ccont.stepOffset, LayerMask.NameToLayer("default"));
+		e.inAir = !Physics.Raycast(new Ray(e.transform.position, Vector3.down), e.ccont.stepOffset, 1 << LayerMask.NameToLayer("Default"));
 		e.ccont.Move(moveDirection * Time.deltaTime);
 	}
 

@@ -161,6 +161,19 @@ public class PlayerTests : PlayerScene
     }
 
     [Fact]
+    public void J15_SideStickFindsTheGroundOnTheDefaultLayer()
+    {
+        Engine.Run(0.5f);
+        Box("Step", new Vector3(0, 0.4f, 0), new Vector3(2, 0.8f, 2));   // within the probe's 0.3 below the pivot
+        var side = ScriptableObject.CreateInstance<SideStickMovement>();
+        side.Move(dog);
+        Assert.False(dog.inAir);
+        dog.inAir = true;
+        side.MoveReference(dog);
+        Assert.False(dog.inAir);
+    }
+
+    [Fact]
     public void J21_HudButtonsReachThePlayer()
     {
         Engine.Run(0.5f);
