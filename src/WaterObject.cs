@@ -165,8 +165,8 @@ public class WaterObject : MonoBehaviour
 
 			vertList.Add(pos);
 			normalList.Add(Vector3.up);
-			// Both UV axes scale by TileSize.x, so UVs stay square even when tiles are not.
-			uvList.Add(new Vector2(xPos * TileSize.x * UVSize.x, zPos * TileSize.x * UVSize.y));
+			// Each UV axis scales by the tile size along it, as the positions do.
+			uvList.Add(new Vector2(xPos * TileSize.x * UVSize.x, zPos * TileSize.y * UVSize.y));
 		}
 
 		int index = 0;
