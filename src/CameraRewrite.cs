@@ -243,7 +243,7 @@ using UnityEngine;
 				Vector3 additional = new Vector3 (x, y, 0f);
 				
 				// Offset is in camera space, so the shake stays in the view plane.
-				transform.localPosition = original + transform.TransformDirection(additional);
+				transform.localPosition = original + transform.localRotation * additional;
 				
 				yield return null;
 			}
