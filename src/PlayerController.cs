@@ -425,6 +425,7 @@ public class PlayerController : Entity
 		digParticles.emissionRate = 0f;
 		digging = false;
 		rolling = false;
+		barking = barkTick = false;
 		hit = false;
 		sprinting = running = walking = reverse = false;
 		// Stamina rounded down to a whole multiple of statValue, e.g. 7.5 with step 2 becomes 6.
