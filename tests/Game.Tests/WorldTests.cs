@@ -149,12 +149,13 @@ public class WorldTests : World
     }
 
     [Theory]
-    [InlineData(0f, 0f, 0, 0)]       // the start cell at the origin is entered at once
-    [InlineData(100f, 100f, 1, 2)]   // cells 50 deep: z 100 is the third column
-    public void J67_LevelGridLoadsThePlayersCell(float x, float z, int row, int col)
+    [InlineData(0f, 0f, 0f, 0, 0)]       // the start cell at the origin is entered at once
+    [InlineData(0f, 100f, 100f, 1, 2)]   // cells 50 deep: z 100 is the third column
+    [InlineData(500f, 600f, 100f, 1, 2)] // the same cell of a grid placed 500 along x
+    public void J67_LevelGridLoadsThePlayersCell(float gridX, float x, float z, int row, int col)
     {
         Dog(new Vector3(x, 0, z));
-        var grid = Make<LoadLevelGrid>("Grid");
+        var grid = Make<LoadLevelGrid>("Grid", g => g.transform.position = new Vector3(gridX, 0, 0));
         grid.Initialize(100f, 100f, 50f, 3, 3);
         grid.BoxDict2.Find(p => p.Key.x == row && p.Key.y == col).Value.LevelPrefab = new GameObject("Block");
         Engine.Run(0.1f);

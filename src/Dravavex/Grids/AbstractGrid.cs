@@ -256,8 +256,8 @@ namespace Dravavex.Grids
                     Vector3 CellPos = new Vector3(row * CellWidth, 0, col * CellDepth);
                     //Generate the colliders for the cell.
                     Vector3 ColliderSized = new Vector3(CellWidth, CellHeight, CellDepth);
-                    // The center is in the cell's local space but adds the grid position, so a
-                    // grid away from origin offsets its cells twice.
+                    // The cell keeps its place at the world origin when parented, so the center,
+                    // the grid position plus the cell's offset, is its place in the world.
                     StoredCell.Initialize(ColliderSized, transform.position + CellPos);
 
                     Vector2 boxkey = new Vector2(row, col);
@@ -291,7 +291,7 @@ namespace Dravavex.Grids
 
         public virtual Vector2 FindPlayerPosition()
         {
-            Vector3 tPos = player.transform.position;
+            Vector3 tPos = player.transform.position - transform.position;
             Vector2 playerPlanarCoords = new Vector2(tPos.x, tPos.z);
 
             // GridRows appears on both sides and cancels, so this is round(x/CellWidth) and
