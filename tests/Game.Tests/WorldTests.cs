@@ -148,6 +148,20 @@ public class WorldTests : World
         Assert.Equal(0, Cell(1, 1).transform.childCount);
     }
 
+    [Theory]
+    [InlineData(0f, 0f, 0f, 0, 0)]       // the start cell at the origin is entered at once
+    [InlineData(0f, 100f, 100f, 1, 2)]   // cells 50 deep: z 100 is the third column
+    [InlineData(500f, 600f, 100f, 1, 2)] // the same cell of a grid placed 500 along x
+    public void J67_LevelGridLoadsThePlayersCell(float gridX, float x, float z, int row, int col)
+    {
+        Dog(new Vector3(x, 0, z));
+        var grid = Make<LoadLevelGrid>("Grid", g => g.transform.position = new Vector3(gridX, 0, 0));
+        grid.Initialize(100f, 100f, 50f, 3, 3);
+        grid.BoxDict2.Find(p => p.Key.x == row && p.Key.y == col).Value.LevelPrefab = new GameObject("Block");
+        Engine.Run(0.1f);
+        Assert.Equal(1, grid.container.transform.childCount);
+    }
+
     [Fact]
     public void J67_OcclusionCellsSwitchTheirRenderers()
     {
@@ -447,6 +461,9 @@ public class WorldTests : World
         Assert.Equal(0.5f, spline.ClosestTimeOnBezier(new Vector3(4, 3, 0)), 3);
         Assert.True(Vector3.Distance(new Vector3(4, 1, 0), spline.ClosestPointOnBezier(new Vector3(4, 3, 0))) < 1e-3f);
 
+        var curve = Make<Bezier>("Curve", b => b.transform.position = new Vector3(0, 1, 0));
+        curve.END = new Vector3(6, 1, 0);
+        Assert.Equal(new Vector3(6, 1, 0), curve[3]);
     }
 
     static T Pad<T>() where T : Component => Make<T>("Pad", p => p.gameObject.AddComponent<RectTransform>().sizeDelta = new Vector2(400, 400));
