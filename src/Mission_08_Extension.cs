@@ -126,9 +126,10 @@ public class Mission_08_Extension : MissionExtension {
 			context.Opponent.Speed.SetBaseValue(0);
 		} else if (playerInnerLimit < distance && distance < playerOuterLimit) {
 			// With inner 5 and outer 30, a distance of 17.5 gives lerp 0.5, so speed is
-			// initialSpeed + 2.5. Beyond the outer limit a walking player halves the base speed
-			// but the full bonus is added.
-			float lerp = 1f - Mathf.Clamp(distance - playerInnerLimit, 0f, playerOuterLimit - playerInnerLimit) / (playerOuterLimit - playerInnerLimit);
+			// initialSpeed + 2.5; the bonus grows with the distance up to the full bonus at the
+			// outer limit. Beyond it a walking player halves the base speed but the full bonus is
+			// added.
+			float lerp = Mathf.Clamp(distance - playerInnerLimit, 0f, playerOuterLimit - playerInnerLimit) / (playerOuterLimit - playerInnerLimit);
 			context.Opponent.Speed.SetBaseValue(initialSpeed + additionalSpeed * lerp);
 		} else {
 			context.Opponent.Speed.SetBaseValue(initialSpeed * runMultiplier + additionalSpeed);

@@ -388,8 +388,9 @@ public class StoryMissionTests4 : World
     [Theory]
     [InlineData(3f, 0f, 0f)]
     [InlineData(17.5f, 1f, 2.5f)]
+    [InlineData(25f, 1f, 4f)]    // the bonus grows with the gap
     [InlineData(100f, 0.5f, 5f)]
-    [InlineData(300f, 1f, 3f)]   // put back 15 behind the dog
+    [InlineData(300f, 1f, 2f)]   // put back 15 behind the dog
     public void J54_TheOpponentsSpeedFollowsItsDistanceBehindTheDog(float distance, float ofInitial, float bonus)
     {
         var (ctx, m8) = Track();
