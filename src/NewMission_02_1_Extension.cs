@@ -159,6 +159,8 @@ public class NewMission_02_1_Extension : MissionExtension
             e.transform.rotation = init.rot;
             var idle = MovementBase.CreateIdle();
             e.SetMovement(idle);
+            // A throw or punch stopped midway never got to free the opponent again.
+            e.canMove = true;
         }
     }
     

@@ -249,6 +249,18 @@ public class StoryMissionTests1 : World
         Assert.Equal((false, 0), (ctx.Win, ctx.FailureCount));
     }
 
+    [Fact]
+    public void J43_LeavingMidPunchFreesThePuncherForTheNextTry()
+    {
+        MissionContext ctx = Mission21(0, new Vector3(10, 1, 25));
+        Entity bully = ((NewMission_02_1_Extension)ctx.missionExtension).AllOpponents[0];
+        Cross(ctx);
+        Assert.True(Engine.RunUntil(() => !bully.canMove, 5f));
+        ctx.ExitToFreeroam();
+        Assert.True(BackInFreeRoam(ctx));
+        Assert.True(bully.canMove);
+    }
+
     // ---------------------------------------------------------------- J44 mission 2-2: sneak past the sweepers
 
     /// <summary>The dog walks to a spot (two frames, so a physics step sees it there).</summary>
