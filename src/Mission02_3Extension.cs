@@ -161,8 +161,8 @@ public class Mission02_3Extension : MissionExtension {
 	}
 
 	/// <summary>
-	/// StopAllCoroutines and the IK reset below undo an interrupted petting, so no hand weights or
-	/// PetDog flags carry over into the next attempt.
+	/// StopAllCoroutines and the IK reset below undo an interrupted petting, so no hand weights,
+	/// PetDog flags or first-person control carry over into the next attempt.
 	/// </summary>
 	public override void ExitToState(MissionState state, bool fade) {
 		GMRewrite.canChangeControl = false;
@@ -172,6 +172,11 @@ public class Mission02_3Extension : MissionExtension {
 		Victim.anim.SetBool("PetDog", false);
 		context.Opponent.anim.SetBool("PetDog", false);
 		if (nia != null) {
+			if (firstPerson && nia.ikActive) {
+				GMRewrite.canChangeControl = true;
+				GMRewrite.ChangeControlMethod(GMRewrite._previousMethod);
+				GMRewrite.canChangeControl = false;
+			}
 			nia.leftWeight = nia.rightWeight = 0;
 			nia.leftHandObj = null;
 			nia.rightHandObj = null;
