@@ -135,7 +135,7 @@ public class Mission07Extension : MissionExtension {
         for (int i = 0; i < 9; i++)
         {
             people[i].column = 0;
-            DepotStandpoint stand = placementPool[Random.Range(0, placementPool.Count - 1)];
+            DepotStandpoint stand = placementPool[Random.Range(0, placementPool.Count)];
             // Removing the drawn standpoint keeps every person on a distinct spot.
             placementPool.Remove(stand);
             people[i].bus = stand.bus;
@@ -234,7 +234,7 @@ public class Mission07Extension : MissionExtension {
                                         // Marking the new column keeps a person whose new bus
                                         // matches a later group from being moved twice.
                                         people[c].column = 1;
-                                        DepotStandpoint stand = placementPool[Random.Range(0, placementPool.Count - 1)];
+                                        DepotStandpoint stand = placementPool[Random.Range(0, placementPool.Count)];
                                         placementPool.Remove(stand);
                                         people[c].bus = stand.bus;
                                         people[c].place = stand.place;
@@ -400,14 +400,14 @@ public class Mission07Extension : MissionExtension {
                                     if (people[c].column == 2 && d == a)
                                     {
                                         people[c].column = 3;
-                                        DepotStandpoint stand = placementPool[Random.Range(0, placementPool.Count - 1)];
+                                        DepotStandpoint stand = placementPool[Random.Range(0, placementPool.Count)];
                                         placementPool.Remove(stand);
                                         people[c].bus = stand.bus;
                                         people[c].place = stand.place;
                                         people[c].body.transform.position = stand.realPosition.position;
                                         // Stances here come from stancePool without repeats, so
                                         // people moved in this stage face different directions.
-                                        people[c].stance = stancePool[Random.Range(0, stancePool.Count - 1)];
+                                        people[c].stance = stancePool[Random.Range(0, stancePool.Count)];
                                         stancePool.Remove(people[c].stance);
                                         people[c].body.transform.localEulerAngles = new Vector3(people[c].body.transform.localEulerAngles.x,
                                                                                                 people[c].stance * 40,
@@ -473,7 +473,7 @@ public class Mission07Extension : MissionExtension {
                                     if (people[c].column == 3 && people[c].stance == a)
                                     {
                                         people[c].column = 4;
-                                        int index = Random.Range(0, placementPool.Count - 1);
+                                        int index = Random.Range(0, placementPool.Count);
                                         print(index);
                                         DepotStandpoint stand = placementPool[index];
                                         placementPool.Remove(stand);
@@ -546,7 +546,7 @@ public class Mission07Extension : MissionExtension {
                                         if (people[c].column == 4 && d == a)
                                         {
                                             people[c].column = 5;
-                                            DepotStandpoint stand = placementPool[Random.Range(0, placementPool.Count - 1)];
+                                            DepotStandpoint stand = placementPool[Random.Range(0, placementPool.Count)];
                                             placementPool.Remove(stand);
                                             people[c].bus = stand.bus;
                                             people[c].place = stand.place;
