@@ -493,12 +493,12 @@ public class New_Main6Extension : MissionExtension
         CameraRewrite.instance.transform.rotation = Quaternion.LookRotation(AB, Vector3.up);
 
         var a = 0f;
-        // Path length over max speed, halved: a 10-unit path at max speed 5 gives 1 per second,
-        // one second to walk it.
+        // Path length over max speed, halved: a 10-unit path at max speed 5 takes one second to
+        // walk.
         var time = (spline.getApproximateLength(100) / context.Player.Speed.maxValue) / 2;
         while (a < 1)
         {
-            a += time * Time.deltaTime;
+            a += Time.deltaTime / time;
 
             // Held at half speed each frame, presumably to drive the walk animation; reset to 0
             // when the walk ends.
