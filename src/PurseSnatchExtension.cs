@@ -87,14 +87,15 @@ public class PurseSnatchExtension : MissionExtension {
 	}
 
 	public IEnumerator CutsceneCoroutine(System.Action act) {
-		// Assumes Victim and StolenItem are set; with no victim this throws even though other
-		// paths check for it.
-		context.StolenItem.transform.SetParent(Victim.HandSocket, false);
+		// Assumes StolenItem is set; with no victim the thief snatches where he stands.
+		if (Victim) {
+			context.StolenItem.transform.SetParent(Victim.HandSocket, false);
 
-		// Places the thief 6 units in front of the victim, facing her, so the snatch animation
-		// reaches the bag.
-		context.Opponent.transform.position = Victim.transform.position + Victim.transform.forward*6;
-		context.Opponent.transform.forward = -Victim.transform.forward;
+			// Places the thief 6 units in front of the victim, facing her, so the snatch animation
+			// reaches the bag.
+			context.Opponent.transform.position = Victim.transform.position + Victim.transform.forward*6;
+			context.Opponent.transform.forward = -Victim.transform.forward;
+		}
 
 		yield return new WaitForSeconds(1.0f);
 
@@ -102,7 +103,8 @@ public class PurseSnatchExtension : MissionExtension {
 		// The 0.125 s gaps keep the victim's reaction and the bag handoff in step with the snatch
 		// animation.
 		yield return new WaitForSeconds(0.125f);
-		Victim.anim.SetBool("PurseStolen", true);
+		if (Victim)
+			Victim.anim.SetBool("PurseStolen", true);
 
 		yield return new WaitForSeconds(0.125f);
 		context.StolenItem.transform.SetParent(context.Opponent.HandSocket, false);

@@ -458,6 +458,20 @@ public class SideMissionTests : World
         NoErrors();
     }
 
+    [Fact]
+    public void J57_PurseSnatchWithoutAVictimIsWonByCatchingTheThief()
+    {
+        MissionContext ctx = PurseSnatch<PurseSnatchExtension>(ext: p => p.Victim = null);
+        Assert.True(MissionScene.Start(ctx));
+        Assert.True(Engine.RunUntil(() => Dog.canMove, 8f));
+        Assert.Same(ctx.Opponent.HandSocket, Purse(ctx));
+        Assert.True(RunTo(ctx.Opponent.transform, () => Hud.CatchButton.gameObject.activeSelf, 8f));
+        Tackle();
+        Assert.True(Over(ctx));
+        Assert.Equal(("WIN", 1), (Center, ctx.CompletionCount));
+        NoErrors();
+    }
+
     [Theory]
     [InlineData(false, 6)]   // the thief gets away
     [InlineData(true, 12)]   // caught, but the purse never gets back to her
