@@ -287,7 +287,7 @@ namespace GuitarHero {
                             noteObjects[i][index].SetImageColor(Color.white);
                             ShowFlare(GHUI_Manager.instance.LaneGlows[i]);
                         }
-                        if (button.down) {
+                        else if (button.down) {
                             if (button.strum) {
                                 nextNote.hit = true;
                                 notesHit++;

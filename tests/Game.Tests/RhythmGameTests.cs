@@ -161,4 +161,18 @@ public class RhythmGameTests : World
         RhythmScene.Tap(0);
         Assert.Equal(hit ? "1" : "0", UI.notesHit.text);
     }
+
+    [Fact]
+    public void J58_AHammeronTouchedAfterAStrummedHitCountsOnce()
+    {
+        GH_TrackSO track = RhythmScene.Track(4f, new[] { 1f }, new[] { 2f });
+        track.lanes[1].notes[0].hammeron = true;
+        GH_Manager game = RhythmScene.Build(track);
+        game.StartGame(track);
+        RhythmScene.TapAt(0, 1f, track);
+        Assert.True(Engine.RunUntil(() => UI.SongProgressSlider.value >= 2f / 4f, 30f));
+        UI.LaneButtons[1].OnPointerEnter(new PointerEventData(null));   // a touch enters the lane as it presses
+        RhythmScene.Tap(1);
+        Assert.Equal("2", UI.notesHit.text);
+    }
 }
