@@ -264,7 +264,8 @@ namespace GuitarHero {
 
 
         private void UpdateNotes() {
-            for (int i = 0; i < currentTrack.lanes.Length; i++) {
+            // Only lanes whose notes are shown are judged, so a stopped song takes no presses.
+            for (int i = 0; i < noteObjects.Count; i++) {
                 var lane = currentTrack.lanes[i];
 
                 // Find returns only the first note within the margin window, so per lane only one
