@@ -23,7 +23,7 @@ public class StaticM8Reference : MonoBehaviour {
 			// Recomputed on each read, so a value given to the setter lasts only until the next
 			// get.
 			_isM8 = false;
-			if (GMRewrite.currentMission != null && GMRewrite.currentMission.missionExtension == mission8) {
+			if (GMRewrite.currentMission != null && mission8 != null && GMRewrite.currentMission.missionExtension == mission8) {
 				_isM8 = true;
 			}
 			return _isM8;

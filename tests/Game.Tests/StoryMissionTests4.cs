@@ -323,6 +323,14 @@ public class StoryMissionTests4 : World
         Assert.NotEqual(0, (int)CameraRewrite.instance.collidesWith);
     }
 
+    [Fact]
+    public void J54_AMissionWithoutAnExtensionIsNotMission8()
+    {
+        MissionContext ctx = MissionScene.Build();
+        (ctx.missionExtension, GMRewrite.currentMission) = (null, ctx);
+        Assert.False(StaticM8Reference.isMission8);
+    }
+
     static void RunFree()
     {
         Assert.True(Engine.RunUntil(() => Time.timeScale == 0f, 6f));
