@@ -8,8 +8,8 @@ using System.Collections;
 public class M8_BarkTrigger : MonoBehaviour {
 	public M8_BarkObstacle obstacle;
 
-	void OnTriggerStay(){
-		if(GMRewrite.currentMission && (GMRewrite.currentMission.Player as PlayerController).barkTick){
+	void OnTriggerStay(Collider col){
+		if(GMRewrite.currentMission && col.gameObject == GMRewrite.currentMission.Player.gameObject && (GMRewrite.currentMission.Player as PlayerController).barkTick){
 			KnockOver(obstacle.enemy, GMRewrite.currentMission.Player.transform);
 		}
 	}

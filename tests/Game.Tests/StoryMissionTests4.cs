@@ -324,6 +324,17 @@ public class StoryMissionTests4 : World
     }
 
     [Fact]
+    public void J54_ABarkBeforeTheBarkZoneLeavesTheDogInItStanding()
+    {
+        var (ctx, m8) = Track();
+        RunFree();
+        InputController.instance.Bark();
+        Engine.Run(1f);
+        Assert.True(ctx.Player.transform.position.z < 60f);
+        Assert.True(Get<M8_BarkObstacle>(m8, 2).enemy.canMove);
+    }
+
+    [Fact]
     public void J54_AMissionWithoutAnExtensionIsNotMission8()
     {
         MissionContext ctx = MissionScene.Build();
