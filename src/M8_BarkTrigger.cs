@@ -35,7 +35,7 @@ public class M8_BarkTrigger : MonoBehaviour {
 		int value = Vector3.Cross(transform.forward, side).y > 0 ? 1 : -1;
 		
 
-		if (value == 0){
+		if (value > 0){
 			Play (e, "HitRight", 0f, 0.5f);
 		}
 		else{
