@@ -25,8 +25,8 @@ public class briefcase : MonoBehaviour {
 		if(col.gameObject == GMRewrite.currentCharacter.gameObject){
 			InputController.instance.DigButton.interactable = true;
 		}
-		// Switch over onto bomb 
-		if (!bombButtonContainer.activeSelf &&  gameObject.GetComponent<MeshRenderer>().enabled) {	
+		// Switch over onto bomb, for the current character only
+		if (col.gameObject == GMRewrite.currentCharacter.gameObject && !bombButtonContainer.activeSelf &&  gameObject.GetComponent<MeshRenderer>().enabled) {	
 			SkinnedMeshRenderer[] renderers = GMRewrite.currentCharacter.GetComponentsInChildren<SkinnedMeshRenderer>();
 			foreach ( SkinnedMeshRenderer renderer in renderers ) {
 				renderer.enabled = false;

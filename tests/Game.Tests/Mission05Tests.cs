@@ -300,6 +300,18 @@ public class Mission05Tests : World
     }
 
     [Fact]
+    public void J50_ADigBackInFreeroamOpensNoBombForSomeoneElseAtTheBriefcase()
+    {
+        MissionContext ctx = Scene(out _, out BombUI ui, startTime: 3);
+        Begin(ctx);
+        Assert.True(Engine.RunUntil(() => ctx.state is OutsideMissionState, 12f));
+        Dig();
+        Make<NPCController>("PasserBy", n => { n.gameObject.AddComponent<Animator>(); n.transform.position = BombAt[0]; });
+        Engine.Run(0.5f);
+        Assert.False(ui.gameObject.activeSelf);
+    }
+
+    [Fact]
     public void J50_AQuitFromThePauseMenuGivesBackControlCameraAndSniffRate()
     {
         MissionContext ctx = Scene(out _, out _, startTime: 3);
