@@ -100,11 +100,11 @@ public class BombUI : MonoBehaviour
 				// Entry 0 is the disarm code and the rest are random picks. Removing each pick
 				// from temp keeps digits in a cycle unique. possibleDigits must not exceed
 				// digitalNumbers.Length.
-				components[i].digitCycle.Add(temp [Mathf.RoundToInt (j == 0 ? disarmCodes[missionExtension.bombComplete] [i] : Random.Range (0, temp.Count - 1))]);
+				components[i].digitCycle.Add(temp [Mathf.RoundToInt (j == 0 ? disarmCodes[missionExtension.bombComplete] [i] : Random.Range (0, temp.Count))]);
 				temp.Remove (components[i].digitCycle [j]);
 			}
 
-			components [i].readout.sprite = components [i].digitCycle [Random.Range (0, components [i].possibleDigits - 1)];
+			components [i].readout.sprite = components [i].digitCycle [Random.Range (0, components [i].possibleDigits)];
 			components [i].result.color = components [i].digitCycle.IndexOf (components [i].readout.sprite) == 0 ? Color.white : Color.black;
 
 			components [i].timer = components [i].interval * Random.Range (0.01f, 0.99f); //stagger the start of the numbers
@@ -152,7 +152,7 @@ public class BombUI : MonoBehaviour
 
 		if (!disarmed) {
 			missionExtension.explosions [0].Emit (3);
-			GMRewrite.currentCharacter.GetComponent<PlayerController> ().FallOver (Random.Range (0, 1));
+			GMRewrite.currentCharacter.GetComponent<PlayerController> ().FallOver (Random.Range (0, 2));
 			yield return new WaitForSeconds (1f);
 		}
 
