@@ -8,8 +8,8 @@ using System.Collections;
 public class M8_BarkTrigger : MonoBehaviour {
 	public M8_BarkObstacle obstacle;
 
-	void OnTriggerStay(){
-		if(GMRewrite.currentMission && (GMRewrite.currentMission.Player as PlayerController).barkTick){
+	void OnTriggerStay(Collider col){
+		if(GMRewrite.currentMission && col.gameObject == GMRewrite.currentMission.Player.gameObject && (GMRewrite.currentMission.Player as PlayerController).barkTick){
 			KnockOver(obstacle.enemy, GMRewrite.currentMission.Player.transform);
 		}
 	}
@@ -35,7 +35,7 @@ public class M8_BarkTrigger : MonoBehaviour {
 		int value = Vector3.Cross(transform.forward, side).y > 0 ? 1 : -1;
 		
 
-		if (value == 0){
+		if (value > 0){
 			Play (e, "HitRight", 0f, 0.5f);
 		}
 		else{

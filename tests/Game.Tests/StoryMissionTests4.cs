@@ -323,6 +323,25 @@ public class StoryMissionTests4 : World
         Assert.NotEqual(0, (int)CameraRewrite.instance.collidesWith);
     }
 
+    [Fact]
+    public void J54_ABarkBeforeTheBarkZoneLeavesTheDogInItStanding()
+    {
+        var (ctx, m8) = Track();
+        RunFree();
+        InputController.instance.Bark();
+        Engine.Run(1f);
+        Assert.True(ctx.Player.transform.position.z < 60f);
+        Assert.True(Get<M8_BarkObstacle>(m8, 2).enemy.canMove);
+    }
+
+    [Fact]
+    public void J54_AMissionWithoutAnExtensionIsNotMission8()
+    {
+        MissionContext ctx = MissionScene.Build();
+        (ctx.missionExtension, GMRewrite.currentMission) = (null, ctx);
+        Assert.False(StaticM8Reference.isMission8);
+    }
+
     static void RunFree()
     {
         Assert.True(Engine.RunUntil(() => Time.timeScale == 0f, 6f));
