@@ -118,7 +118,7 @@ public class YesNoDialog : MonoBehaviour {
     /// <param name="replies">An array of text choices.</param>
     /// <param name="callbacks">An array of callbacks to evaluate.</param>
     public void Initialize(string prompt, string[] replies, _callbacks[] callbacks) {
-        Initialize(prompt, replies, null, callbacks);
+        Initialize(prompt, replies, sprites, callbacks);
     }
 
     /// <summary>
