@@ -46,29 +46,29 @@ public class MissionTracker : MonoBehaviour {
     }
 
     /// <summary>
-    /// Expects b to have no more entries than MainMissions; null slots are skipped.
+    /// Expects saves to have no more entries than MainMissions; null slots are skipped.
     /// </summary>
-    public void SetMissionsCompleted(MissionSave[] b)
+    public void SetMissionsCompleted(MissionSave[] saves)
     {
-        for (int i = 0; i < b.Length; i++)
+        for (int i = 0; i < saves.Length; i++)
         {
             var ms = MainMissions[i];
            
                 if (ms)
                 {
-                    ms.SetMissionData(b[i]);
+                    ms.SetMissionData(saves[i]);
                 }
         }
     }
 
     public MissionSave[] GetMissionsCompleted()
     {
-        MissionSave[] a = new MissionSave[MainMissions.Length];
+        MissionSave[] saves = new MissionSave[MainMissions.Length];
 
-        for (int i = 0; i < a.Length; i++ )
+        for (int i = 0; i < saves.Length; i++ )
         {
-            a[i] = new MissionSave(MainMissions[i].MissionCompleted, MainMissions[i].CompletionCount, MainMissions[i].FailureCount);
+            saves[i] = new MissionSave(MainMissions[i].MissionCompleted, MainMissions[i].CompletionCount, MainMissions[i].FailureCount);
         }
-        return a;
+        return saves;
     }
 }
