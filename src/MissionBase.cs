@@ -12,16 +12,16 @@ public class MissionBase : MonoBehaviour, IMission
 	/// A static list shared by every mission. AddMission does not reject duplicates, and
 	/// RemoveMission drops only the first match.
 	/// </summary>
-	static List<MissionBase> MissionTracker = new List<MissionBase> ();
+	static List<MissionBase> missions = new List<MissionBase> ();
 
 	public static void AddMission(MissionBase mission)
 	{
-		MissionTracker.Add (mission);
+		missions.Add (mission);
 	}
 
 	public static void RemoveMission(MissionBase mission)
 	{
-		MissionTracker.Remove (mission);
+		missions.Remove (mission);
 	}
 
 	/// <summary>
@@ -29,7 +29,7 @@ public class MissionBase : MonoBehaviour, IMission
 	/// </summary>
 	public static List<MissionBase> GetMissionList
 	{
-		get { return MissionTracker; }
+		get { return missions; }
 	}
 
 	public virtual MissionType MissionType
