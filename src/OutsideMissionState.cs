@@ -8,7 +8,7 @@ using System.Collections.Generic;
 /// </summary>
 public class OutsideMissionState : MissionState {
 	
-	private bool condition = false;
+	private bool startRequested = false;
 	public OutsideMissionState(MissionState state) : this(state.context) { }
 	public OutsideMissionState(MissionContext context) : base() { this.context = context; }
 
@@ -35,7 +35,7 @@ public class OutsideMissionState : MissionState {
 			context.RaceRing.SetActive (GMRewrite.currentMission == null);
 
 		// Start is deferred to Update so the dialog callbacks only set the flag.
-		if (condition) {
+		if (startRequested) {
 			Exit();
 		}
 	}
@@ -127,7 +127,7 @@ public class OutsideMissionState : MissionState {
 	private void StartMission () {
 		context.Player = GMRewrite.currentCharacter;
 		GMRewrite.currentMission = context;
-		condition = true;
+		startRequested = true;
 	}
 
 	private void SpendBones () {
