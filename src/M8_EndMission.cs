@@ -13,8 +13,8 @@ public class M8_EndMission : MonoBehaviour {
 		// triggered makes this fire once per enable, and OnEnable clears it so a reused object is
 		// armed again.
 		if (!triggered && GMRewrite.currentMission != null && col.gameObject == GMRewrite.currentMission.Player.gameObject) {
-			int value = Vector3.Cross(transform.position - col.transform.position, col.transform.forward).y > 0 ? 1 : -1;
-			(GMRewrite.currentCharacter as PlayerController).FallOver(value);
+			int side = Vector3.Cross(transform.position - col.transform.position, col.transform.forward).y > 0 ? 1 : -1;
+			(GMRewrite.currentCharacter as PlayerController).FallOver(side);
 			
 			// The mission exits to free roam only if the character still has at least 1 health
 			// after falling.
