@@ -106,8 +106,7 @@ internal class ResultsMissionState : MissionState {
 				// Only the last panel has no successor, so it runs the final action.
 				bool hasAnother = i < size - 1;
 				// Panels are skippable only once the outro was seen before.
-				CutsceneQueue cc = new CutsceneQueue(hasAnother, context.outroToPlay[i], context.seenOutro);
-				queue.Add(cc);
+				queue.Add(new CutsceneQueue(hasAnother, context.outroToPlay[i], context.seenOutro));
 			}
 
 			Play(queue.ToArray(), beginning);
@@ -122,19 +121,19 @@ internal class ResultsMissionState : MissionState {
 	/// Plays the comic panels one after another through nested callbacks. An empty array throws on
 	/// index 0.
 	/// </summary>
-	void Play(CutsceneQueue[] a, System.Action final) {
+	void Play(CutsceneQueue[] queue, System.Action final) {
 		System.Action<CutsceneQueue[], int> recurse = null;
-		recurse = new System.Action<CutsceneQueue[], int>((CutsceneQueue[] ha, int depth) => {
-			if (ha[depth].hasAnother) {
-				ComicCutsceneManager.PlayComic(ha[depth].panel,
-				                               () => { recurse.Invoke(ha, depth + 1); },
-				                               ha[depth].skippable);
+		recurse = new System.Action<CutsceneQueue[], int>((CutsceneQueue[] panels, int depth) => {
+			if (panels[depth].hasAnother) {
+				ComicCutsceneManager.PlayComic(panels[depth].panel,
+				                               () => { recurse.Invoke(panels, depth + 1); },
+				                               panels[depth].skippable);
 			} else {
-				ComicCutsceneManager.PlayComic(ha[depth].panel, final, ha[depth].skippable);
+				ComicCutsceneManager.PlayComic(panels[depth].panel, final, panels[depth].skippable);
 			}
 		});
 
-		recurse.Invoke(a, 0);
+		recurse.Invoke(queue, 0);
 	}
 
 	public override void Update() {
@@ -218,8 +217,7 @@ internal class ResultsMissionState : MissionState {
 					List<CutsceneQueue> queue = new List<CutsceneQueue>();
 					for (int i = 0; i < size; i ++) {
 						bool hasAnother = i < size - 1;
-						CutsceneQueue cc = new CutsceneQueue(hasAnother, context.outroToPlay[i], context.seenOutro);
-						queue.Add(cc);
+						queue.Add(new CutsceneQueue(hasAnother, context.outroToPlay[i], context.seenOutro));
 					}
 					
 					Play(queue.ToArray(), () => {

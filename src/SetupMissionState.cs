@@ -101,8 +101,7 @@ internal class SetupMissionState : MissionState {
 			List<CutsceneQueue> queue = new List<CutsceneQueue>();
 			for (int i = 0 ; i < size ; ++ i) {
 				bool hasAnother = i < size - 1;
-				CutsceneQueue cc = new CutsceneQueue(hasAnother, context.introToPlay[i], context.seenIntro);
-				queue.Add(cc);
+				queue.Add(new CutsceneQueue(hasAnother, context.introToPlay[i], context.seenIntro));
 			}
 
 			Play(queue.ToArray(), final);
@@ -111,19 +110,19 @@ internal class SetupMissionState : MissionState {
 		}
 	}
 
-	void Play(CutsceneQueue[] a, System.Action final) {
+	void Play(CutsceneQueue[] queue, System.Action final) {
 		System.Action<CutsceneQueue[], int> recurse = null;
-		recurse = new System.Action<CutsceneQueue[], int>((CutsceneQueue[] ha, int depth) => {
-			if (ha[depth].hasAnother) {
-				ComicCutsceneManager.PlayComic(ha[depth].panel,
-				                               () => { recurse.Invoke(ha, depth + 1); },
-				                               ha[depth].skippable);
+		recurse = new System.Action<CutsceneQueue[], int>((CutsceneQueue[] panels, int depth) => {
+			if (panels[depth].hasAnother) {
+				ComicCutsceneManager.PlayComic(panels[depth].panel,
+				                               () => { recurse.Invoke(panels, depth + 1); },
+				                               panels[depth].skippable);
 			} else {
-				ComicCutsceneManager.PlayComic(ha[depth].panel, final, ha[depth].skippable);
+				ComicCutsceneManager.PlayComic(panels[depth].panel, final, panels[depth].skippable);
 			}
 		});
 		
-		recurse.Invoke(a, 0);
+		recurse.Invoke(queue, 0);
 	}
 	
 	/*
