@@ -48,7 +48,7 @@ public class DragRaceExtension : MissionExtension
 
             if (context.Opponent)
             {
-                AI_PatrolMovement ai = MovementBase.CreatePatrol() as AI_PatrolMovement;
+                AI_PatrolMovement ai = MovementBase.CreatePatrol();
                 ai.horizontalOffset = context.Opponent.initialPatrolOffset;
                 ai.runDistanceThreshold = 0.0f;
                 ai.direction = direction;
