@@ -101,11 +101,11 @@ public class BrandNewMission_02_2_Extension : MissionExtension
             StartCoroutine(Cleanup());
         }
 
-        PlayerDetector lastDetected = context.Opponent.GetComponent<PlayerDetector>();
+        PlayerDetector detector = context.Opponent.GetComponent<PlayerDetector>();
         // sweeping attack opponent
-        if (lastDetected.detected && !caught)
+        if (detector.detected && !caught)
         {
-            lastDetected.detected = false;
+            detector.detected = false;
             // Both sweepers lose their colliders, so the second one cannot start another attack in
             // the same frame or later.
             context.Opponent.GetComponent<CapsuleCollider>().enabled = false;
@@ -113,10 +113,10 @@ public class BrandNewMission_02_2_Extension : MissionExtension
             caught = true;
             StartCoroutine(SweeperAttack(context.Opponent));
         }
-        lastDetected = Victim.GetComponent<PlayerDetector>();
-        if (lastDetected.detected && !caught)
+        detector = Victim.GetComponent<PlayerDetector>();
+        if (detector.detected && !caught)
         {
-            lastDetected.detected = false;
+            detector.detected = false;
             Victim.GetComponent<CapsuleCollider>().enabled = false;
             context.Opponent.GetComponent<CapsuleCollider>().enabled = false;
             caught = true;
@@ -173,7 +173,7 @@ public class BrandNewMission_02_2_Extension : MissionExtension
         DialogueComic.instance.DisplayDialogue(context.dialogue, 16, () =>
         {
             context.Opponent.HandSocket.gameObject.SetActive(false);
-            AI_PatrolMovement ai = MovementBase.CreatePatrol() as AI_PatrolMovement;
+            AI_PatrolMovement ai = MovementBase.CreatePatrol();
             ai.horizontalOffset = 0;
             // A large run threshold, which likely keeps the opponent running along the whole
             // route; the code gives no units.
@@ -204,7 +204,7 @@ public class BrandNewMission_02_2_Extension : MissionExtension
         DialogueComic.instance.DisplayDialogue(context.dialogue, 15, () =>
         {
             Victim.HandSocket.gameObject.SetActive(false);
-            AI_PatrolMovement ai = MovementBase.CreatePatrol() as AI_PatrolMovement;
+            AI_PatrolMovement ai = MovementBase.CreatePatrol();
             ai.horizontalOffset = 0;
             ai.runDistanceThreshold = 0.0f;
             ai.deadzone = 15.0f;
@@ -217,34 +217,33 @@ public class BrandNewMission_02_2_Extension : MissionExtension
         });
     }
 
-    IEnumerator SweeperAttack(Entity e)
+    IEnumerator SweeperAttack(Entity sweeper)
     {
-        e.canMove = false;
+        sweeper.canMove = false;
         context.Player.canMove = false;
 
-        Vector3 AB = e.transform.position - context.Player.transform.position;
+        Vector3 AB = sweeper.transform.position - context.Player.transform.position;
         // Y is zeroed so the sweeper turns only around the vertical axis, toward the player.
-        AB.y = 0; Quaternion m = Quaternion.LookRotation(-AB.normalized, Vector3.up);
-        e.transform.rotation = m;
+        AB.y = 0; sweeper.transform.rotation = Quaternion.LookRotation(-AB.normalized, Vector3.up);
 
-        e.anim.SetBool("Sweeping", true);
-        e.GetComponent<AudioSource>().enabled = true;
-        e.anim.SetBool("SweepAttack", true);
+        sweeper.anim.SetBool("Sweeping", true);
+        sweeper.GetComponent<AudioSource>().enabled = true;
+        sweeper.anim.SetBool("SweepAttack", true);
         yield return new WaitForSeconds(delay1);
 
         // The sign of the cross product's Y tells which side of the player's facing the sweeper is
         // on, and that picks the direction of the fall.
-        int dir = Vector3.Cross(context.Player.transform.forward, e.transform.position - context.Player.transform.position).y > 0 ? 1 : -1;
+        int dir = Vector3.Cross(context.Player.transform.forward, sweeper.transform.position - context.Player.transform.position).y > 0 ? 1 : -1;
         (context.Player as PlayerController).FallOver(dir);
         yield return new WaitForSeconds(delay2);
 
         // Each sweeper gets its own line, spaced 8 entries apart by entity ID; for example, ID 1
         // gives entry 18.
-        DialogueComic.instance.DisplayDialogue(context.dialogue, 10 + 8 * e.GetEntityID(), () =>
+        DialogueComic.instance.DisplayDialogue(context.dialogue, 10 + 8 * sweeper.GetEntityID(), () =>
         {
         });
         yield return new WaitForSeconds(delay3);
-        e.anim.SetBool("SweepAttack", false);
+        sweeper.anim.SetBool("SweepAttack", false);
 
         context.Win = false;
         // The mission exits here only while the player still has health, so this path never calls
