@@ -77,7 +77,7 @@ public class Mission02_3Extension : MissionExtension {
 		GMRewrite.canChangeControl = false;
 		context.Player.canMove = false;
 
-		Entity petter = smallDog ? (Entity)Victim : context.Opponent;
+		Entity petter = smallDog ? Victim : context.Opponent;
 
 		// Puts the player distance units from the petter, facing it, and turns the petter to face
 		// back along the same line.
@@ -88,11 +88,11 @@ public class Mission02_3Extension : MissionExtension {
 
 		if (firstPerson) {
 			GMRewrite.canChangeControl = true;
-			GMRewrite.ChangeControlMethod(2);
+			GMRewrite.ChangeControlMethod((int)CMRewrite.LOOK);
 			GMRewrite.canChangeControl = false;
 		}
 
-		// Waits for the whole pet coroutine; in first person the control method is switched to 2
+		// Waits for the whole pet coroutine; in first person the control method is switched to LOOK
 		// for its duration and then restored, the flag raised just for each switch.
 		yield return Pet(petter as NPCController, context.Player as PlayerController);
 
