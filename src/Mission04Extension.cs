@@ -49,7 +49,7 @@ public class Mission04Extension : MissionExtension {
 		breathing = false;
 		chokeTimer = 0;
 
-		GMRewrite.ChangeControlMethod(3);
+		GMRewrite.ChangeControlMethod((int)CMRewrite.FPS);
 
 		// Catwalk poses are captured only on the first entry and then restored on every entry, so
 		// catwalks that fell in an earlier attempt are reset.
