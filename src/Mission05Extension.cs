@@ -424,8 +424,7 @@ public class Mission05Extension : MissionExtension
 						zappedOnce = true;
 						StartCoroutine (GetZapped ());
 					}
-					var pre = context.Player.transform.position + new Vector3(-5f, 0, 5);
-					context.Player.transform.position = pre;
+					context.Player.transform.position += new Vector3(-5f, 0, 5);
 				}
 			}
 		}
@@ -486,7 +485,7 @@ public class Mission05Extension : MissionExtension
 			{
 				GMRewrite.currentCharacter.transform.GetChild(0).GetComponent<SkinnedMeshRenderer>().enabled = false;
 
-                GMRewrite.ChangeControlMethod(tiltIsolated ? (int)CMRewrite.TILT : (int)GMRewrite._previousMethod);
+                GMRewrite.ChangeControlMethod(tiltIsolated ? (int)CMRewrite.TILT : GMRewrite._previousMethod);
 				tiltIsolated = false;
 				GMRewrite.canChangeControl = false;
 
