@@ -216,33 +216,34 @@ public class Mission07Extension : MissionExtension {
                             viewpointColumns[columnIndex + 1].SetActive(true);
 
                             // SIMULATION!!!
-                            for (int a = 0; a < 3; a++)
+                            for (int group = 0; group < 3; group++)
                             {
-                                // Shuffle into column 1 handles groups in order a = 0..2. Before
-                                // each group, the pool gains column 1's standpoints on bus a, so
-                                // group a draws from those plus any left over by earlier groups.
-                                for (int b = 0; b < 9; b++)
+                                // Shuffle into column 1 handles groups in order group = 0..2.
+                                // Before each group, the pool gains column 1's standpoints on bus
+                                // group, so that group draws from those plus any left over by
+                                // earlier groups.
+                                for (int spot = 0; spot < 9; spot++)
                                 {
-                                    if (depotGrid[1].position[b].bus == a)
-                                        placementPool.Add(depotGrid[1].position[b]);
+                                    if (depotGrid[1].position[spot].bus == group)
+                                        placementPool.Add(depotGrid[1].position[spot]);
                                 }
-                                for (int c = 0; c < 9; c++)
+                                for (int p = 0; p < 9; p++)
                                 {
                                     // Stage 0 to 1 groups people by their current bus.
-                                    if (people[c].column == 0 && people[c].bus == a)
+                                    if (people[p].column == 0 && people[p].bus == group)
                                     {
                                         // Marking the new column keeps a person whose new bus
                                         // matches a later group from being moved twice.
-                                        people[c].column = 1;
+                                        people[p].column = 1;
                                         DepotStandpoint stand = placementPool[Random.Range(0, placementPool.Count)];
                                         placementPool.Remove(stand);
-                                        people[c].bus = stand.bus;
-                                        people[c].place = stand.place;
-                                        people[c].body.transform.position = stand.realPosition.position;
-                                        people[c].stance = Random.Range(0, 9);
-                                        people[c].body.transform.localEulerAngles = new Vector3(people[c].body.transform.localEulerAngles.x,
-                                                                                                people[c].stance * 40,
-                                                                                                people[c].body.transform.localEulerAngles.z);
+                                        people[p].bus = stand.bus;
+                                        people[p].place = stand.place;
+                                        people[p].body.transform.position = stand.realPosition.position;
+                                        people[p].stance = Random.Range(0, 9);
+                                        people[p].body.transform.localEulerAngles = new Vector3(people[p].body.transform.localEulerAngles.x,
+                                                                                                people[p].stance * 40,
+                                                                                                people[p].body.transform.localEulerAngles.z);
                                     }
                                 }
                             }
@@ -319,31 +320,31 @@ public class Mission07Extension : MissionExtension {
                             viewpointColumns[columnIndex + 1].SetActive(true);
 
                             // SIMULATION!!!
-                            for (int a = 0; a < 3; a++)
+                            for (int group = 0; group < 3; group++)
                             {
-                                for (int b = 0; b < 9; b++)
+                                for (int spot = 0; spot < 9; spot++)
                                 {
-                                    if (depotGrid[2].position[b].bus == a)
-                                        placementPool.Add(depotGrid[2].position[b]);
+                                    if (depotGrid[2].position[spot].bus == group)
+                                        placementPool.Add(depotGrid[2].position[spot]);
                                 }
-                                for (int c = 0; c < 9; c++)
+                                for (int p = 0; p < 9; p++)
                                 {
                                     // Stage 1 to 2 groups people by place instead of bus.
-                                    if (people[c].column == 1 && people[c].place == a)
+                                    if (people[p].column == 1 && people[p].place == group)
                                     {
-                                        people[c].column = 2;
+                                        people[p].column = 2;
                                         int index = Random.Range(0, placementPool.Count);
                                         if (index == placementPool.Count)
                                             index = placementPool.Count - 1;
                                         DepotStandpoint stand = placementPool[index];
                                         placementPool.Remove(stand);
-                                        people[c].bus = stand.bus;
-                                        people[c].place = stand.place;
-                                        people[c].body.transform.position = stand.realPosition.position;
-                                        people[c].stance = Random.Range(0, 9);
-                                        people[c].body.transform.localEulerAngles = new Vector3(people[c].body.transform.localEulerAngles.x,
-                                                                                                people[c].stance * 40,
-                                                                                                people[c].body.transform.localEulerAngles.z);
+                                        people[p].bus = stand.bus;
+                                        people[p].place = stand.place;
+                                        people[p].body.transform.position = stand.realPosition.position;
+                                        people[p].stance = Random.Range(0, 9);
+                                        people[p].body.transform.localEulerAngles = new Vector3(people[p].body.transform.localEulerAngles.x,
+                                                                                                people[p].stance * 40,
+                                                                                                people[p].body.transform.localEulerAngles.z);
                                     }
                                 }
                             }
@@ -383,44 +384,44 @@ public class Mission07Extension : MissionExtension {
                             viewpointColumns[columnIndex + 1].SetActive(true);
 
                             // SIMULATION!!!
-                            for (int a = 0; a < 3; a++)
+                            for (int group = 0; group < 3; group++)
                             {
-                                for (int b = 0; b < 9; b++)
+                                for (int spot = 0; spot < 9; spot++)
                                 {
-                                    if (depotGrid[3].position[b].bus == a)
-                                        placementPool.Add(depotGrid[3].position[b]);
+                                    if (depotGrid[3].position[spot].bus == group)
+                                        placementPool.Add(depotGrid[3].position[spot]);
                                 }
-                                for (int c = 0; c < 9; c++)
+                                for (int p = 0; p < 9; p++)
                                 {
                                     // Stage 2 to 3 groups by the bus one lower, wrapping around:
                                     // bus 0 joins group 2, bus 1 group 0, bus 2 group 1.
-                                    int d = people[c].bus - 1;
-                                    if (d == -1)
-                                        d = 2;
-                                    if (people[c].column == 2 && d == a)
+                                    int personGroup = people[p].bus - 1;
+                                    if (personGroup == -1)
+                                        personGroup = 2;
+                                    if (people[p].column == 2 && personGroup == group)
                                     {
-                                        people[c].column = 3;
+                                        people[p].column = 3;
                                         DepotStandpoint stand = placementPool[Random.Range(0, placementPool.Count)];
                                         placementPool.Remove(stand);
-                                        people[c].bus = stand.bus;
-                                        people[c].place = stand.place;
-                                        people[c].body.transform.position = stand.realPosition.position;
+                                        people[p].bus = stand.bus;
+                                        people[p].place = stand.place;
+                                        people[p].body.transform.position = stand.realPosition.position;
                                         // Stances here come from stancePool without repeats, so
                                         // people moved in this stage face different directions.
-                                        people[c].stance = stancePool[Random.Range(0, stancePool.Count)];
-                                        stancePool.Remove(people[c].stance);
-                                        people[c].body.transform.localEulerAngles = new Vector3(people[c].body.transform.localEulerAngles.x,
-                                                                                                people[c].stance * 40,
-                                                                                                people[c].body.transform.localEulerAngles.z);
+                                        people[p].stance = stancePool[Random.Range(0, stancePool.Count)];
+                                        stancePool.Remove(people[p].stance);
+                                        people[p].body.transform.localEulerAngles = new Vector3(people[p].body.transform.localEulerAngles.x,
+                                                                                                people[p].stance * 40,
+                                                                                                people[p].body.transform.localEulerAngles.z);
                                         // After the yaw is applied, stance is reused as the stage
                                         // 3 group: 1 to 3 become 2, 6 to 8 become 0, and 0, 4 and
                                         // 5 become 1.
-                                        if (people[c].stance > 0 && people[c].stance < 4)
-                                            people[c].stance = 2;
-                                        else if (people[c].stance > 5 && people[c].stance < 10)
-                                            people[c].stance = 0;
+                                        if (people[p].stance > 0 && people[p].stance < 4)
+                                            people[p].stance = 2;
+                                        else if (people[p].stance > 5 && people[p].stance < 10)
+                                            people[p].stance = 0;
                                         else
-                                            people[c].stance = 1;
+                                            people[p].stance = 1;
                                     }
                                 }
                             }
@@ -460,30 +461,30 @@ public class Mission07Extension : MissionExtension {
                             viewpointColumns[columnIndex + 1].SetActive(true);
 
                             // SIMULATION!!!
-                            for (int a = 0; a < 3; a++)
+                            for (int group = 0; group < 3; group++)
                             {
-                                for (int b = 0; b < 9; b++)
+                                for (int spot = 0; spot < 9; spot++)
                                 {
-                                    if (depotGrid[4].position[b].bus == a)
-                                        placementPool.Add(depotGrid[4].position[b]);
+                                    if (depotGrid[4].position[spot].bus == group)
+                                        placementPool.Add(depotGrid[4].position[spot]);
                                 }
-                                for (int c = 0; c < 9; c++)
+                                for (int p = 0; p < 9; p++)
                                 {
                                     // Stage 3 to 4 groups people by that stance group.
-                                    if (people[c].column == 3 && people[c].stance == a)
+                                    if (people[p].column == 3 && people[p].stance == group)
                                     {
-                                        people[c].column = 4;
+                                        people[p].column = 4;
                                         int index = Random.Range(0, placementPool.Count);
                                         print(index);
                                         DepotStandpoint stand = placementPool[index];
                                         placementPool.Remove(stand);
-                                        people[c].bus = stand.bus;
-                                        people[c].place = stand.place;
-                                        people[c].body.transform.position = stand.realPosition.position;
-                                        people[c].stance = Random.Range(0, 9);
-                                        people[c].body.transform.localEulerAngles = new Vector3(people[c].body.transform.localEulerAngles.x,
-                                                                                                people[c].stance * 40,
-                                                                                                people[c].body.transform.localEulerAngles.z);
+                                        people[p].bus = stand.bus;
+                                        people[p].place = stand.place;
+                                        people[p].body.transform.position = stand.realPosition.position;
+                                        people[p].stance = Random.Range(0, 9);
+                                        people[p].body.transform.localEulerAngles = new Vector3(people[p].body.transform.localEulerAngles.x,
+                                                                                                people[p].stance * 40,
+                                                                                                people[p].body.transform.localEulerAngles.z);
                                     }
                                 }
                             }
@@ -529,32 +530,32 @@ public class Mission07Extension : MissionExtension {
                                 viewpointColumns[columnIndex + 1].SetActive(true);
 
                                 // SIMULATION!!!
-                                for (int a = 0; a < 3; a++)
+                                for (int group = 0; group < 3; group++)
                                 {
-                                    for (int b = 0; b < 9; b++)
+                                    for (int spot = 0; spot < 9; spot++)
                                     {
-                                        if (depotGrid[5].position[b].bus == a)
-                                            placementPool.Add(depotGrid[5].position[b]);
+                                        if (depotGrid[5].position[spot].bus == group)
+                                            placementPool.Add(depotGrid[5].position[spot]);
                                     }
-                                    for (int c = 0; c < 9; c++)
+                                    for (int p = 0; p < 9; p++)
                                     {
                                         // Stage 4 to 5 groups by the place one higher, wrapping
                                         // around, so place 2 joins group 0.
-                                        int d = people[c].place + 1;
-                                        if (d == 3)
-                                            d = 0;
-                                        if (people[c].column == 4 && d == a)
+                                        int personGroup = people[p].place + 1;
+                                        if (personGroup == 3)
+                                            personGroup = 0;
+                                        if (people[p].column == 4 && personGroup == group)
                                         {
-                                            people[c].column = 5;
+                                            people[p].column = 5;
                                             DepotStandpoint stand = placementPool[Random.Range(0, placementPool.Count)];
                                             placementPool.Remove(stand);
-                                            people[c].bus = stand.bus;
-                                            people[c].place = stand.place;
-                                            people[c].body.transform.position = stand.realPosition.position;
-                                            people[c].stance = Random.Range(0, 9);
-                                            people[c].body.transform.localEulerAngles = new Vector3(people[c].body.transform.localEulerAngles.x,
-                                                                                                    people[c].stance * 40,
-                                                                                                    people[c].body.transform.localEulerAngles.z);
+                                            people[p].bus = stand.bus;
+                                            people[p].place = stand.place;
+                                            people[p].body.transform.position = stand.realPosition.position;
+                                            people[p].stance = Random.Range(0, 9);
+                                            people[p].body.transform.localEulerAngles = new Vector3(people[p].body.transform.localEulerAngles.x,
+                                                                                                    people[p].stance * 40,
+                                                                                                    people[p].body.transform.localEulerAngles.z);
                                         }
                                     }
                                 }
