@@ -16,7 +16,7 @@ public class Mission_08_Extension : MissionExtension {
 	public Blast BlastCone;
 	float initialSpeed;
 	 
-	M8TrackMovement reference;
+	M8TrackMovement trackMovement;
 	public float playerInnerLimit = 5f;
 	public float playerOuterLimit = 30f;
 	public float tooFarThreshold = 245f;
@@ -84,8 +84,8 @@ public class Mission_08_Extension : MissionExtension {
 		DialogueComic.instance.DisplayDialogue(context.dialogue, 0, () => {
 			GMRewrite.canChangeControl = true;
 			context.Player.canMove = true;
-			reference = new M8TrackMovement(track);
-			context.Player.SetMovement(reference);
+			trackMovement = new M8TrackMovement(track);
+			context.Player.SetMovement(trackMovement);
 			AI_PatrolMovement patrol = MovementBase.CreatePatrol();
 			patrol.runDistanceThreshold = 0f;
 			patrol.horizontalOffset = 0f;
