@@ -198,10 +198,10 @@ public class NewMission_02_4_Extension : MissionExtension
 
     private void ThrowHotdog(Entity thrower, Entity player)
     {
-        StartCoroutine(throwRock(thrower, player));
+        StartCoroutine(throwHotdog(thrower, player));
     }
 
-    IEnumerator throwRock(Entity e, Entity player)
+    IEnumerator throwHotdog(Entity e, Entity player)
     {
         // The thrower stays still for 2.75s in total: 0.75s of windup, then 2s after release.
         e.canMove = false;
@@ -254,13 +254,13 @@ public class NewMission_02_4_Extension : MissionExtension
 
         Vector3 old = A;
 
-        float i = 0;
-        while (i < 1)
+        float t = 0;
+        while (t < 1)
         {
             // Progress grows by speed divided by distance each second, so the flight lasts
             // distance/speed seconds, e.g. 10 units at speed 1 takes 10s. If A equals B the
-            // divisor is zero and i becomes infinite, so the loop ends on the first frame.
-            i += Time.deltaTime * speed / (B - A).magnitude;
+            // divisor is zero and t becomes infinite, so the loop ends on the first frame.
+            t += Time.deltaTime * speed / (B - A).magnitude;
 
             //Visualization Fun
             for (int j = 0; j < 26; j++)
@@ -281,9 +281,9 @@ public class NewMission_02_4_Extension : MissionExtension
             }
 
             //Actual Movement
-            if (i < 0.5)
+            if (t < 0.5)
             {
-                Vector3 pos = Interpolate.CatmullRom(A, A, C, B, i * 2, 1);
+                Vector3 pos = Interpolate.CatmullRom(A, A, C, B, t * 2, 1);
                 // The pooled object may be destroyed while in flight, so it is checked each frame.
                 if (obj)
                 {
@@ -292,7 +292,7 @@ public class NewMission_02_4_Extension : MissionExtension
             }
             else
             {
-                Vector3 pos = Interpolate.CatmullRom(A, C, B, B, (i - 0.5f) * 2, 1);
+                Vector3 pos = Interpolate.CatmullRom(A, C, B, B, (t - 0.5f) * 2, 1);
                 if (obj)
                 {
                     obj.transform.position = pos;
