@@ -277,10 +277,10 @@ public class NewMission_03_Extension : MissionExtension
     {
         for (int i = 0; i < cols.Length; i++)
         {
-            Collider startLine = cols[i];
-            if (startLine.gameObject.activeSelf)
+            Collider checkpoint = cols[i];
+            if (checkpoint.gameObject.activeSelf)
             {
-                if (startLine.bounds.Intersects(e.ccont.bounds))
+                if (checkpoint.bounds.Intersects(e.ccont.bounds))
                 {
                     act(i);
                     return true;
