@@ -61,20 +61,20 @@ public class NewMission_05_Extension : MissionExtension {
 
     // Private movement references
     private AI_PatrolMovement EscortPatrolReference = null, OpponentTargetingReference = null, OpponentAttackingReference = null;
-    private Transform _t = null, _t2 = null; private Transform escortWaypoint {
+    private Transform _escortWaypoint = null, _opponentWaypoint = null; private Transform escortWaypoint {
         get {
-            if (_t == null) {
-                _t = new GameObject("escortWaypoint").transform;
+            if (_escortWaypoint == null) {
+                _escortWaypoint = new GameObject("escortWaypoint").transform;
             }
-            return _t;
-        } set { _t = value; } }
+            return _escortWaypoint;
+        } set { _escortWaypoint = value; } }
     private Transform opponentWaypoint { get {
-            if (_t2 == null) {
-                _t2 = new GameObject("opponentWaypoint").transform;
+            if (_opponentWaypoint == null) {
+                _opponentWaypoint = new GameObject("opponentWaypoint").transform;
             }
-            return _t2;
+            return _opponentWaypoint;
         }
-        set { _t2 = value; } }
+        set { _opponentWaypoint = value; } }
 
     // Setup particles
     [Header("Particles")]
@@ -116,7 +116,7 @@ public class NewMission_05_Extension : MissionExtension {
         context.Win = false;
 
         // Mission specific settings
-        OpponentHealth = (int)ElectricWires.Length;
+        OpponentHealth = ElectricWires.Length;
         lockdown = false; following = false; finished = false; returning = false; countdownStart = false;
         EscortDetector.detected = false;
         shockWarning = false;
@@ -176,27 +176,27 @@ public class NewMission_05_Extension : MissionExtension {
         (context.Player as PlayerController).sniffTarget = briefcaseBombs[currentBomb].transform;
 
         // A bit of set up for NPC1 (Escort)
-        AI_PatrolMovement AIMove2 = MovementBase.CreatePatrol();
-        OpponentAttackingReference = AIMove2;
-        AI_PatrolMovement AIMove = MovementBase.CreatePatrol();
-        OpponentTargetingReference = AIMove;
+        AI_PatrolMovement attackingMove = MovementBase.CreatePatrol();
+        OpponentAttackingReference = attackingMove;
+        AI_PatrolMovement targetingMove = MovementBase.CreatePatrol();
+        OpponentTargetingReference = targetingMove;
 
         // The two patrols hand off to each other at each point reached. Reaching the charge point
         // switches back to targeting the player, and reaching the player starts a new charge, so
         // the opponent keeps cycling until it is shocked.
-        AIMove2.actionOnPoint.AddListener(delegate {
+        attackingMove.actionOnPoint.AddListener(delegate {
             context.Opponent.SetMovement(OpponentTargetingReference);
             OpponentTargetingReference.SetWaypoint(context.Player.transform);
         });
-        AIMove2.horizontalOffset = 0;
-        AIMove2.runDistanceThreshold = 100;
-        AIMove2.slowDownTurn = false;
-        AIMove2.slowDownClose = false;
-        AIMove2.deadzone = 1;
-        AIMove2.direction = true;
-        AIMove2.looping = true;
+        attackingMove.horizontalOffset = 0;
+        attackingMove.runDistanceThreshold = 100;
+        attackingMove.slowDownTurn = false;
+        attackingMove.slowDownClose = false;
+        attackingMove.deadzone = 1;
+        attackingMove.direction = true;
+        attackingMove.looping = true;
 
-        AIMove.actionOnPoint.AddListener(delegate {
+        targetingMove.actionOnPoint.AddListener(delegate {
                 context.Opponent.SetMovement(OpponentAttackingReference);
                 AttackCounter++;
 
@@ -209,13 +209,13 @@ public class NewMission_05_Extension : MissionExtension {
                 float magnitude = distToClose.magnitude + 10;
                 opponentWaypoint.position = context.Opponent.transform.position + distToClose.normalized * magnitude;
                 OpponentAttackingReference.SetWaypoint(opponentWaypoint);
-            }); AIMove.horizontalOffset = 0;
-        AIMove.runDistanceThreshold = 100;
-        AIMove.slowDownTurn = false;
-        AIMove.slowDownClose = false;
-        AIMove.deadzone = 5;
-        AIMove.direction = true;
-        AIMove.looping = true;
+            }); targetingMove.horizontalOffset = 0;
+        targetingMove.runDistanceThreshold = 100;
+        targetingMove.slowDownTurn = false;
+        targetingMove.slowDownClose = false;
+        targetingMove.deadzone = 5;
+        targetingMove.direction = true;
+        targetingMove.looping = true;
 
         context.Opponent.canMove = true;
         context.Opponent.SetMovement(null);
@@ -381,11 +381,11 @@ public class NewMission_05_Extension : MissionExtension {
             dist = dist.normalized;
             // Chooses which single lockdown quadrant to show, based on the opponent's flat
             // direction from the player. A zero offset counts as south-east.
-            bool northSide = (dist.z > 0), vertical = (dist.x < 0);
-            NorthWest.SetActive(northSide && vertical);
-            NorthEast.SetActive(northSide && !vertical);
-            SouthWest.SetActive(!northSide && vertical);
-            SouthEast.SetActive(!northSide && !vertical);
+            bool northSide = (dist.z > 0), westSide = (dist.x < 0);
+            NorthWest.SetActive(northSide && westSide);
+            NorthEast.SetActive(northSide && !westSide);
+            SouthWest.SetActive(!northSide && westSide);
+            SouthEast.SetActive(!northSide && !westSide);
         }
 
         for (int i = 0; i < ElectricWires.Length; i++) {
@@ -395,7 +395,7 @@ public class NewMission_05_Extension : MissionExtension {
                 // OpponentHealth is decremented after being read, so the argument is 0 for the
                 // first wire touched, 1 for the second, and so on. With three wires the third hit
                 // passes 2, which is the value Shock treats as the killing blow.
-                ShockEnemy((int)(ElectricWires.Length - OpponentHealth--));
+                ShockEnemy(ElectricWires.Length - OpponentHealth--);
             }
             if (ElectricWires[i].bounds.Intersects(context.Player.ccont.bounds)) {
                 if (!shockWarning) {
@@ -407,7 +407,7 @@ public class NewMission_05_Extension : MissionExtension {
                 Vector3 pushDirection = context.Player.transform.position - ElectricWires[i].transform.position;
                 (context.Player as PlayerController).FallOver(Vector3.Cross(pushDirection.normalized, context.Player.transform.forward).y > 0.0f ? 1 : 0);
                 pushDirection.y = 0;
-                context.Player.transform.transform.position += pushDirection.normalized * 5;
+                context.Player.transform.position += pushDirection.normalized * 5;
             }
         }
 
