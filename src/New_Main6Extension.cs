@@ -212,8 +212,8 @@ public class New_Main6Extension : MissionExtension
     {
         // Rate in path fractions per second: a 350-unit path at speed 35 gives 0.1, one loop every
         // 10 seconds.
-        float dur = (1 / (interiorPath.getApproximateLength(100) / interiorBusSpeed));
-        interiorTimer += dur * Time.deltaTime;
+        float rate = (1 / (interiorPath.getApproximateLength(100) / interiorBusSpeed));
+        interiorTimer += rate * Time.deltaTime;
         // Wraps the parameter so the interior keeps looping along the path.
         interiorTimer %= 1;
         interiorBusContainer.transform.position = interiorPath.GetPoint(interiorTimer);
@@ -426,9 +426,9 @@ public class New_Main6Extension : MissionExtension
 
         M6_ExtBusCamPos camPos = pos;
         var spline = camPos.busSpline;
-        var a = 0f;
+        var progress = 0f;
         // Same fractions-per-second rate as the interior path, using exteriorBusSpeed.
-        var time = (1 / (spline.getApproximateLength(100) / exteriorBusSpeed));
+        var rate = (1 / (spline.getApproximateLength(100) / exteriorBusSpeed));
         exteriorBus.transform.position = spline.GetPoint(0f);
         exteriorBus.transform.rotation = Quaternion.LookRotation(spline.GetDirection(0f), Vector3.up);
 
@@ -438,14 +438,14 @@ public class New_Main6Extension : MissionExtension
 
         bool screech = false;
 
-        while (a < 1)
+        while (progress < 1)
         {
-            a += time * Time.deltaTime;
-            exteriorBus.transform.position = spline.GetPoint(a);
-            exteriorBus.transform.rotation = Quaternion.LookRotation(spline.transform.TransformDirection(spline.GetDirection(a)), Vector3.up);
+            progress += rate * Time.deltaTime;
+            exteriorBus.transform.position = spline.GetPoint(progress);
+            exteriorBus.transform.rotation = Quaternion.LookRotation(spline.transform.TransformDirection(spline.GetDirection(progress)), Vector3.up);
 
             // Tire screech plays once, when the bus passes halfway along the spline.
-            if (a > 0.5f && !screech)
+            if (progress > 0.5f && !screech)
             {
                 screech = true;
                 AudMgr.PlaySFX(AudMgr.instance.tireScreech);
@@ -454,7 +454,7 @@ public class New_Main6Extension : MissionExtension
             CameraRewrite.instance.transform.rotation = Quaternion.LookRotation(AB, Vector3.up);
             yield return null;
         }
-        // Snaps to the end because the loop can overshoot a past 1.
+        // Snaps to the end because the loop can overshoot progress past 1.
         exteriorBus.transform.position = spline.GetPoint(1f);
         exteriorBus.transform.rotation = Quaternion.LookRotation(spline.transform.TransformDirection(spline.GetDirection(1f)), Vector3.up);
 
@@ -492,24 +492,24 @@ public class New_Main6Extension : MissionExtension
         Vector3 AB = (context.Player.transform.position + context.Player.ccont.center - CameraRewrite.instance.transform.position).normalized;
         CameraRewrite.instance.transform.rotation = Quaternion.LookRotation(AB, Vector3.up);
 
-        var a = 0f;
+        var progress = 0f;
         // Path length over max speed, halved: a 10-unit path at max speed 5 takes one second to
         // walk.
         var time = (spline.getApproximateLength(100) / context.Player.Speed.maxValue) / 2;
-        while (a < 1)
+        while (progress < 1)
         {
-            a += Time.deltaTime / time;
+            progress += Time.deltaTime / time;
 
             // Held at half speed each frame, presumably to drive the walk animation; reset to 0
             // when the walk ends.
             context.Player.Speed.currentValue = context.Player.Speed.maxValue / 2;
 
-            context.Player.transform.position = spline.GetPoint(a);
+            context.Player.transform.position = spline.GetPoint(progress);
             // The spline direction is turned into world space through the bus container, as the
             // bus moves under the player.
-            context.Player.transform.rotation = Quaternion.LookRotation(interiorBusContainer.transform.TransformDirection(spline.GetDirection(a)), Vector3.up);
+            context.Player.transform.rotation = Quaternion.LookRotation(interiorBusContainer.transform.TransformDirection(spline.GetDirection(progress)), Vector3.up);
 
-            CameraRewrite.instance.transform.position = camSpline.GetPoint(a);
+            CameraRewrite.instance.transform.position = camSpline.GetPoint(progress);
 
             AB = (context.Player.transform.position + context.Player.ccont.center - CameraRewrite.instance.transform.position).normalized;
             CameraRewrite.instance.transform.rotation = Quaternion.LookRotation(AB, Vector3.up);
