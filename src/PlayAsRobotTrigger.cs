@@ -73,7 +73,7 @@ public class PlayAsRobotTrigger : MonoBehaviour
                 {
                     DialogueComic.instance.DisplayDialogue(dialogue, dialogueIndex, () =>
                     {
-                        derp();
+                        SwapCharacter();
                     });
 
                     // Set right after starting dialogue, so re-entering before it closes skips it.
@@ -81,7 +81,7 @@ public class PlayAsRobotTrigger : MonoBehaviour
                 }
                 else
                 {
-                    derp();
+                    SwapCharacter();
                 }
             }
         }
@@ -100,12 +100,12 @@ public class PlayAsRobotTrigger : MonoBehaviour
         wasIntersected = intersected;
     }
 
-    void derp()
+    void SwapCharacter()
     {
-        StartCoroutine(herp());
+        StartCoroutine(swapCharacter());
     }
 
-    IEnumerator herp()
+    IEnumerator swapCharacter()
     {
         // Position and rotation are saved because ChangeCharacter replaces the current character.
         Vector3 pos = GMRewrite.currentCharacter.transform.position;
