@@ -24,12 +24,12 @@ public class M8TrackMovement : MovementBase {
 	}
 	
 	public override void Move(Entity e){
-		bool anim_inAir = e.anim.GetBool("Laying") || e.anim.GetBool("Sniff") || e.anim.GetBool("Sitting");
+		bool busyPose = e.anim.GetBool("Laying") || e.anim.GetBool("Sniff") || e.anim.GetBool("Sitting");
 
 		// A tilt of 0.33 on x gives full steering. For example, x = -0.165 gives 0.5, which is an
 		// offset of 7.5 units.
-		float forwardSpeed = Mathf.Clamp(-Input.acceleration.x/0.33f, -1f, 1f);
-		targetOffset = forwardSpeed * 15f;
+		float steering = Mathf.Clamp(-Input.acceleration.x/0.33f, -1f, 1f);
+		targetOffset = steering * 15f;
 		targetOffset = Mathf.Clamp (targetOffset, -15f, 15f);
 		
 		// The track is sampled 15 units ahead of the entity, so the dog steers toward where the
@@ -106,7 +106,7 @@ public class M8TrackMovement : MovementBase {
 			moveDirection *= e.Speed.currentValue;
 			
 			if (e.jumping){
-				if (!anim_inAir){
+				if (!busyPose){
 					e.anim.SetTrigger("Jump");
 					moveDirection.y = e.Jump.maxValue;
 				}
