@@ -44,7 +44,7 @@ public class DragRaceMultiOpponent : DragRaceExtension
             opp.opponent.Agility.SetMultiplier(context.MissionDifficultyMultiplier);
             opp.opponent.Speed.SetMultiplier(context.MissionDifficultyMultiplier);
 
-            AI_PatrolMovement ai = MovementBase.CreatePatrol() as AI_PatrolMovement;
+            AI_PatrolMovement ai = MovementBase.CreatePatrol();
             ai.horizontalOffset = opp.horizontalOffset;
             ai.runDistanceThreshold = 0.0f;
             ai.direction = direction;
@@ -166,7 +166,7 @@ public class DragRaceMultiOpponent : DragRaceExtension
             opp.opponent.transform.position = opp.end.position;
             opp.opponent.transform.rotation = opp.end.rotation;
 
-            AI_WanderMovement ai = MovementBase.CreateWander() as AI_WanderMovement;
+            AI_WanderMovement ai = MovementBase.CreateWander();
             ai.radius = 10;
             ai.SetWaypoint(opp.end);
             opp.opponent.SetMovement(ai);
