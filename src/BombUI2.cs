@@ -11,14 +11,14 @@ public class BombUI2 : MonoBehaviour {
 	/// </summary>
 	private static Color[] resultColors = { Color.black, Color.black, Color.white, Color.green, Color.red };
 	
-	private static BombUI2 _b;
+	private static BombUI2 _instance;
 	public static BombUI2 instance { get {
-			if(_b == null) {
-				_b = GameObject.FindObjectOfType<BombUI2>();
+			if(_instance == null) {
+				_instance = GameObject.FindObjectOfType<BombUI2>();
 			}
-			return _b;
+			return _instance;
 		} set {
-			_b = value;
+			_instance = value;
 		} }
 
 	public GameObject background;
@@ -27,8 +27,8 @@ public class BombUI2 : MonoBehaviour {
 	public BombComponents[] components;
 
 	void Awake () {
-		if(_b == null)
-			_b = this;
+		if(_instance == null)
+			_instance = this;
 	}
 	
 
@@ -60,9 +60,7 @@ public class BombUI2 : MonoBehaviour {
 			currentDigitIndex = Random.Range(0, possibleDigits.Length);
 			currentDigit = possibleDigits[currentDigitIndex];
 			if(!overrideDisarmDigit) {
-				int i = 0;
-				i = Random.Range(0, possibleDigits.Length);
-				disarmDigit = possibleDigits[i];
+				disarmDigit = possibleDigits[Random.Range(0, possibleDigits.Length)];
 			}
 			if(randomizeOffset) {
 				offset = Random.Range(0f, 1f);
