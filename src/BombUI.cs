@@ -90,18 +90,18 @@ public class BombUI : MonoBehaviour
 			// values for components 0, 1 and 2.
 			components[i].interval = intervals [Mathf.FloorToInt (missionExtension.bombComplete)] [i];
 			components [i].possibleDigits = Mathf.RoundToInt(possibleDigits[missionExtension.bombComplete][i]);
-			List<Sprite> temp = new List<Sprite>();
+			List<Sprite> unusedDigits = new List<Sprite>();
 
 			processing = false;
 
 			//we first generate a list of digits, with the number of possible digits corresponding to the increasing difficulty of disarming
-			temp.AddRange (digitalNumbers);
+			unusedDigits.AddRange (digitalNumbers);
 			for (int j = 0; j < components [i].possibleDigits; j++) {
 				// Entry 0 is the disarm code and the rest are random picks. Removing each pick
-				// from temp keeps digits in a cycle unique. possibleDigits must not exceed
+				// from unusedDigits keeps digits in a cycle unique. possibleDigits must not exceed
 				// digitalNumbers.Length.
-				components[i].digitCycle.Add(temp [Mathf.RoundToInt (j == 0 ? disarmCodes[missionExtension.bombComplete] [i] : Random.Range (0, temp.Count))]);
-				temp.Remove (components[i].digitCycle [j]);
+				components[i].digitCycle.Add(unusedDigits [Mathf.RoundToInt (j == 0 ? disarmCodes[missionExtension.bombComplete] [i] : Random.Range (0, unusedDigits.Count))]);
+				unusedDigits.Remove (components[i].digitCycle [j]);
 			}
 
 			components [i].readout.sprite = components [i].digitCycle [Random.Range (0, components [i].possibleDigits)];
