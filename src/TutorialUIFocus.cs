@@ -12,7 +12,7 @@ public class TutorialUIFocus : MonoBehaviour {
 	public RectTransform focusVignette;
 	public RectTransform[] focusPoints;
 	
-	int i;
+	int focusIndex;
 	bool toggled;
 
 	public static TutorialUIFocus instance
@@ -77,8 +77,8 @@ public class TutorialUIFocus : MonoBehaviour {
 		bool sw = true;
 		if (Input.GetKeyDown (KeyCode.P)) {
 			// Debug keys: P steps through focus points in a loop, O toggles the fade.
-			SetFocus (i++);
-			i %= focusPoints.Length;
+			SetFocus (focusIndex++);
+			focusIndex %= focusPoints.Length;
 		}
 		
 		if(Input.GetKeyDown (KeyCode.O)) {
@@ -103,34 +103,34 @@ public class TutorialUIFocus : MonoBehaviour {
         {
             yield break;
         }
-		float a = 0f;
-		while(a < 1f)
+		float progress = 0f;
+		while(progress < 1f)
 		{
 			// rate is in full fades per second, so 1 takes about one second.
-			a += Time.deltaTime * rate;
+			progress += Time.deltaTime * rate;
 			if(fademode == FadeMode.FADEOUT)
 			{
 				// Alpha peaks at 0.5, never full opacity: fade in goes 0 to 0.5, fade out goes 0.5
 				// to 0.
-				canvasGroup.alpha = (1f - a) / 2f;
+				canvasGroup.alpha = (1f - progress) / 2f;
 			}
 			else
 			{
-				canvasGroup.alpha = a / 2f;
+				canvasGroup.alpha = progress / 2f;
 			}
 			yield return null;
 		}
 		
 		// Pins the end value, since the last step usually overshoots 1.
-		a = 1f;
+		progress = 1f;
 		
 		if(fademode == FadeMode.FADEOUT)
 		{
-			canvasGroup.alpha = (1f - a) / 2f;
+			canvasGroup.alpha = (1f - progress) / 2f;
 		}
 		else
 		{
-			canvasGroup.alpha = a / 2f;
+			canvasGroup.alpha = progress / 2f;
 		}
 	}
 }
