@@ -42,11 +42,11 @@ public class Blast : MonoBehaviour
         });
     }
 
-    private void Fade(float speed, bool inout, System.Action act)
+    private void Fade(float speed, bool fadein, System.Action act)
     {
         foreach (var r in ren)
         {
-            StartCoroutine(fade(speed, inout, r.sharedMaterial, act));
+            StartCoroutine(fade(speed, fadein, r.sharedMaterial, act));
         }
     }
 
@@ -54,17 +54,17 @@ public class Blast : MonoBehaviour
     {
         // The starting alpha is overwritten; fades always run the full range 0 to 1 or 1 to 0.
         float alpha = mat.GetFloat("_Alpha");
-        var a = 0f;
-        while (a < 1)
+        var progress = 0f;
+        while (progress < 1)
         {
-            a += Time.deltaTime * speed;
-            float up = a;
-            float down = 1 - a;
+            progress += Time.deltaTime * speed;
+            float up = progress;
+            float down = 1 - progress;
             alpha = fadein ? up : down;
             mat.SetFloat("_Alpha", alpha);
             yield return null;
         }
-        // Sets the exact end value, since a can overshoot 1.
+        // Sets the exact end value, since progress can overshoot 1.
         alpha = fadein ? 1 : 0;
         mat.SetFloat("_Alpha", alpha);
         act();

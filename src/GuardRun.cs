@@ -63,13 +63,13 @@ public class GuardRun : MonoBehaviour
         yield return new WaitForSeconds(delay);
         Vector3 origin = transform.position;
         Vector3 target = transform.position + direction * distance;
-        float a = 0;
-        while (a < 1)
+        float progress = 0;
+        while (progress < 1)
         {
             // With lerpspeed 1 the slide takes one second; direction is not normalized, so its
             // length scales the distance.
-            a += Time.deltaTime * lerpspeed;
-            transform.position = Vector3.Lerp(origin, target, a);
+            progress += Time.deltaTime * lerpspeed;
+            transform.position = Vector3.Lerp(origin, target, progress);
             yield return 0;
         }
         transform.position = target;

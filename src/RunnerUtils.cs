@@ -8,11 +8,11 @@ public static class RunnerUtils
     /// </summary>
     public static IEnumerator move(Transform t, float speed, Vector3 start, Vector3 end, System.Action act)
     {
-        float i = 0;
-        while (i < 1)
+        float progress = 0;
+        while (progress < 1)
         {
-            i += Time.deltaTime * speed / (end - start).magnitude;
-            t.position = Vector3.Lerp(start, end, i);
+            progress += Time.deltaTime * speed / (end - start).magnitude;
+            t.position = Vector3.Lerp(start, end, progress);
             yield return null;
         }
         t.position = end;
@@ -20,12 +20,12 @@ public static class RunnerUtils
         yield return null;
     }
 
-    public static float AngleFromVector2(Vector2 a)
+    public static float AngleFromVector2(Vector2 direction)
     {
-        float angle = Vector2.Angle(Vector2.right, a);
+        float angle = Vector2.Angle(Vector2.right, direction);
         // Cross product z gives the sign: counter-clockwise from right is positive, so the result
         // lies in -180 to 180.
-        float sign = (Vector3.Cross(Vector2.right, a).z > 0) ? 1 : -1;
+        float sign = (Vector3.Cross(Vector2.right, direction).z > 0) ? 1 : -1;
         return angle * sign;
     }
 
@@ -83,10 +83,10 @@ public static class RunnerUtils
     /// <returns>Normalized angle</returns>
     private static float NormalizeAngle(float degrees)
     {
-        float m;
-        m = degrees / 360f;
+        float turns;
+        turns = degrees / 360f;
         // Truncation keeps the sign: -370 becomes -10, then 350 below.
-        degrees -= (int)m * 360;
+        degrees -= (int)turns * 360;
         if (0f > degrees)
         {
             degrees += 360f;
