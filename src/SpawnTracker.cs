@@ -44,15 +44,15 @@ public class SpawnTracker : MonoBehaviour
     public List<KVP> SpawnPoints;
     public Transform GetPointFromID(int id)
     {
-        Transform t = DefaultSpawnPoint;
+        Transform spawnPoint = DefaultSpawnPoint;
 
         // Find returns a default KVP when nothing matches, so its transform is null and the
         // default is used.
-        Transform t2 = SpawnPoints.Find(delegate (KVP x) {
+        Transform match = SpawnPoints.Find(delegate (KVP x) {
             return x.id == id;
         }).transform;
-        if (t2 != null) t = t2;
-        return t;
+        if (match != null) spawnPoint = match;
+        return spawnPoint;
     }
 
     /// <summary>
