@@ -31,8 +31,7 @@ public class DragRaceRandomPath : DragRaceExtension
     RacePaths RandomPath()
     {
         // An empty array throws.
-        int path = Random.Range(0, racePaths.Length);
-        return racePaths[path];
+        return racePaths[Random.Range(0, racePaths.Length)];
     }
 
     public override void PreEntry()

@@ -31,9 +31,8 @@ public class ObjectiveArrow : MonoBehaviour {
     {
         if (target != null)
         {
-           Vector3 vector = target.position - GMRewrite.currentCharacter.transform.position;
            // Aims along the flat line from player to target, pitch included.
-           transform.forward = vector;
+           transform.forward = target.position - GMRewrite.currentCharacter.transform.position;
         }
         if (arrowRenderer)
             arrowRenderer.enabled = !(target == null);
