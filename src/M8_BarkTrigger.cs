@@ -32,10 +32,10 @@ public class M8_BarkTrigger : MonoBehaviour {
 		}
 
 		Vector3 side = e.transform.position - attacker.transform.position;
-		int value = Vector3.Cross(transform.forward, side).y > 0 ? 1 : -1;
+		int hitSide = Vector3.Cross(transform.forward, side).y > 0 ? 1 : -1;
 		
 
-		if (value > 0){
+		if (hitSide > 0){
 			Play (e, "HitRight", 0f, 0.5f);
 		}
 		else{
@@ -43,20 +43,20 @@ public class M8_BarkTrigger : MonoBehaviour {
 		}
 	}
 
-	void Play(Entity e, string anim, float start, float f){
-		e.LaunchCoroutine(AnimateAndWait(e, anim, start, f));
+	void Play(Entity e, string anim, float start, float duration){
+		e.LaunchCoroutine(AnimateAndWait(e, anim, start, duration));
 	}
 
 	/// <summary>
-	/// Holds the animator bool true for f seconds after waiting start seconds. For example, 0 and
+	/// Holds the animator bool true for duration seconds after waiting start seconds. For example, 0 and
 	/// 0.5 give a half-second hit pose.
 	/// </summary>
-	IEnumerator AnimateAndWait(Entity e, string anim, float start, float f){
+	IEnumerator AnimateAndWait(Entity e, string anim, float start, float duration){
 		yield return new WaitForSeconds(start);
 		
 		e.anim.SetBool(anim, true);
 		AudMgr.PlaySFX (AudMgr.instance.jump);
-		yield return new WaitForSeconds(f);
+		yield return new WaitForSeconds(duration);
 		e.anim.SetBool(anim, false);
 	}
 }

@@ -17,8 +17,8 @@ public class M8_KillBox : MonoBehaviour {
 		if (!triggered && GMRewrite.currentMission != null && col.gameObject == GMRewrite.currentMission.Player.gameObject) {
 			// The fall side is 1 or -1, depending on which side of the player's heading this box's
 			// centre lies.
-			int value = Vector3.Cross(transform.position - col.transform.position, col.transform.forward).y > 0 ? 1 : -1;
-			(GMRewrite.currentCharacter as PlayerController).FallOver(value);
+			int fallSide = Vector3.Cross(transform.position - col.transform.position, col.transform.forward).y > 0 ? 1 : -1;
+			(GMRewrite.currentCharacter as PlayerController).FallOver(fallSide);
 
 			triggered = true;
 
