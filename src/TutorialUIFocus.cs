@@ -74,7 +74,6 @@ public class TutorialUIFocus : MonoBehaviour {
 	
 	// Update is called once per frame
 	void Update () {
-		bool sw = true;
 		if (Input.GetKeyDown (KeyCode.P)) {
 			// Debug keys: P steps through focus points in a loop, O toggles the fade.
 			SetFocus (focusIndex++);
@@ -83,7 +82,7 @@ public class TutorialUIFocus : MonoBehaviour {
 		
 		if(Input.GetKeyDown (KeyCode.O)) {
 			ToggleVignette(1f, toggled ? FadeMode.FADEIN : FadeMode.FADEOUT);
-			toggled ^= sw;
+			toggled ^= true;
 		}
 	}
 	
