@@ -42,8 +42,8 @@ public class CityPopulationManager : MonoBehaviour {
 			// Spawns at most one citizen per spawnTimer seconds, from a randomly chosen pool.
 			if (oldTime + spawnTimer < Time.time)
 			{
-				int titty = Random.Range(0, pools.Length);
-				SpawnNewCitizen(pools[titty]);
+				int poolIndex = Random.Range(0, pools.Length);
+				SpawnNewCitizen(pools[poolIndex]);
 				oldTime = Time.time;
 			}
 		}
@@ -68,8 +68,8 @@ public class CityPopulationManager : MonoBehaviour {
 
 		for (int i = 0; i < count; i++)
         {
-            int titty = Random.Range(0, pools.Length);
-            SpawnNewCitizen(pools[titty]);
+            int poolIndex = Random.Range(0, pools.Length);
+            SpawnNewCitizen(pools[poolIndex]);
         }
     }
 
@@ -85,11 +85,11 @@ public class CityPopulationManager : MonoBehaviour {
 		{
 			Entity citizenEntity = newCitizen.GetComponent<Entity>();
 
-			int randomTransform = Random.Range(0, pathParents.Length);
-			Transform randomTransformParent = pathParents[randomTransform];
+			int pathIndex = Random.Range(0, pathParents.Length);
+			Transform randomTransformParent = pathParents[pathIndex];
 
-			int randomtarget = Random.Range(0, randomTransformParent.childCount);
-			Transform randomTarget = randomTransformParent.GetChild(randomtarget);
+			int targetIndex = Random.Range(0, randomTransformParent.childCount);
+			Transform randomTarget = randomTransformParent.GetChild(targetIndex);
 
 			// The int overload of Random.Range excludes the max, so speed is 0 to 4.
 			citizenEntity.Speed.stat = Random.Range(0, 5);
@@ -105,12 +105,12 @@ public class CityPopulationManager : MonoBehaviour {
 			{
 				Vector3 point = rayHit.point;
 
-				Vector3 camPos = GMRewrite.currentCharacter.transform.position;
-				Vector3 campPointOffset = camPos - point;
+				Vector3 playerPos = GMRewrite.currentCharacter.transform.position;
+				Vector3 playerPointOffset = playerPos - point;
 
 				// Citizens that would land more than maxRange from the player go straight back to
 				// the pool rather than spawning out of sight.
-				if (Mathf.Abs(campPointOffset.magnitude) > maxRange)
+				if (Mathf.Abs(playerPointOffset.magnitude) > maxRange)
 				{
                     pool.Return(newCitizen);
                     return;
