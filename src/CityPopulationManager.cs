@@ -126,7 +126,7 @@ public class CityPopulationManager : MonoBehaviour {
 				citizenEntity.transform.position = point + Vector3.up + citizenEntity.transform.right * citizenEntity.initialPatrolOffset;
 			}
 
-			AI_PatrolMovement patrol = MovementBase.CreatePatrol() as AI_PatrolMovement;
+			AI_PatrolMovement patrol = MovementBase.CreatePatrol();
 			patrol.deadzone = citizenEntity.initialDeadZone;
 			patrol.direction = dir;
 			patrol.horizontalOffset = citizenEntity.initialPatrolOffset;
