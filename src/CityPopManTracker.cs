@@ -57,12 +57,12 @@ public class CityPopManTracker : MonoBehaviour
     /// </summary>
     public CityPopulationManager[] GetRegulars()
     {
-        List<PopTracker> l = cityPopMans.ToList().FindAll(x => x.rare == false);
-        int length = l.Count;
+        List<PopTracker> regulars = cityPopMans.ToList().FindAll(x => x.rare == false);
+        int length = regulars.Count;
         CityPopulationManager[] managers = new CityPopulationManager[length];
         for (int i = 0; i < length; i++)
         {
-            managers[i] = l[i].popMan;
+            managers[i] = regulars[i].popMan;
         }
         return managers;
     }
