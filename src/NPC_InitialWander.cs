@@ -7,7 +7,7 @@ public class NPC_InitialWander : NPC_InitialBase
 	// Use this for initialization
 	void Start () 
 	{
-		AI_WanderMovement wander = MovementBase.CreateWander();;
+		AI_WanderMovement wander = MovementBase.CreateWander();
 		
 		// floatValues needs at least six entries.
 		wander.runDistanceThreshold = floatValues[0];
