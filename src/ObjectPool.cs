@@ -19,9 +19,9 @@ public class ObjectPool
 
         for (int i = 0; i < size; i++)
         {
-            GameObject instantiate = GameObject.Instantiate<GameObject>(prefab);
-            instantiate.SetActive(false);
-            pool.Add(instantiate);
+            GameObject instance = GameObject.Instantiate<GameObject>(prefab);
+            instance.SetActive(false);
+            pool.Add(instance);
         }
     }
 
