@@ -24,11 +24,11 @@ public class NPC_FrisbeeToss : MonoBehaviour {
         // Enabling again restarts the loop instead of adding a second one.
         StopAllCoroutines();
         // A random delay of up to 1.5 seconds keeps several pairs from throwing in step.
-        StartCoroutine(Herp(Random.value * 1.5f));
+        StartCoroutine(ThrowAfterDelay(Random.value * 1.5f));
     }
 
-    IEnumerator Herp(float f) {
-        yield return new WaitForSeconds(f);
+    IEnumerator ThrowAfterDelay(float delay) {
+        yield return new WaitForSeconds(delay);
         ThrowFrisbee();
     }
 
@@ -57,19 +57,19 @@ public class NPC_FrisbeeToss : MonoBehaviour {
         Player.HandSocket.GetChild(0).gameObject.SetActive(false);
         Opponent.anim.SetBool("ThrowFrisbee", false);
         Player.anim.SetBool("ThrowFrisbee", false);
-        Vector3 Oposite;
-        Vector3 Ptarget;
+        Vector3 start;
+        Vector3 target;
         if (side == 0) {
-            Oposite = Opponent.HandSocket.position;
-            Ptarget = Player.HandSocket.position;
+            start = Opponent.HandSocket.position;
+            target = Player.HandSocket.position;
         } else {
-            Ptarget = Opponent.HandSocket.position;
-            Oposite = Player.HandSocket.position;
+            target = Opponent.HandSocket.position;
+            start = Player.HandSocket.position;
         }
         StartCoroutine(ArcProjectile(
             frisbee,
-            Oposite,
-            Ptarget,
+            start,
+            target,
             height, speed, 9999f, () => {
                 frisbee.gameObject.SetActive(false);
                 if (side == 0) {
@@ -87,8 +87,7 @@ public class NPC_FrisbeeToss : MonoBehaviour {
         ThrowFrisbee();
     }
 
-    IEnumerator ArcProjectile(GameObject pool, Vector3 A, Vector3 B, float height, float speed, float maxDistance, System.Action act) {
-        GameObject obj = pool;
+    IEnumerator ArcProjectile(GameObject obj, Vector3 A, Vector3 B, float height, float speed, float maxDistance, System.Action act) {
         if (obj) {
             float random = 0;
             Vector3 rot = Vector3.zero;
