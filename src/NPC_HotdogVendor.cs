@@ -64,10 +64,10 @@ public class NPC_HotdogVendor : MonoBehaviour {
     }
 
     void ThrowHotdog(Entity thrower, Entity player) {
-        StartCoroutine(throwRock(thrower, player));
+        StartCoroutine(ThrowHotdogRoutine(thrower, player));
     }
 
-    IEnumerator throwRock(Entity e, Entity player) {
+    IEnumerator ThrowHotdogRoutine(Entity e, Entity player) {
         e.canMove = false;
         Vector3 dir = player.transform.position - e.transform.position;
         // Flattened so the vendor turns only about the vertical axis.
@@ -99,8 +99,7 @@ public class NPC_HotdogVendor : MonoBehaviour {
             random = Random.value;
             rot[i] = random * 360;
         }
-        Quaternion rotation = Quaternion.Euler(rot);
-        obj.transform.rotation = rotation;
+        obj.transform.rotation = Quaternion.Euler(rot);
         //Target distance to launch
         Vector3 paraA = B - A;
         //if distance is too far...
