@@ -41,18 +41,18 @@ public class NPC_StaggerTrigger
 		}
 	}
 
-	private static void Play(Entity e, string anim, float start, float f)
+	private static void Play(Entity e, string anim, float start, float duration)
 	{
-		e.LaunchCoroutine(AnimateAndWait(e, anim, start, f));
+		e.LaunchCoroutine(AnimateAndWait(e, anim, start, duration));
 	}
 
-	private static IEnumerator AnimateAndWait(Entity e, string anim, float start, float f)
+	private static IEnumerator AnimateAndWait(Entity e, string anim, float start, float duration)
 	{
-		// start delays the animation; f is how long the bool stays set before clearing.
+		// start delays the animation; duration is how long the bool stays set before clearing.
 		yield return new WaitForSeconds(start);
 		e.anim.SetBool(anim, true);
 		AudMgr.PlaySFX(AudMgr.instance.jumpAttack);
-		yield return new WaitForSeconds(f);
+		yield return new WaitForSeconds(duration);
 		e.anim.SetBool(anim, false);
 	}
 }
