@@ -32,7 +32,7 @@ public class AI_PatrolMovement : MovementBase
     private bool performedAction = false;
     private bool startTimer = false;
     private float timer;
-    private float stickTimer;
+    private float stuckTimer;
     private Vector3 oldPosition;
     private Vector3 moveDirection = Vector3.zero;
 
@@ -67,13 +67,13 @@ public class AI_PatrolMovement : MovementBase
             // arrived. A negative stuckTimeOut turns the check off.
             if (e.canMove && !performedAction && stuckTimeOut >= 0)
             {
-                Vector3 targetDelta = e.transform.position - oldPosition;
+                Vector3 step = e.transform.position - oldPosition;
                 // The threshold scales with frame time, so stuckMargin is a speed. With
                 // stuckMargin 1 at 60 fps, a step under about 0.0167 units counts as stuck.
-                if (targetDelta.magnitude < stuckMargin * Time.deltaTime)
+                if (step.magnitude < stuckMargin * Time.deltaTime)
                 {
-                    stickTimer += Time.deltaTime;
-                    if (stickTimer > stuckTimeOut)
+                    stuckTimer += Time.deltaTime;
+                    if (stuckTimer > stuckTimeOut)
                     {
                         hasPath = false;
                         if (actionOnPoint != null)
@@ -81,13 +81,13 @@ public class AI_PatrolMovement : MovementBase
                         if (actionOnIndex != null)
                             actionOnIndex(waypoints.IndexOf(currentTarget));
                         timer = baseWaitTime;
-                        stickTimer = 0;
+                        stuckTimer = 0;
                     }
 
                 }
                 else
                 {
-                    stickTimer = 0;
+                    stuckTimer = 0;
                 }
                 // The position is stored every frame, so the delta above always covers exactly one
                 // frame.
@@ -153,9 +153,9 @@ public class AI_PatrolMovement : MovementBase
                 {
                     // Vector3.Angle returns 0 to 180 degrees. The sign of the cross product's y
                     // chooses left or right, which gives a signed heading about world forward.
-                    float a = Vector3.Angle(Vector3.forward, displacedTarget);
+                    float angleToTarget = Vector3.Angle(Vector3.forward, displacedTarget);
 
-                    float rad = a * Mathf.Deg2Rad;
+                    float rad = angleToTarget * Mathf.Deg2Rad;
 
                     int xDirection = (Vector3.Cross(Vector3.forward, displacedTarget).y) > 0 ? 1 : -1;
                     Vector3 newDirection = eMath.DirectionFromAngle(rad * xDirection);
@@ -202,12 +202,12 @@ public class AI_PatrolMovement : MovementBase
 
                     // When we turn around, slow down the entity
 
-                    float newDir = Vector3.Angle(forwardDir, newDirection);
-                    // b runs from 0 to 1, so a turn of Agility.maxValue degrees or more halves the
+                    float turnAngle = Vector3.Angle(forwardDir, newDirection);
+                    // turnFraction runs from 0 to 1, so a turn of Agility.maxValue degrees or more halves the
                     // speed. With agility 90 and a 45 degree turn, the speed drops to 75 percent.
-                    float b = Mathf.Clamp01(Mathf.Abs(newDir) / e.Agility.maxValue);
+                    float turnFraction = Mathf.Clamp01(Mathf.Abs(turnAngle) / e.Agility.maxValue);
 
-                    float speedTurn = Mathf.Lerp(newSpeed, newSpeed * 0.5f, b);
+                    float speedTurn = Mathf.Lerp(newSpeed, newSpeed * 0.5f, turnFraction);
 
 
                     if (slowDownTurn)
