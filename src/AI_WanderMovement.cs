@@ -22,7 +22,7 @@ public class AI_WanderMovement : MovementBase
 
     private bool performedAction = false;
     private float timer;
-    private float stickTimer;
+    private float stuckTimer;
     private Vector3 oldPosition;
     private Vector3 moveDirection = Vector3.zero;
 
@@ -48,22 +48,22 @@ public class AI_WanderMovement : MovementBase
             // A stuck entity picks a fresh random point instead of dropping its path.
             if (e.canMove && !performedAction && stuckTimeOut >= 0)
             {
-                Vector3 targetDelta = e.transform.position - oldPosition;
-                if(targetDelta.magnitude < stuckMargin * Time.deltaTime)
+                Vector3 step = e.transform.position - oldPosition;
+                if(step.magnitude < stuckMargin * Time.deltaTime)
                 {
-                    stickTimer += Time.deltaTime;
-                    if (stickTimer > stuckTimeOut)
+                    stuckTimer += Time.deltaTime;
+                    if (stuckTimer > stuckTimeOut)
                     {
                       
                         randomTarget = CreateRandomWaypoint(waypoint, radius);
                         timer = baseWaitTime;
-                        stickTimer = 0;
+                        stuckTimer = 0;
                     }
                       
                 }
                 else
                 {
-                    stickTimer = 0;
+                    stuckTimer = 0;
                 }
                 oldPosition = e.transform.position;
             }
@@ -99,15 +99,15 @@ public class AI_WanderMovement : MovementBase
                         randomTarget = CreateRandomWaypoint(waypoint, radius);
 
                         performedAction = false;
-                        stickTimer = 0;
+                        stuckTimer = 0;
                     }
                 }
                 else
                 {
                     // Get direction to destination
-                    float a = Vector3.Angle(Vector3.forward, displacedTarget);
+                    float angleToTarget = Vector3.Angle(Vector3.forward, displacedTarget);
 
-                    float rad = a * Mathf.Deg2Rad;
+                    float rad = angleToTarget * Mathf.Deg2Rad;
 
                     int xDirection = (Vector3.Cross(Vector3.forward, displacedTarget).y) > 0 ? 1 : -1;
                     Vector3 newDirection = DirectionFromAngle(rad * xDirection);
@@ -143,12 +143,12 @@ public class AI_WanderMovement : MovementBase
 
 
                     // When we turn around, slow down the entity
-                    float slowerDirection = Mathf.Lerp(newSpeed, newSpeed * 0.5f, Mathf.Abs(dir));
+                    float slowerSpeed = Mathf.Lerp(newSpeed, newSpeed * 0.5f, Mathf.Abs(dir));
 
 
                     // WanderMovement always slow down turn
                     {
-                        newSpeed = slowerDirection;
+                        newSpeed = slowerSpeed;
                     }
 
                     if (newSpeed > 0.05f && e.canMove)
