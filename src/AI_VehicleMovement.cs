@@ -61,14 +61,14 @@ public class AI_VehicleMovement : MovementBase
         waypoints = new List<Transform>();
     }
 
-    public void SetParticles(bool b)
+    public void SetParticles(bool emitting)
     {
         if (parts != null && parts.Length > 0)
         {
             for (int i = 0; i < parts.Length; i++)
             {
                 ParticleSystem.EmissionModule em = parts[i].emission;
-                em.enabled = b;
+                em.enabled = emitting;
             }
         }
     }
@@ -80,7 +80,7 @@ public class AI_VehicleMovement : MovementBase
     public override void Move(Entity e)
     {
         // The entity must have an AudioSource, because it is used without a null check.
-        AudioSource player = e.GetComponent<AudioSource>();
+        AudioSource audioSource = e.GetComponent<AudioSource>();
         float newSpeed = 0;
 
         if (hasPath)
@@ -107,10 +107,10 @@ public class AI_VehicleMovement : MovementBase
                 // between 0.5 and 1.5.
                 if (sharpTurn)
                 {
-                    player.Stop();
-                    player.clip = AudMgr.instance.tireScreech;
-                    player.pitch = UnityEngine.Random.value + 0.5f;
-                    player.Play();
+                    audioSource.Stop();
+                    audioSource.clip = AudMgr.instance.tireScreech;
+                    audioSource.pitch = UnityEngine.Random.value + 0.5f;
+                    audioSource.Play();
                 }
                 SetParticles(sharpTurn);
 
@@ -138,14 +138,14 @@ public class AI_VehicleMovement : MovementBase
                 else
                 {
                     // Get direction to destination
-                    if (!player.isPlaying)
+                    if (!audioSource.isPlaying)
                     {
-                        player.clip = AudMgr.instance.drivebyLarge;
+                        audioSource.clip = AudMgr.instance.drivebyLarge;
                         e.gameObject.GetComponent<AudioSource>().pitch = 1;
-                        player.Play();
+                        audioSource.Play();
                     }
-                    float a = Vector3.Angle(Vector3.forward, displacedTarget);
-                    float rad = a * Mathf.Deg2Rad;
+                    float angleToTarget = Vector3.Angle(Vector3.forward, displacedTarget);
+                    float rad = angleToTarget * Mathf.Deg2Rad;
 
                     int xDirection = (Vector3.Cross(Vector3.forward, displacedTarget).y) > 0 ? 1 : -1;
                     int xDirection2 = (Vector3.Cross(e.transform.forward, displacedTarget).y) > 0 ? 1 : -1;
