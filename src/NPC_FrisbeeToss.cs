@@ -127,8 +127,7 @@ public class NPC_FrisbeeToss : MonoBehaviour {
                     obj.transform.rotation = rotation;
                     // Adds four full spins over the flight on top of facing the direction of
                     // travel.
-                    Quaternion additional = Quaternion.AngleAxis(1440 * t, Vector3.up);
-                    obj.transform.rotation *= additional;
+                    obj.transform.rotation *= Quaternion.AngleAxis(1440 * t, Vector3.up);
                     obj.transform.position = pos;
                 }
                 yield return null;
