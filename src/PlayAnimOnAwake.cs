@@ -13,17 +13,17 @@ public class PlayAnimOnAwake : MonoBehaviour
         Float,
     };
 
-    Animator _a;
+    Animator _anim;
     public Animator anim
     {
         get
         {
-            if (_a == null) _a = GetComponent<Animator>();
-            return _a;
+            if (_anim == null) _anim = GetComponent<Animator>();
+            return _anim;
         }
         set
         {
-            _a = value;
+            _anim = value;
         }
     }
 
