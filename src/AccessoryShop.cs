@@ -206,7 +206,7 @@ public class AccessoryShop : MonoBehaviour {
 		// The pedestal is turned to a fixed 180 degrees while the character is parented and then
 		// set back, so the character keeps its 180 degree local turn relative to wherever the
 		// pedestal faces.
-		Quaternion temp = DogPedestal.transform.rotation;
+		Quaternion pedestalRotation = DogPedestal.transform.rotation;
 		Quaternion rotate = Quaternion.AngleAxis(180, Vector3.up);
 		
 		DogPedestal.transform.rotation = rotate;
@@ -217,7 +217,7 @@ public class AccessoryShop : MonoBehaviour {
 		e.Speed.currentValue = 0;
 		e.anim.SetTrigger("ResetAnimations");
 		
-		DogPedestal.transform.rotation = temp;
+		DogPedestal.transform.rotation = pedestalRotation;
 	}
 	
 	/// <summary>
@@ -322,7 +322,7 @@ public class AccessoryShop : MonoBehaviour {
 		panelSize.y = (ItemMargin + (ItemHeight) * (length + 1) + ItemMargin) + (length + 1) + ItemMargin;
 		shop.panel.container.sizeDelta = panelSize;
 		for(int i = 0; i < length; i++) {
-			GameObject go = (GameObject)Instantiate(prefab, Vector3.zero, Quaternion.identity);
+			GameObject go = Instantiate(prefab, Vector3.zero, Quaternion.identity);
 			go.transform.SetParent(shop.panel.container, false);
 			// Row i starts at -(8 + 144×i), so each row is 128 high with a 16 gap.
 			Vector3 pos = new Vector3(ItemHorizontalOffset, -(ItemMargin / 2) - ItemHeight * i - ItemMargin * i, 0);
@@ -381,7 +381,7 @@ public class AccessoryShop : MonoBehaviour {
 	void GenerateAccessoriesList(AccessoryShop shop, Entity character) {
 		// An entity ID with no accessory entry raises IndexOutOfRangeException, which is caught,
 		// and no list is built.
-		int entID = (int)character.GetEntityID();
+		int entID = character.GetEntityID();
 		try {
 			int length = GMRewrite.accessories[entID].Length;
 			AccessoriesList = new UI_ShopAccessoryButton[length];
@@ -389,7 +389,7 @@ public class AccessoryShop : MonoBehaviour {
 			AccessoriesList = GenerateGenericList<UI_ShopAccessoryButton>(accessoryItemPrefab, length, this, GMRewrite.currentCharacter);
 			
 			for(int i = 0; i < length; i++) {
-				Accessory acc = (Accessory)GMRewrite.GetAccessoryData((int)character.GetEntityID(), i);
+				Accessory acc = GMRewrite.GetAccessoryData(character.GetEntityID(), i);
 				int accID = acc.ID;
 				
 				AccessoriesList[i].Initialize(this, acc, accID, (accID == (acc.type == Accessory.AccessoryType.SHIRT ? character.equippedShirt : character.equippedAccessory)));
