@@ -75,7 +75,7 @@ public class AudMgr : MonoBehaviour
 	public static AudMgr instance {
 		get {
 			if (_instance == null)
-				_instance = FindObjectOfType<AudMgr>() as AudMgr;
+				_instance = FindObjectOfType<AudMgr>();
 			return _instance;
 		}
 	}
@@ -234,18 +234,18 @@ public class AudMgr : MonoBehaviour
 		float initial = 0f;
 		// Builds the exposed parameter name, e.g. Mixer.MUSIC gives "MusicVolume". mixerValues
 		// must stay in the same order as the Mixer enum.
-		string value = string.Format ("{0}Volume", mixerValues [(int)mixer]);
-		this.mixer.GetFloat (value, out initial);
+		string parameter = string.Format ("{0}Volume", mixerValues [(int)mixer]);
+		this.mixer.GetFloat (parameter, out initial);
 		float t = 0;
 		while (t < duration) {
 			t += Time.deltaTime;
-			this.mixer.SetFloat (value, Mathf.Lerp (initial, volume, t / duration));
+			this.mixer.SetFloat (parameter, Mathf.Lerp (initial, volume, t / duration));
 			yield return null;
 		}
 		yield return null;
 		// Sets the exact target once the loop ends. With duration <= 0 the loop is skipped and the
 		// value still lands after one frame.
-		this.mixer.SetFloat (value, volume);
+		this.mixer.SetFloat (parameter, volume);
 	}
 
 	/// <summary>
