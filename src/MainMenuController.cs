@@ -79,18 +79,18 @@ public class MainMenuController : MonoBehaviour
         rotation = AudMgr.GetConfigRotation();
         SetRotation(rotation);
 
-        SaveData player = null; // Keep track if player has data
+        SaveData savedData = null; // Keep track if player has data
         
             // An access failure while reading the save is logged and treated as no saved data.
             try
             {
-                player = GMRewrite.LoadGame();
+                savedData = GMRewrite.LoadGame();
             }
             catch(System.UnauthorizedAccessException e)
             {
                 Debug.LogError(e, this);
             }
-        if (player != null) 
+        if (savedData != null) 
         { hasSavedData = true; }
 
         // Deactivate Continue if not data is found
