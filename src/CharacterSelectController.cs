@@ -15,7 +15,7 @@ public class CharacterSelectController : MonoBehaviour
     public Text CharacterName;
 
     private int selectedCharacter;
-    private int changed;
+    private int currentSector;
     private bool prevSnap;
 
     //Entity links
@@ -61,10 +61,10 @@ public class CharacterSelectController : MonoBehaviour
 
         // Index is the carousel sector the rotation falls in, offset by snapOffset; e.g.
         // snapDegree 120 and diff 250 gives character 2.
-        changed = Mathf.FloorToInt(diff / CharacterRotator.snapDegree);
+        currentSector = Mathf.FloorToInt(diff / CharacterRotator.snapDegree);
         // Stats are rebuilt only when the sector changes, not every frame.
-        if (selectedCharacter != changed) {
-            selectedCharacter = changed;
+        if (selectedCharacter != currentSector) {
+            selectedCharacter = currentSector;
             RefreshStatsPanel(selectedCharacter);
         }
 
@@ -99,10 +99,10 @@ public class CharacterSelectController : MonoBehaviour
             Debug.Log("Some weird thing with numbers\t" + i);
             return;
         }
-        Entity t = Characters[i];
-        CharacterName.text = t.EntityName.ToUpper();
+        Entity character = Characters[i];
+        CharacterName.text = character.EntityName.ToUpper();
         // Order must match statDescriptions, since hover text is picked by the same index.
-        Stat[] stats = { t.Health, t.Speed, t.Sprint, t.Stamina, t.Endurance, t.Agility, t.Jump };
+        Stat[] stats = { character.Health, character.Speed, character.Sprint, character.Stamina, character.Endurance, character.Agility, character.Jump };
         float totalHeight = 0;
         for (int z = 0; z < stats.Length; z++) {
                 UI_NewShopStatsButton stb = statButtons[z];
@@ -116,10 +116,10 @@ public class CharacterSelectController : MonoBehaviour
             float step = StatVerticalOffset - stb.rectTransform.rect.height;
             // Buttons are laid out four per column, each column 256 units apart; stat 5 lands in
             // column 1, slot 1.
-            float col = z % 4;
-            float row = z / 4;
+            float slot = z % 4;
+            float column = z / 4;
 
-            Vector2 position = new Vector2(256 * row - stb.rectTransform.rect.width / 2, StatVerticalOffset + (step * col));
+            Vector2 position = new Vector2(256 * column - stb.rectTransform.rect.width / 2, StatVerticalOffset + (step * slot));
 
             totalHeight += step;
 
@@ -138,9 +138,9 @@ public class CharacterSelectController : MonoBehaviour
     /// changes go through RefreshStatsPanel.
     /// </summary>
     private List<UI_NewShopStatsButton> InitStatsPanel(int i) {
-        Entity t = Characters[i];
-        CharacterName.text = t.EntityName.ToUpper();
-        Stat[] stats = { t.Health, t.Speed, t.Sprint, t.Stamina, t.Endurance, t.Agility, t.Jump };
+        Entity character = Characters[i];
+        CharacterName.text = character.EntityName.ToUpper();
+        Stat[] stats = { character.Health, character.Speed, character.Sprint, character.Stamina, character.Endurance, character.Agility, character.Jump };
         List<UI_NewShopStatsButton> builder = new List<UI_NewShopStatsButton>();
         float totalHeight = 0;
         for (int z = 0; z < stats.Length; z++) {
@@ -152,10 +152,10 @@ public class CharacterSelectController : MonoBehaviour
             stb.rectTransform.SetParent(StatContainer, false);
             stb.StatContainer.fillAmount = (float)stats[z].stat / (float)stats[z].maxStat;
             float step = StatVerticalOffset - stb.rectTransform.rect.height;
-            float col = z % 4;
-            float row = z / 4;
+            float slot = z % 4;
+            float column = z / 4;
 
-            Vector2 position = new Vector2(256 * row - stb.rectTransform.rect.width / 2, StatVerticalOffset + (step * col));
+            Vector2 position = new Vector2(256 * column - stb.rectTransform.rect.width / 2, StatVerticalOffset + (step * slot));
 
             totalHeight += step;
 
@@ -193,16 +193,13 @@ public class CharacterSelectController : MonoBehaviour
     public void StartGame() {
         // Achievements are granted only for the first three carousel positions.
         if (selectedCharacter == 0) {
-            SocialWrapper sw = SocialWrapper.instance;
-            sw.GrantAchievement("YOUR_ACHIEVEMENT_ID_1");
+            SocialWrapper.instance.GrantAchievement("YOUR_ACHIEVEMENT_ID_1");
         }
         else if (selectedCharacter == 1) {
-            SocialWrapper sw = SocialWrapper.instance;
-            sw.GrantAchievement("YOUR_ACHIEVEMENT_ID_2");
+            SocialWrapper.instance.GrantAchievement("YOUR_ACHIEVEMENT_ID_2");
         }
         else if (selectedCharacter == 2) {
-            SocialWrapper sw = SocialWrapper.instance;
-            sw.GrantAchievement("YOUR_ACHIEVEMENT_ID_3");
+            SocialWrapper.instance.GrantAchievement("YOUR_ACHIEVEMENT_ID_3");
         }
 
         Entity player = null;
