@@ -54,27 +54,27 @@ public class PreviewRotator : MonoBehaviour,
 
 			if (canSnap && snap)
 			{
-				float v = 0 + snapOffset;
+				float offset = 0 + snapOffset;
 
 				// Rounds to the nearest multiple of snapDegree after shifting by snapOffset; with
 				// 120 and offset 0, a yaw of 170 snaps toward 120.
-				float x = (Mathf.Round((v + currentRotation.y) / snapDegree)  * snapDegree) - v;
+				float snappedY = (Mathf.Round((offset + currentRotation.y) / snapDegree)  * snapDegree) - offset;
 
-				currentRotation.y = Mathf.Lerp(currentRotation.y, x, deltaTimeScale * Time.deltaTime);
+				currentRotation.y = Mathf.Lerp(currentRotation.y, snappedY, deltaTimeScale * Time.deltaTime);
 			}
 		}
 
 
-		float i = angle * Time.deltaTime;
+		float step = angle * Time.deltaTime;
 
 		// A step under 0.1 degrees zeroes the speed so the model never creeps forever.
-		if (Mathf.Abs(i) > 0.1f)
+		if (Mathf.Abs(step) > 0.1f)
 		{
-			currentRotation.y += i;
+			currentRotation.y += step;
 		}
 		else
 		{
-			i = angle = 0;
+			step = angle = 0;
 		}
 
 		thingToRotate.rotation = Quaternion.Euler(currentRotation);
@@ -92,8 +92,6 @@ public class PreviewRotator : MonoBehaviour,
 
 	public void OnPointerDown(PointerEventData eventData)
 	{
-		bool t = true;
-
 		RectTransformUtility.ScreenPointToLocalPointInRectangle(rectTransform,
 			eventData.position, eventData.pressEventCamera, out currentPosition);
 
@@ -101,7 +99,7 @@ public class PreviewRotator : MonoBehaviour,
 		// set.
 		if (doubleClick > 0)
 		{
-			if (canChange) snap ^= t;
+			if (canChange) snap ^= true;
 			doubleClick = 0;
 		}
 		else
