@@ -42,17 +42,17 @@ public class UI_ShopRestoreButton : MonoBehaviour, IPointerClickHandler {
 
     public void CreateTimer() {
         Destroy(timerObj);
-        GameObject o = Instantiate(TimerPrefab);
-        o.transform.SetParent(transform, false);
+        GameObject newTimer = Instantiate(TimerPrefab);
+        newTimer.transform.SetParent(transform, false);
         float posx = statToRestore == Restore.HEALTH ? 80 : -80;
-        (o.transform as RectTransform).anchoredPosition = new Vector3(posx, -125);
-        (o.transform as RectTransform).localScale = Vector3.one * 2.5f;
+        (newTimer.transform as RectTransform).anchoredPosition = new Vector3(posx, -125);
+        (newTimer.transform as RectTransform).localScale = Vector3.one * 2.5f;
 
-        ShopTimerMaterial shopTM = o.GetComponent<ShopTimerMaterial>();
+        ShopTimerMaterial shopTM = newTimer.GetComponent<ShopTimerMaterial>();
         // If the prefab has no ShopTimerMaterial, the copy is removed at once and timerObj keeps
         // its old value.
         if (!shopTM) {
-            DestroyImmediate(o);
+            DestroyImmediate(newTimer);
             return;
         }
         shopTM.IsHackFakeTimer = true;
@@ -68,7 +68,7 @@ public class UI_ShopRestoreButton : MonoBehaviour, IPointerClickHandler {
                 shopTM.CurrentTime = RefillTracker.instance.StaminaRefillMaxTime;
                 break;
         }
-        timerObj = o;
+        timerObj = newTimer;
     }
 
     private void Update() {
@@ -123,15 +123,15 @@ public class UI_ShopRestoreButton : MonoBehaviour, IPointerClickHandler {
 
     public void OnPointerClick(PointerEventData eventData) {
 
-        bool maxHealth = true;
+        bool atMax = true;
         if (statToRestore == Restore.HEALTH) {
             // Approximately is used because these are floats; it needs a near-exact match to block
             // a refill.
-            maxHealth = Mathf.Approximately(GMRewrite.currentCharacter.Health.currentValue, GMRewrite.currentCharacter.Health.maxValue);
+            atMax = Mathf.Approximately(GMRewrite.currentCharacter.Health.currentValue, GMRewrite.currentCharacter.Health.maxValue);
         } else if (statToRestore == Restore.TURBO) {
-            maxHealth = Mathf.Approximately(GMRewrite.currentCharacter.Stamina.currentValue, GMRewrite.currentCharacter.Stamina.maxValue);
+            atMax = Mathf.Approximately(GMRewrite.currentCharacter.Stamina.currentValue, GMRewrite.currentCharacter.Stamina.maxValue);
         }
-        if (!maxHealth) {
+        if (!atMax) {
             if (GMRewrite.GetScore() < value) {
                 StartCoroutine(PremiumRefund());
             } else {
