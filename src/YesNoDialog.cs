@@ -166,8 +166,7 @@ public class YesNoDialog : MonoBehaviour {
 
             YNDButton button = CreateReply(reply, sprite);
             button.transform.SetParent(buttonContainer.transform, false);
-            Vector2 DB = new Vector2(buttonSize.x / 2.0f + 8 + centerOffset * buttonSize.x + 16 * centerOffset, -dialogHeight / 4.0f);
-            button.rectTransform.anchoredPosition = DB;
+            button.rectTransform.anchoredPosition = new Vector2(buttonSize.x / 2.0f + 8 + centerOffset * buttonSize.x + 16 * centerOffset, -dialogHeight / 4.0f);
 
             LayoutElement BLE = button.gameObject.AddComponent<LayoutElement>();
 
