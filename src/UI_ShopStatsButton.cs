@@ -80,9 +80,9 @@ public class UI_ShopStatsButton : MonoBehaviour, IPointerDownHandler {
             GameObject newRadioButton = null;
             
             if (i < value) {
-                newRadioButton = Instantiate(CBOnPrefab, Vector3.zero, Quaternion.identity) as GameObject;
+                newRadioButton = Instantiate(CBOnPrefab, Vector3.zero, Quaternion.identity);
             } else {
-                newRadioButton = Instantiate(CBOffPrefab, Vector3.zero, Quaternion.identity) as GameObject;
+                newRadioButton = Instantiate(CBOffPrefab, Vector3.zero, Quaternion.identity);
             }
 
             newRadioButton.transform.SetParent(StatContainer.transform, false);
