@@ -13,8 +13,7 @@ public class CC_ApplyAccessories : MonoBehaviour
             return;
         for (int i = 0; i < accessories.Length; i++) {
             AccessoryMB mb = accessories[i];
-            Accessory accessory = mb.accessory;
-            GMRewrite.ApplyAccessory(e, mb.gameObject, accessory.type);
+            GMRewrite.ApplyAccessory(e, mb.gameObject, mb.accessory.type);
         }
     }
 }

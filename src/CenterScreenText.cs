@@ -16,8 +16,7 @@ public class CenterScreenText : MonoBehaviour {
 
 	public void Countdown() {
 		// A null action makes act() throw inside the try, which is caught and logged as a warning.
-		System.Action act = null;
-		StartCoroutine(_countdown(act));
+		StartCoroutine(_countdown(null));
 	}
 
 	public void Countdown(System.Action act) {
