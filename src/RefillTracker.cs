@@ -7,22 +7,22 @@ using System;
 /// </summary>
 public class RefillTracker : MonoBehaviour
 {
-    private static RefillTracker _t;
+    private static RefillTracker _instance;
     public static RefillTracker instance
     {
         get
         {
-            if (_t == null)
+            if (_instance == null)
             {
-                _t = FindObjectOfType<RefillTracker>();
+                _instance = FindObjectOfType<RefillTracker>();
             }
-            return _t;
+            return _instance;
         }
-        set { _t = value; }
+        set { _instance = value; }
     }
     void Awake()
     {
-        if (_t == null) _t = this;
+        if (_instance == null) _instance = this;
     }
 
     /// <summary>

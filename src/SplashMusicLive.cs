@@ -6,21 +6,21 @@ using UnityEngine;
 [RequireComponent(typeof(AudioSource))]
 public class SplashMusicLive : MonoBehaviour
 {
-    static SplashMusicLive _i;
+    static SplashMusicLive _instance;
     public static SplashMusicLive instance
     {
         get
         {
-            if (_i == null)
+            if (_instance == null)
             {
-                _i = FindObjectOfType<SplashMusicLive>();
+                _instance = FindObjectOfType<SplashMusicLive>();
             }
 
-            return _i;
+            return _instance;
         }
         set
         {
-            _i = value;
+            _instance = value;
         }
     }
 
@@ -47,10 +47,10 @@ public class SplashMusicLive : MonoBehaviour
     {
 	    // A later copy destroys itself, so the music is not restarted or doubled when the menu
 	    // reloads.
-	    if( _i == null )
+	    if( _instance == null )
         {
-            _i = this;
-            DontDestroyOnLoad(_i.gameObject);
+            _instance = this;
+            DontDestroyOnLoad(_instance.gameObject);
         }
         else
         {
