@@ -65,6 +65,6 @@ public class ShopTimerMaterial : MonoBehaviour {
         if (0 < hours || 0 < days)
             s += hours + "h ";
         s += minutes + "m ";
-        return (s + seconds + "s").ToString();
+        return s + seconds + "s";
     }
 }
