@@ -177,9 +177,9 @@ public class UI_ShopAccessoryButton : MonoBehaviour, IPointerClickHandler
 		}
 	}
 
-	void UnequipByID(Entity e, int i)
+	void UnequipByID(Entity e, int accessoryID)
 	{
-		AccessoryMB amb = GMRewrite.GetAccessoryByID(e.GetEntityID(), i);
+		AccessoryMB amb = GMRewrite.GetAccessoryByID(e.GetEntityID(), accessoryID);
 
 		switch (amb.accessory.type)
 		{
