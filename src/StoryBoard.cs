@@ -42,7 +42,7 @@ public class Storyboard : MonoBehaviour
 
         CameraRewrite.instance.SetTarget(transformContainers[i]);
 
-        GMRewrite.ChangeControlMethod(4);
+        GMRewrite.ChangeControlMethod((int)CMRewrite.LOCKED);
         cam.eulerAngles = new Vector3(0, 270, 0);
         StartCoroutine(MoveCamera(i, 0));
     }
