@@ -50,8 +50,7 @@ public class ComicAudioQueue : MonoBehaviour
 		timer = 0.0f;
 		for (int i = 0; i < segments.Count; ++i)
 		{
-			var s = segments[i];
-			s.running = false;
+			segments[i].running = false;
 		}
 	}
 	
