@@ -19,12 +19,12 @@ public class SpinAround : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 
-        float val = Mathf.Sin(Time.time * speed);
-        float sin = Mathf.Cos(Time.time * speed);
+        float sin = Mathf.Sin(Time.time * speed);
+        float cos = Mathf.Cos(Time.time * speed);
 
         // The radius is positionOffset + distance + variance*cos(t*speed*frequency), scaled by
         // amplitude; with the defaults it swings between 1 and 11 around origin on the XZ plane.
-        Vector3 sinning = new Vector3(val, 0f, sin) * (positionOffset + distance + variance * Mathf.Cos(Time.time * speed * frequency) ) * amplitude;
+        Vector3 sinning = new Vector3(sin, 0f, cos) * (positionOffset + distance + variance * Mathf.Cos(Time.time * speed * frequency) ) * amplitude;
         transform.position = origin + sinning;
 	}
 }
