@@ -28,8 +28,8 @@ public static class eMath {
 	
 	private static float NormalizeAngle(float degrees)
 	{
-		float val = degrees / 360;
-		degrees -= (int)val * 360;
+		float turns = degrees / 360;
+		degrees -= (int)turns * 360;
 		if (0 > degrees) degrees += 360;
 		
 		return degrees;
@@ -37,11 +37,11 @@ public static class eMath {
 	
 	public static float getWorldAngle(Vector3 direction)
 	{
-		float a = Vector3.Angle(Vector3.forward, direction); 
-		float b = Vector3.Cross(Vector3.forward, direction).y > 0 ? 1 : -1;
+		float angle = Vector3.Angle(Vector3.forward, direction); 
+		float sign = Vector3.Cross(Vector3.forward, direction).y > 0 ? 1 : -1;
 		
-		a = Mathf.Abs(180 - a) * -b;
+		angle = Mathf.Abs(180 - angle) * -sign;
 		
-		return a;
+		return angle;
 	}
 }
