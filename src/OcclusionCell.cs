@@ -31,14 +31,14 @@ public class OcclusionCell : AbstractCell
                 // twice.
                 if (go.tag.Equals(tag))
                 {
-                    Renderer Mat;
-                    if ((Mat = go.GetComponent<Renderer>()))
+                    Renderer rend;
+                    if ((rend = go.GetComponent<Renderer>()))
                     {
                         // The test uses the cell trigger bounds, so Initialize must have run; a
                         // renderer touching two cells lands in both.
-                        if (GetCollider().bounds.Intersects(Mat.bounds))
+                        if (GetCollider().bounds.Intersects(rend.bounds))
                         {
-                            storedRenderers.Add(Mat);
+                            storedRenderers.Add(rend);
                         }
                     }
                 }
@@ -50,18 +50,18 @@ public class OcclusionCell : AbstractCell
         storedRenderers = new List<Renderer>();
         foreach (var go in all)
         {
-            Renderer Mat;
-            if ((Mat = go.GetComponent<Renderer>()))
+            Renderer rend;
+            if ((rend = go.GetComponent<Renderer>()))
             {
-                if (GetCollider().bounds.Intersects(Mat.bounds))
+                if (GetCollider().bounds.Intersects(rend.bounds))
                 {
 
                     // Turns the layer number into its one-bit mask to test against the LayerMask.
-                    int l1 = 1 << Mat.gameObject.layer;
+                    int layerBit = 1 << rend.gameObject.layer;
 
-                    if ((mask & l1) > 0)
+                    if ((mask & layerBit) > 0)
                     {
-                        storedRenderers.Add(Mat);
+                        storedRenderers.Add(rend);
                     }
                 }
             }
