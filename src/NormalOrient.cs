@@ -34,16 +34,16 @@ public class NormalOrient : MonoBehaviour
 
             // Normalized weighted average of the sampled normals; it is zero when every sample
             // gets full weight reduction.
-            var v = doSomeRaycastingShit().normalized;
+            var normal = doSomeRaycastingShit().normalized;
             // Forward vector perpendicular to the ground normal, keeping the object's own right
             // axis.
-            var p = Vector3.Cross(transform.right, v);
+            var forward = Vector3.Cross(transform.right, normal);
 
 
             rotation = Quaternion.identity;
-            if (v != Vector3.zero)
+            if (normal != Vector3.zero)
             {
-                rotation = Quaternion.LookRotation(p, v);
+                rotation = Quaternion.LookRotation(forward, normal);
             }
             else
             {
@@ -52,8 +52,7 @@ public class NormalOrient : MonoBehaviour
         }
         // damping times deltaTime is the blend fraction per frame; at damping 1 and 60 fps, about
         // 1.7% per frame.
-        var slerp = Quaternion.Slerp(thingToRotate.rotation, rotation, damping * Time.deltaTime);
-        thingToRotate.rotation = slerp;
+        thingToRotate.rotation = Quaternion.Slerp(thingToRotate.rotation, rotation, damping * Time.deltaTime);
     }
     #endregion
 
@@ -61,7 +60,7 @@ public class NormalOrient : MonoBehaviour
     /// <summary>
     /// Sized once from NumberOfSamples; raising that static after creation overruns these arrays.
     /// </summary>
-    private float[] floats = new float[NumberOfSamples];
+    private float[] distances = new float[NumberOfSamples];
 
     private Vector3[] normals = new Vector3[NumberOfSamples];
     private float[] weights = new float[NumberOfSamples];
@@ -95,7 +94,7 @@ public class NormalOrient : MonoBehaviour
             {
 
 
-                floats[i] = hit.distance;
+                distances[i] = hit.distance;
                 normals[i] = hit.normal;
                 if (hit.distance < minMagnitude) minMagnitude = hit.distance;
                 if (hit.distance > maxMagnitude) maxMagnitude = hit.distance;
@@ -104,12 +103,12 @@ public class NormalOrient : MonoBehaviour
             {
                 // A miss counts as flat ground at full distance and pushes the range maximum to
                 // maxDistance.
-                floats[i] = maxDistance;
+                distances[i] = maxDistance;
                 normals[i] = Vector3.up;
                 maxMagnitude = maxDistance;
 
             }
-            Debug.DrawRay(ray.origin, ray.direction * floats[i]);
+            Debug.DrawRay(ray.origin, ray.direction * distances[i]);
         }
 
         var sum = Vector3.zero;
@@ -117,7 +116,7 @@ public class NormalOrient : MonoBehaviour
         {
             // Maps each distance to 0..1 within the range; the nearest hit counts fully and the
             // farthest adds nothing.
-            weights[i] = normalize(floats[i], minMagnitude, maxMagnitude);
+            weights[i] = normalize(distances[i], minMagnitude, maxMagnitude);
             sum += normals[i] * (1f - weights[i]);
         }
         return sum / (float)(NumberOfSamples);
