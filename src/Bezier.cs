@@ -83,8 +83,7 @@ public class Bezier : MonoBehaviour {
 		Vector3 B = 3f * x2 - 6f * x1 + 3f * x0;
 		Vector3 A = 3f * x1 - 3f * x0;
 		Vector3 D = x0;
-		float time = t;
-		return C * time * time * time + B * time * time + A * time + D;
+		return C * t * t * t + B * t * t + A * t + D;
 	}
 
 	/// <summary>
@@ -107,8 +106,7 @@ public class Bezier : MonoBehaviour {
 	public float GetArcLength(int resolution) {
 		// Builds arcLengths as a side effect: resolution + 1 running chord-length totals, starting
 		// at 0. GetArcLengthParamaterizedTime reads this table.
-		int resPlusOne = resolution + 1;
-		arcLengths = new float[resPlusOne];
+		arcLengths = new float[resolution + 1];
 		arcLengths[0] = 0.0f;
 		Vector3 oldPoint = GetPosition(0.0f);
 		float arcLength = 0.0f;
@@ -141,7 +139,7 @@ public class Bezier : MonoBehaviour {
 		float[] sList = arcLengths;
 
 		// u * s(1)
-		float moo = u * sList[sList.Length - 1];
+		float targetLength = u * sList[sList.Length - 1];
 		int min = 0;
 		int max = sList.Length;
 		// Indices
@@ -150,7 +148,7 @@ public class Bezier : MonoBehaviour {
 			// Technically a min + floor(max - min / 2)
 			idx = min + ((max - min) / 2);
 			// If the value at idx is <, loop's with min = idx + 1
-			if (sList[idx] < moo) {
+			if (sList[idx] < targetLength) {
 				min = idx + 1;
 			} else {
 				// close in max
@@ -161,16 +159,16 @@ public class Bezier : MonoBehaviour {
 		Essentially, if our value converges on end up being under our paramterized value,
 		decrement it by 1, so we get the start point of interpolation
 		*/
-		if (sList[idx] > moo) {
+		if (sList[idx] > targetLength) {
 			idx--;
 		}
 		// Interpolates linearly between neighbouring table entries, then divides by the last
 		// index. With 101 entries, index 50 plus half a step gives 50.5 / 100, about 0.5.
 		float x0 = sList[idx];
-		if (x0 == moo) {
+		if (x0 == targetLength) {
 			return (float)idx / (float)(sList.Length - 1);
 		}
-		return (idx + (moo - x0) / (arcLengths[idx + 1] - x0)) / (float)(arcLengths.Length - 1);
+		return (idx + (targetLength - x0) / (arcLengths[idx + 1] - x0)) / (float)(arcLengths.Length - 1);
 	}
 
 	public bool fixedLength;
