@@ -259,8 +259,7 @@ public class BezierSpline : MonoBehaviour {
 		Vector3 B = 3f * x2 - 6f * x1 + 3f * x0;
 		Vector3 A = 3f * x1 - 3f * x0;
 		Vector3 D = x0;
-		float time = t;
-		return C * time * time * time + B * time * time + A * time + D;
+		return C * t * t * t + B * t * t + A * t + D;
 	}
 
 	public Vector3 GetDerivitive(Vector3 x0, Vector3 x1, Vector3 x2, Vector3 x3, float t) {
