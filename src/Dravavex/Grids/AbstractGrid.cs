@@ -307,8 +307,7 @@ namespace Dravavex.Grids
 
 
 
-            Vector2 someVectorName = new Vector2(fX, fY);
-            return someVectorName;
+            return new Vector2(fX, fY);
         }
 
         
