@@ -145,7 +145,7 @@ public class WaterObject : MonoBehaviour
 		}
 
 		// Vertex count, so GridSize 10 gives 100 vertices and 81 quads.
-		int num = GridSize * GridSize;
+		int vertexCount = GridSize * GridSize;
 
 		Mesh mesh = new Mesh();
 		List<Vector3> vertList = new List<Vector3>();
@@ -154,7 +154,7 @@ public class WaterObject : MonoBehaviour
 		List<int> triList = new List<int>();
 		
 		// Generate Verts
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < vertexCount; i++)
 		{
 			int xPos = i % GridSize;
 			int zPos = i / GridSize;
