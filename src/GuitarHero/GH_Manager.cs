@@ -128,16 +128,16 @@ namespace GuitarHero {
             // notesMissed is not reset here, so it keeps counting across songs.
             notesHit = 0;
 
-            int temp = 0;
+            int noteCount = 0;
             for (int i = 0; i < currentTrack.lanes.Length; i++) {
                 var lane = currentTrack.lanes[i];
                 for (int j = 0; j < lane.notes.Count; j++) {
                     // Clears hit flags on the shared track asset so a replayed track starts fresh.
                     lane.notes[j].hit = false;
                 }
-                temp = temp + lane.notes.Count;
+                noteCount = noteCount + lane.notes.Count;
             }
-            notesTotal = temp;
+            notesTotal = noteCount;
 
             GHUI_Manager.SetNotesHit(notesHit);
             GHUI_Manager.SetNoteTotal(notesTotal);
@@ -239,7 +239,7 @@ namespace GuitarHero {
                 var lane = currentTrack.lanes[i];
                 var array = new GHUI_Note[lane.notes.Count];
                 noteObjects.Add(array);
-                var lanePrefab = GHUI_Manager.instance.NoteSpawnLanes[i];
+                var laneParent = GHUI_Manager.instance.NoteSpawnLanes[i];
                 var noteColor = GHUI_Manager.instance.noteColorsByLane[i];
                 for (int j = 0; j < lane.notes.Count; j++) {
                     var note = lane.notes[j];
@@ -256,7 +256,7 @@ namespace GuitarHero {
                     // Note height is its time as a fraction of duration: time 15 in a 30s song on
                     // a 1600-high rect sits at 800.
                     var vec = new Vector2(0, scrollRect.height * (time / currentTrack.duration));
-                    noteObject.SetPosition(lanePrefab, vec);
+                    noteObject.SetPosition(laneParent, vec);
                     noteObjects[i][j] = noteObject;
                 }
             }
@@ -382,8 +382,7 @@ namespace GuitarHero {
             float t = 0;
             while (t < 1) {
                 t += (Time.deltaTime * flashSpeed);
-                var yo = FlareCurve.Evaluate(t);
-                sbm.MainColor.a = yo;
+                sbm.MainColor.a = FlareCurve.Evaluate(t);
                 yield return null;
             }
             sbm.MainColor.a = 0;
