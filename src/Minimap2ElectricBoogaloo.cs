@@ -112,7 +112,7 @@ public class Minimap2ElectricBoogaloo : MonoBehaviour
             this.origin = new Vector3(origin.x, this.height + this.offset, origin.z);
 
             // A 90° turn about X lays the icon flat to face the top-down camera.
-            icon = Instantiate(prefab, this.origin, Quaternion.AngleAxis(90, Vector3.right)) as GameObject;
+            icon = Instantiate(prefab, this.origin, Quaternion.AngleAxis(90, Vector3.right));
 
             icon.layer = LayerMask.NameToLayer("Minimap");
 

@@ -45,8 +45,8 @@ public class MinimapRewrite : MonoBehaviour
 
         GenerateIcons();
 
-        playerMarker = Instantiate(playerIcon, Vector3.zero, Quaternion.identity) as GameObject;
-        opponentMarker = Instantiate(opponentIcon, Vector3.zero, Quaternion.identity) as GameObject;
+        playerMarker = Instantiate(playerIcon, Vector3.zero, Quaternion.identity);
+        opponentMarker = Instantiate(opponentIcon, Vector3.zero, Quaternion.identity);
 
         playerMarker.layer = LayerMask.NameToLayer("Minimap");
         opponentMarker.layer = LayerMask.NameToLayer("Minimap");
@@ -113,9 +113,9 @@ public class MinimapRewrite : MonoBehaviour
     {
         if (GMRewrite.currentCharacter != null)
         {
-            var bro = GMRewrite.currentCharacter.transform.position;
-            bro.y = cameraHeight + playerIconAdditionalHeight;
-            transform.position = bro;
+            var pos = GMRewrite.currentCharacter.transform.position;
+            pos.y = cameraHeight + playerIconAdditionalHeight;
+            transform.position = pos;
 
             transform.rotation = Quaternion.Euler(transform.rotation.eulerAngles.x, GMRewrite.currentCharacter.transform.rotation.eulerAngles.y, transform.rotation.eulerAngles.z);
         }
@@ -267,14 +267,14 @@ public class MinimapRewrite : MonoBehaviour
                 switch (mission.missionType)
                 {
                     case MissionType.RACE:
-                        go = Instantiate(raceIcon, position, Quaternion.AngleAxis(90, Vector3.right)) as GameObject;
+                        go = Instantiate(raceIcon, position, Quaternion.AngleAxis(90, Vector3.right));
                         break;
                     case MissionType.PURSESNATCH:
-                        go = Instantiate(chaseIcon, position, Quaternion.AngleAxis(90, Vector3.right)) as GameObject;
+                        go = Instantiate(chaseIcon, position, Quaternion.AngleAxis(90, Vector3.right));
                         break;
                     // MAINMISSION and any type not listed above use the main icon.
                     default:
-                        go = Instantiate(mainIcon, position, Quaternion.AngleAxis(90, Vector3.right)) as GameObject;
+                        go = Instantiate(mainIcon, position, Quaternion.AngleAxis(90, Vector3.right));
                         break;
                 }
 
@@ -292,7 +292,7 @@ public class MinimapRewrite : MonoBehaviour
 
                 position.y = iconHeight;
 
-                GameObject go = Instantiate(clueIcon, position, Quaternion.AngleAxis(90, Vector3.right)) as GameObject;
+                GameObject go = Instantiate(clueIcon, position, Quaternion.AngleAxis(90, Vector3.right));
 
                 go.transform.SetParent(container.transform);
                 go.layer = LayerMask.NameToLayer("Minimap");
