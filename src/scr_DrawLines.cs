@@ -147,10 +147,10 @@ public class scr_DrawLines:MonoBehaviour {
 
 	private Vector3 Center(System.Collections.Generic.List<Vector3> path){
 		
-		var arb = path.Aggregate(Vector3.zero, (current, point) => current + point);
+		var center = path.Aggregate(Vector3.zero, (current, point) => current + point);
 		
-		arb /= path.Count;
+		center /= path.Count;
 
-		return arb;
+		return center;
 	}
 }
