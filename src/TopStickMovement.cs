@@ -18,31 +18,31 @@ public class TopStickMovement : MovementBase
         // PlayerController.
         if (!(GMRewrite.currentCharacter as PlayerController).rolling && !(GMRewrite.currentCharacter as PlayerController).digging && !(GMRewrite.currentCharacter as PlayerController).hit)
         {
-            Vector3 temporaryDirection = InputController.instance.Joystick.GetPadDirection();
-            float direction = temporaryDirection == Vector3.zero ? 0 : Vector3.Angle(Vector2.zero, temporaryDirection);
-            float doubleDirection = direction / 180;
-            float directionSide = Vector3.Cross(Vector3.up, temporaryDirection).z > 0 ? -1 : 1;
+            Vector3 padDirection = InputController.instance.Joystick.GetPadDirection();
+            float stickAngle = padDirection == Vector3.zero ? 0 : Vector3.Angle(Vector2.zero, padDirection);
+            float angleFraction = stickAngle / 180;
+            float turnSide = Vector3.Cross(Vector3.up, padDirection).z > 0 ? -1 : 1;
 
-            float usthis = Mathf.Sign(.5f + -1 * ((doubleDirection % 1) - .25f));
+            float forwardSign = Mathf.Sign(.5f + -1 * ((angleFraction % 1) - .25f));
             float zSpeed = 0;
-            if (usthis > .05f)
+            if (forwardSign > .05f)
             {
-                zSpeed = e.Speed.maxValue * usthis * temporaryDirection.z;
+                zSpeed = e.Speed.maxValue * forwardSign * padDirection.z;
                 if (e.anim.GetBool("Laying"))
-                    zSpeed = e.Speed.maxValue * 0 * temporaryDirection.z;
+                    zSpeed = e.Speed.maxValue * 0 * padDirection.z;
             }
 
             // The pad's y becomes world z, so the stick maps onto the ground plane.
-            Vector3 neuDirection = new Vector3(temporaryDirection.x, 0, temporaryDirection.y);
+            Vector3 groundDirection = new Vector3(padDirection.x, 0, padDirection.y);
             // A temporary look target that is destroyed in the same call.
-            GameObject neuObj = new GameObject();
-            neuObj.transform.position = e.transform.position + Vector3.Lerp(storedVector, neuDirection, .5f);
-            neuObj.transform.position = Vector3.Lerp(neuObj.transform.position, e.transform.position + new Vector3(temporaryDirection.x, 0, temporaryDirection.y), e.Agility.maxValue);
-            e.transform.LookAt(neuObj.transform);
-            storedVector = neuObj.transform.position;
-            Object.Destroy(neuObj);
+            GameObject lookTarget = new GameObject();
+            lookTarget.transform.position = e.transform.position + Vector3.Lerp(storedVector, groundDirection, .5f);
+            lookTarget.transform.position = Vector3.Lerp(lookTarget.transform.position, e.transform.position + new Vector3(padDirection.x, 0, padDirection.y), e.Agility.maxValue);
+            e.transform.LookAt(lookTarget.transform);
+            storedVector = lookTarget.transform.position;
+            Object.Destroy(lookTarget);
 
-            zSpeed = 20 * temporaryDirection.z;
+            zSpeed = 20 * padDirection.z;
             // Laying cuts speed to 15 percent, so 20 becomes 3.
             if (e.anim.GetBool("Laying"))
                 zSpeed *= .15f;
