@@ -26,7 +26,7 @@ public class JoystickMovement : MovementBase {
 		// dir is 0..180 degrees from stick up, mapped to 0..1.
 		float dir_01 = dir / 180f;
 
-		float rotation = Vector3.Cross(Vector3.up, v).z > 0 ? -1f : 1f;
+		float turnSide = Vector3.Cross(Vector3.up, v).z > 0 ? -1f : 1f;
 		// Positive for stick angles up to 135 degrees (forward half), negative beyond, e.g. dir_01
 		// 0.9 gives -0.15, so backward.
 		float sign = Mathf.Sign(0.5f + -1f * ((dir_01 % 1f) - 0.25f));
@@ -78,10 +78,10 @@ public class JoystickMovement : MovementBase {
 		}
 		
 		// Turn rate reaches full at 135 degrees of stick angle, e.g. 90 degrees gives 2/3.
-		float mul = Mathf.Clamp(dir_01, 0, 0.75f) / 0.75f;
+		float turnAmount = Mathf.Clamp(dir_01, 0, 0.75f) / 0.75f;
 		angle = Mathf.Lerp(
 			angle,
-			e.Agility.maxValue * mul * rotation * v.z,
+			e.Agility.maxValue * turnAmount * turnSide * v.z,
 			0.5f);
 		
 		// rotate the character around itself
