@@ -27,8 +27,7 @@ public class FollowCameraMode : BaseCameraMode
 
         cam.transform.position = Vector3.SmoothDamp(cam.transform.position, resultPosition, ref cameraVelocity, timeToSmooth);
 
-        var v = cam.target.position + interpose;
-        cam.transform.LookAt(v);
+        cam.transform.LookAt(cam.target.position + interpose);
     }
 
     private void WallHit(Vector3 targetPosition, ref Vector3 cameraPosition, float minDistance, float maxDistance, float radius, LayerMask layermask)
@@ -55,9 +54,9 @@ public class FollowCameraMode : BaseCameraMode
             distance = minDistance;
         }
 
-        Vector3 newness = ray.GetPoint(distance);
+        Vector3 rayPoint = ray.GetPoint(distance);
         // Only x and z come from the ray point. The result is then pulled back toward the target
         // by the sphere radius.
-        cameraPosition = new Vector3(newness.x, cameraPosition.y, newness.z) - dir.normalized * radius;
+        cameraPosition = new Vector3(rayPoint.x, cameraPosition.y, rayPoint.z) - dir.normalized * radius;
     }
 }
