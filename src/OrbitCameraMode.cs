@@ -63,21 +63,20 @@ public class OrbitCameraMode : BaseCameraMode
     /// </summary>
     private void OriginalMode(CameraRewrite cam)
     {
-        var f = -Input.acceleration.x;
-        float l = 0;
+        float turn = 0;
 
-        acceleration = f;
+        acceleration = -Input.acceleration.x;
 
         // The curve gets the tilt's magnitude, and the sign is then inverted. Acceleration 0.3
-        // with curve(0.3) = 0.5 gives l = -0.5.
-        l = cam.tiltModeValueCurve.Evaluate(Mathf.Abs(acceleration)) * -Mathf.Sign(acceleration);
+        // with curve(0.3) = 0.5 gives turn = -0.5.
+        turn = cam.tiltModeValueCurve.Evaluate(Mathf.Abs(acceleration)) * -Mathf.Sign(acceleration);
 
-        var s = l * e.Agility.maxValue * Time.deltaTime;
+        var step = turn * e.Agility.maxValue * Time.deltaTime;
 
         if (e.canMove)
         {
             // The per-frame step is clamped to ±Agility.maxValue degrees.
-            currentAngle += Mathf.Clamp(s, -e.Agility.maxValue, e.Agility.maxValue);
+            currentAngle += Mathf.Clamp(step, -e.Agility.maxValue, e.Agility.maxValue);
         }
         else
         {
@@ -127,9 +126,9 @@ public class OrbitCameraMode : BaseCameraMode
             distance = minDistance;
         }
 
-        Vector3 newness = ray.GetPoint(distance);
+        Vector3 rayPoint = ray.GetPoint(distance);
         // Only x and z follow the ray. The result is pulled back toward the target by the sphere
         // radius.
-        cameraPosition = new Vector3(newness.x, cameraPosition.y, newness.z) - (dir.normalized * radius);
+        cameraPosition = new Vector3(rayPoint.x, cameraPosition.y, rayPoint.z) - (dir.normalized * radius);
     }
 }
