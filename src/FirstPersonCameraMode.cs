@@ -76,23 +76,23 @@ public class FirstPersonCameraMode : BaseCameraMode
         // The pad's z is its magnitude. With no input (z = 0) the steering vector is zero and the
         // lerp below gives straight up.
         Vector3 controllerSteeringDirection = new Vector3(padVector.x, 0, padVector.y) * padVector.z;
-        var slerping = Vector3.Lerp(Vector3.up, controllerSteeringDirection, padVector.z);
+        var padSteering = Vector3.Lerp(Vector3.up, controllerSteeringDirection, padVector.z);
 
-        Vector3 defaultValue = Vector3.zero;
+        Vector3 sample = Vector3.zero;
 
         switch (mode)
         {
             case CMRewrite.PAD:
-                defaultValue = slerping;
+                sample = padSteering;
                 break;
             default:
-                defaultValue = Input.acceleration;
+                sample = Input.acceleration;
                 break;
         }
 
         // Low-pass filter: 10% new sample, 90% history. A jump from 0 to 1 reaches about 0.65
         // after 10 frames (1 - 0.9^10).
-        acceleration = 0.1f * defaultValue + 0.9f * acceleration;
+        acceleration = 0.1f * sample + 0.9f * acceleration;
 
 
         float tiltX = Mathf.Sqrt(acceleration.x * acceleration.x + acceleration.y * acceleration.y);
@@ -101,10 +101,8 @@ public class FirstPersonCameraMode : BaseCameraMode
 
         // TILT MODES MIRRORED; FPS UNMIRRORED
 
-        float pi = -Mathf.PI;
-
         float z = Mathf.Atan2(-acceleration.x, tiltY);
-        z += mode != CMRewrite.FPS ? pi : 0;
+        z += mode != CMRewrite.FPS ? -Mathf.PI : 0;
 
 
         // 1.5707964 is π/2, so a reading with atan2 of 90° gives zero pitch.
@@ -113,11 +111,11 @@ public class FirstPersonCameraMode : BaseCameraMode
 
         Quaternion rot = cam.transform.rotation;
 
-        float dat = z * Mathf.Rad2Deg;
-        dat += mode != CMRewrite.FPS ? 180 : 0;
+        float roll = z * Mathf.Rad2Deg;
+        roll += mode != CMRewrite.FPS ? 180 : 0;
         // Pitch is clamped unevenly, from -angleVerticalMax up to half of it (65 gives -65..32.5).
         // Roll is clamped to ±15°.
-        Quaternion calculatedValue = Quaternion.Euler(new Vector3(Mathf.Clamp(x * Mathf.Rad2Deg, -angleVerticalMax, angleVerticalMax/2), (Full360 ? rot.eulerAngles.y : currentAngle) + -z * Mathf.Rad2Deg, Mathf.Clamp(dat, -15, 15)));
+        Quaternion calculatedValue = Quaternion.Euler(new Vector3(Mathf.Clamp(x * Mathf.Rad2Deg, -angleVerticalMax, angleVerticalMax/2), (Full360 ? rot.eulerAngles.y : currentAngle) + -z * Mathf.Rad2Deg, Mathf.Clamp(roll, -15, 15)));
 
         // The slerp factor depends on frame time: at 60 fps it is about 0.083 of the remaining
         // turn per frame.
