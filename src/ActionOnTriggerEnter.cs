@@ -33,18 +33,18 @@ public class ActionOnTriggerEnter : MonoBehaviour
     {
         Entity target = GMRewrite.currentCharacter;
 
-        Vector3 collectiblePos = target.transform.position;
+        Vector3 targetPos = target.transform.position;
         Vector3 selfPos = self.transform.position;
         // Heights are flattened so the rotation stays level.
-        collectiblePos.y = selfPos.y = 0;
+        targetPos.y = selfPos.y = 0;
 
-        Vector3 lookAtDirection = collectiblePos - selfPos;
+        Vector3 lookAtDirection = targetPos - selfPos;
 
         self.transform.rotation = Quaternion.LookRotation(lookAtDirection.normalized);
 
         // Cross product sign picks the fall side, +1 or -1.
-        int randValue = Vector3.Cross(target.transform.forward, lookAtDirection.normalized).y > 0 ? 1 : -1;
-        (target as PlayerController).FallOver(randValue);
+        int fallSide = Vector3.Cross(target.transform.forward, lookAtDirection.normalized).y > 0 ? 1 : -1;
+        (target as PlayerController).FallOver(fallSide);
 
         ToggleAnimation(self, "SweepAttack", 5f);
     }
