@@ -59,9 +59,9 @@ public class FTLL : MonoBehaviour {
         GMRewrite.ApplyAccessories(e);
         if (SpawnTracker.instance)
         {
-            Transform mee = SpawnTracker.GetSpawnPoint(GMRewrite.spawnPoint);
-            e.transform.position = mee.position;
-            e.transform.rotation = mee.rotation;
+            Transform spawn = SpawnTracker.GetSpawnPoint(GMRewrite.spawnPoint);
+            e.transform.position = spawn.position;
+            e.transform.rotation = spawn.rotation;
         }
 
         try
