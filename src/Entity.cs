@@ -22,7 +22,7 @@ public abstract class Entity : MonoBehaviour {
 	public MovementBase movement;
 	
 	public float direction;
-	bool _w;
+	bool _walking;
 	public bool running;
 	public bool reverse;
 	public bool sprinting;
@@ -98,7 +98,7 @@ public abstract class Entity : MonoBehaviour {
 	
 	public GameObject shirtReference { get; set; }
 	
-	public bool walking { get { return _w; } set { _w = value; } }
+	public bool walking { get { return _walking; } set { _walking = value; } }
 
 	public Vector3 movementVector { get; set; }
 
@@ -121,15 +121,15 @@ public abstract class Entity : MonoBehaviour {
 		walking = true;
 		running = true;
 		sprinting = true;
-		float a = 0;
+		float progress = 0;
 		float oldStamina = Stamina.currentValue;
 		float newStamina = Stamina.currentValue - Stamina.statValue;
 		// Drains one chunk evenly over Endurance.maxValue seconds; base 5 at level 0 means 5
 		// seconds.
-		while(a < 1f)
+		while(progress < 1f)
 		{
-			Stamina.currentValue = Mathf.Lerp (oldStamina, newStamina, a / 1f);
-			a += 1f / Endurance.maxValue * Time.deltaTime;
+			Stamina.currentValue = Mathf.Lerp (oldStamina, newStamina, progress / 1f);
+			progress += 1f / Endurance.maxValue * Time.deltaTime;
 			yield return null;
 		}
 		// Snaps to a whole multiple of the chunk size to remove rounding drift from the lerp.
