@@ -181,9 +181,9 @@ using UnityEngine;
 			{
 				// On sprint start the smoothing time jumps by twice the base, then drains at
 				// dashRate per second down to the base. The clamp keeps it between the base and 1.
-				if(!previous && GMRewrite.currentCharacter.sprinting) {
+				if(!wasSprinting && GMRewrite.currentCharacter.sprinting) {
 					_mode.timeToSmooth+=_mode.baseTimeToSmooth*2f;
-				} else if(previous && GMRewrite.currentCharacter.sprinting) {
+				} else if(wasSprinting && GMRewrite.currentCharacter.sprinting) {
 					_mode.timeToSmooth-=Time.deltaTime*dashRate;
 					_mode.timeToSmooth=Mathf.Clamp(_mode.timeToSmooth, _mode.baseTimeToSmooth, 1f);
 				}  else {
@@ -191,7 +191,7 @@ using UnityEngine;
 				}
 			}
 			
-			previous=GMRewrite.currentCharacter.sprinting;
+			wasSprinting=GMRewrite.currentCharacter.sprinting;
 		}
 		
 		public void SetTarget(Transform target)
@@ -211,7 +211,7 @@ using UnityEngine;
 			return ray;
 		}
 		
-		bool previous;
+		bool wasSprinting;
 
 		public void Shake(float duration, float magnitude) {
 			StartCoroutine (shake(duration, magnitude));
