@@ -74,9 +74,9 @@ public class PlayerController : Entity
 			var shouldShow = true;
 			if (ComicCutsceneManager.instance)
 				shouldShow = !ComicCutsceneManager.instance.comicMan.canvas.gameObject.activeSelf;
-			var f1 = !DialogueComic.instance.headLeft.gameObject.activeSelf;
-			var f2 = !(Fader.status == Fader.FaderStatus.FADING);
-			if (shouldShow && f2 && f1)
+			var dialogueHidden = !DialogueComic.instance.headLeft.gameObject.activeSelf;
+			var notFading = !(Fader.status == Fader.FaderStatus.FADING);
+			if (shouldShow && notFading && dialogueHidden)
 			{
 				DialogueComic.instance.DisplayDialogue(DEBUG_GlobalUpdate.instance.staminaLostDialogue, 0, () => { });
 				GMRewrite.tutorialStaminaLost = true;
