@@ -126,18 +126,18 @@ public static class GMRewrite
         }
         // The temporary instance only serves as the mesh source; its skinned mesh is rebound onto
         // the player's bones and the copy is destroyed right after.
-        var acc = GameObject.Instantiate(accessory, Vector3.zero, Quaternion.identity) as GameObject;
-        var a = SkinnedMeshTools.AddSkinnedMeshTo(acc, player.transform, true)[0];
+        var copy = GameObject.Instantiate(accessory, Vector3.zero, Quaternion.identity);
+        var attached = SkinnedMeshTools.AddSkinnedMeshTo(copy, player.transform, true)[0];
         // Matches the player's layer so cameras and culling treat the accessory like the body.
-        a.gameObject.layer = player.gameObject.layer;
-        GameObject.Destroy(acc);
+        attached.gameObject.layer = player.gameObject.layer;
+        GameObject.Destroy(copy);
         switch (type)
         {
             case Accessory.AccessoryType.HAT:
-                player.accessoryReference = a;
+                player.accessoryReference = attached;
                 break;
             case Accessory.AccessoryType.SHIRT:
-                player.shirtReference = a;
+                player.shirtReference = attached;
                 break;
         }
     }
@@ -156,11 +156,11 @@ public static class GMRewrite
     #region Character
     public static int GetCurrentCharacterID()
     {
-        return _currentCharacterI;
+        return _currentCharacterID;
     }
-    public static void SetCurrentCharacterID(int i)
+    public static void SetCurrentCharacterID(int id)
     {
-        _currentCharacterI = i;
+        _currentCharacterID = id;
     }
     public static Entity currentCharacter
     {
@@ -168,7 +168,7 @@ public static class GMRewrite
         {
             // First read with no character builds one through ChangeCharacter, which also moves
             // the camera and applies accessories.
-            if (_currentCharacter == null) _currentCharacter = ChangeCharacter(_currentCharacterI);
+            if (_currentCharacter == null) _currentCharacter = ChangeCharacter(_currentCharacterID);
             return _currentCharacter;
         }
         set
@@ -181,7 +181,7 @@ public static class GMRewrite
     /// </summary>
     public static Entity ChangeCharacter(int characterID)
     {
-        _currentCharacterI = characterID;
+        _currentCharacterID = characterID;
         for (int i = 0; i < availableCharacters.Length; i++ )
         {
 
@@ -212,15 +212,15 @@ public static class GMRewrite
     /// </summary>
     public static void ApplyAccessories(Entity e)
     {
-        var equip1 = GetAccessoryByID(_currentCharacterI, _currentCharacter.equippedAccessory);
-        if (equip1 != null)
+        var equippedAccessory = GetAccessoryByID(_currentCharacterID, _currentCharacter.equippedAccessory);
+        if (equippedAccessory != null)
         {
-            ApplyAccessory(_currentCharacter, equip1.gameObject, equip1.accessory.type);
+            ApplyAccessory(_currentCharacter, equippedAccessory.gameObject, equippedAccessory.accessory.type);
         }
-        var equip2 = GetAccessoryByID(_currentCharacterI, _currentCharacter.equippedShirt);
-        if (equip2 != null)
+        var equippedShirt = GetAccessoryByID(_currentCharacterID, _currentCharacter.equippedShirt);
+        if (equippedShirt != null)
         {
-            ApplyAccessory(_currentCharacter, equip2.gameObject, equip2.accessory.type);
+            ApplyAccessory(_currentCharacter, equippedShirt.gameObject, equippedShirt.accessory.type);
         }
     }
     #endregion
@@ -232,19 +232,19 @@ public static class GMRewrite
     /// Does nothing when no InputController exists, so the score is not stored either until the UI
     /// is present.
     /// </summary>
-    public static void SetScore(int f)
+    public static void SetScore(int score)
     {
         if(!InputController.instance) return;
         // The label shows the old value while SetScore receives both old and new, likely to
         // animate from one to the other.
         InputController.instance.Score.text = _score.ToString("N0");
-        InputController.instance.SetScore(_score,f);
-        _score = f;
+        InputController.instance.SetScore(_score,score);
+        _score = score;
     }
-    public static void SetLives(int i)
+    public static void SetLives(int lives)
     {
         if (!InputController.instance) return;
-        InputController.SetLives(i);
+        InputController.SetLives(lives);
     }
     #region SaveData
 
@@ -269,7 +269,7 @@ public static class GMRewrite
         // ApplyLoadedProperties skips on load.
         purchasedCharacters = null;
         _currentCharacter = null;
-        _currentCharacterI = 0;
+        _currentCharacterID = 0;
         _method = CMRewrite.PAD;
         _controlMethod = 0;
         _previousMethod = 0;
@@ -308,7 +308,7 @@ public static class GMRewrite
     {
         SaveData data = new SaveData();
         // Save Character
-        data.CurrentCharacter = _currentCharacterI;
+        data.CurrentCharacter = _currentCharacterID;
         
         // Save default control method
         if (_controlMethod == 1 || (_controlMethod == 2 && _previousMethod == 1))
@@ -496,7 +496,7 @@ public static class GMRewrite
 
 // PRIVATE
     private static Entity[] _availableCharacters = null;
-    private static int _currentCharacterI = 0;
+    private static int _currentCharacterID = 0;
     private static Entity _currentCharacter = null;
     private static int _score = 0;
 
@@ -516,28 +516,27 @@ public static class GMRewrite
     /// Switches control mode for the current character; does nothing while canChangeControl is
     /// false.
     /// </summary>
-    public static void ChangeControlMethod(int i)
+    public static void ChangeControlMethod(int method)
     {
-        ChangeControlMethod(currentCharacter, i);
+        ChangeControlMethod(currentCharacter, method);
     }
 
-    public static void ChangeControlMethod(Entity e, int i)
+    public static void ChangeControlMethod(Entity e, int method)
     {
         if (_canChangeControl)
         {
-            var c = e;
             // The previous mode is recorded before switching so LOOK can return to it and the save
             // can keep tilt.
             _previousMethod = _controlMethod;
-            _controlMethod = i;
+            _controlMethod = method;
             _method = (CMRewrite)_controlMethod;
             // Taken before any movement change, so the new camera mode starts facing the
             // character's current heading.
-            var w = getWorldAngle(c);
+            var worldAngle = getWorldAngle(e);
             switch (_method)
             {
                 case CMRewrite.PAD:
-                    c.SetMovement(MovementBase.CreateJoystick());
+                    e.SetMovement(MovementBase.CreateJoystick());
                     CameraRewrite.instance.SetTarget(currentCharacter.transform);
                     CameraRewrite.instance.SetMovementMode(new FollowCameraMode());
                     CameraRewrite.instance.GetComponent<Camera>().orthographic = false;
@@ -546,36 +545,36 @@ public static class GMRewrite
                     break;
                 case CMRewrite.TILT:
                     // Physics Movement Type
-                    var o = new OrbitCameraMode(w);
+                    var orbitMode = new OrbitCameraMode(worldAngle);
                     CameraRewrite.instance.SetTarget(currentCharacter.transform);
-                    CameraRewrite.instance.SetMovementMode(o);
-                    c.SetMovement(MovementBase.CreateTilt(o));
+                    CameraRewrite.instance.SetMovementMode(orbitMode);
+                    e.SetMovement(MovementBase.CreateTilt(orbitMode));
                     CameraRewrite.instance.GetComponent<Camera>().orthographic = false;
                     e.SetRenderers(true);
                     InputController.instance.TogglePadTiltUI(false);
                     break;
                 case CMRewrite.LOOK:
-                    c.SetMovement(MovementBase.CreateIdle());
+                    e.SetMovement(MovementBase.CreateIdle());
                     CameraRewrite.instance.GetComponent<Camera>().orthographic = false;
                     CameraRewrite.instance.SetTarget(currentCharacter.transform);
                     // LOOK keeps the pad or tilt UI of the mode it came from: 0 is PAD.
                     InputController.instance.TogglePadTiltUI(_previousMethod == 0);
-                    CameraRewrite.instance.SetMovementMode((new FirstPersonCameraMode(w, false, (CMRewrite)_previousMethod)).SetEntity(currentCharacter));
+                    CameraRewrite.instance.SetMovementMode((new FirstPersonCameraMode(worldAngle, false, (CMRewrite)_previousMethod)).SetEntity(currentCharacter));
                     e.SetRenderers(false);
                     break;
                 case CMRewrite.FPS:
                     CameraRewrite.instance.SetTarget(currentCharacter.transform);
-                    c.SetMovement(MovementBase.CreateFirstPerson());
+                    e.SetMovement(MovementBase.CreateFirstPerson());
                     CameraRewrite.instance.GetComponent<Camera>().orthographic = false;
                     InputController.instance.TogglePadTiltUI(true);
 
 
-                    CameraRewrite.instance.SetMovementMode((new FirstPersonCameraMode(w, true, CMRewrite.FPS)).SetEntity(currentCharacter));
+                    CameraRewrite.instance.SetMovementMode((new FirstPersonCameraMode(worldAngle, true, CMRewrite.FPS)).SetEntity(currentCharacter));
                     e.SetRenderers(false);
                     break;
                 case CMRewrite.LOCKED:
                     e.SetRenderers(false);
-                    c.SetMovement(MovementBase.CreateIdle());
+                    e.SetMovement(MovementBase.CreateIdle());
                     CameraRewrite.instance.GetComponent<Camera>().orthographic = false;
                     CameraRewrite.instance.SetMovementMode(new LockedCameraMode());
                     break;
@@ -585,7 +584,7 @@ public static class GMRewrite
                     // mode turns it back off.
                     CameraRewrite.instance.GetComponent<Camera>().orthographic = true;
                     CameraRewrite.instance.SetMovementMode(new TopdownCameraMode());
-                    c.SetMovement(MovementBase.CreateTopStick());
+                    e.SetMovement(MovementBase.CreateTopStick());
                     break;
             }
         }
