@@ -92,11 +92,11 @@ public class InputController : MonoBehaviour
 
     private Ray camRay;
 
-    private Collider[] testColliders;
+    private Collider[] nearbyNPCs;
     private int lastLength;
 
     private int frame = 0;
-    private int frame2 = 0;
+    private int lostBarFrame = 0;
 
     private float oldHealth = 0;
     private bool menuOn = false;
@@ -160,30 +160,30 @@ public class InputController : MonoBehaviour
 
         // Gathers NPCs within 7.5 units that allow special interactions; Attack and Roll later
         // reuse this same array.
-        testColliders = Physics.OverlapSphere(GMRewrite.currentCharacter.transform.position, 7.5f, 1 << LayerMask.NameToLayer("NPCs"));
+        nearbyNPCs = Physics.OverlapSphere(GMRewrite.currentCharacter.transform.position, 7.5f, 1 << LayerMask.NameToLayer("NPCs"));
 
-        var colliders = testColliders.ToList().FindAll(new Predicate<Collider>(x =>
+        var colliders = nearbyNPCs.ToList().FindAll(new Predicate<Collider>(x =>
         {
             var npc = x.GetComponent<Entity>();
             return npc && npc.allowSpecialInteractions;
         }));
 
-        testColliders = colliders.ToArray();
+        nearbyNPCs = colliders.ToArray();
 
         // The main button is switched only when the count changes, so other callers of
         // ChangeMainButton are not overridden every frame. A change between two nonzero counts,
         // such as 2 to 3, still reselects ATTACK.
-        var lengthsAreDifferent = testColliders.Length != lastLength;
+        var lengthsAreDifferent = nearbyNPCs.Length != lastLength;
 
         if (lengthsAreDifferent)
         {
-            if (testColliders.Length > 0)
+            if (nearbyNPCs.Length > 0)
                 ChangeMainButton(MainButtonType.ATTACK);
             else
                 ChangeMainButton(MainButtonType.JUMP);
         }
 
-        lastLength = testColliders.Length;
+        lastLength = nearbyNPCs.Length;
 
         UpdateHealthAndStamina();
     }
@@ -196,7 +196,7 @@ public class InputController : MonoBehaviour
     private void UpdateHealthAndStamina ()
     {
         frame++;
-        frame2++;
+        lostBarFrame++;
 
         if (frame % 5 == 0)
         {
@@ -206,9 +206,9 @@ public class InputController : MonoBehaviour
                 // A health drop restarts the 30-frame countdown so the lost bar lags behind; a
                 // heal zeroes it so the lost bar snaps on the same frame.
                 if (delta > 0)
-                    frame2 = 1;
+                    lostBarFrame = 1;
                 else if (delta < 0)
-                    frame2 = 0;
+                    lostBarFrame = 0;
 
                 (HealthBar.transform as RectTransform).localScale = new Vector3(1f, GMRewrite.currentCharacter.Health.currentValue / GMRewrite.currentCharacter.Health.maxValue, 1f);
                 (StaminaBar.transform as RectTransform).localScale = new Vector3(1f, GMRewrite.currentCharacter.Stamina.currentValue / GMRewrite.currentCharacter.Stamina.maxValue, 1f);
@@ -219,12 +219,12 @@ public class InputController : MonoBehaviour
             frame = 0;
         }
 
-        if (frame2 % 30 == 0)
+        if (lostBarFrame % 30 == 0)
         {
             if (GMRewrite.currentCharacter)
                 (HealthLostBar.transform as RectTransform).localScale = new Vector3(1f, GMRewrite.currentCharacter.Health.currentValue / GMRewrite.currentCharacter.Health.maxValue, 1f);
 
-            frame2 = 0;
+            lostBarFrame = 0;
         }
     }
     
@@ -232,12 +232,10 @@ public class InputController : MonoBehaviour
 
     public void TogglePause ()
     {
-        var t = true;
-
         if (GMRewrite.canChangeControl)
         {
             // XOR with true flips the flag, and nothing changes while control changes are locked.
-            GMRewrite.paused ^= t;
+            GMRewrite.paused ^= true;
 
             AudMgr.PauseBGM(GMRewrite.paused);
             // Pausing fades SFX to the minimum level instead of stopping sources; unpausing
@@ -257,9 +255,7 @@ public class InputController : MonoBehaviour
     
     public void ToggleInteractionMenu ()
     {
-        var t = true;
-
-        menuOn ^= t;
+        menuOn ^= true;
 
         if (menuOn)
         {
@@ -278,8 +274,7 @@ public class InputController : MonoBehaviour
     /// </summary>
     public void ToggleControlMethod()
     {
-        var t = true;
-        tiltOn ^= t;
+        tiltOn ^= true;
 
         if (tiltOn)
         {
@@ -395,25 +390,25 @@ public class InputController : MonoBehaviour
     {
         // The index must be valid in availableCharacters. If it has no entry in DogMugshots, the
         // sprite is cleared and the default tint is shown instead.
-        var t = GMRewrite.availableCharacters[i].EntityName;
+        var characterName = GMRewrite.availableCharacters[i].EntityName;
 
-        Sprite s = null;
+        Sprite mugshot = null;
 
         MugshotImage.color = MugshotDefaultColor;
 
         if (i < DogMugshots.Length)
         {
             MugshotImage.color = Color.white;
-            s = DogMugshots[i];
+            mugshot = DogMugshots[i];
         }
 
-        ChangeMugshot(s, t);
+        ChangeMugshot(mugshot, characterName);
     }
 
-    private void ChangeMugshot (Sprite s, string t)
+    private void ChangeMugshot (Sprite mugshot, string characterName)
     {
-        MugshotName.text = t.ToUpper();
-        MugshotImage.sprite = s;
+        MugshotName.text = characterName.ToUpper();
+        MugshotImage.sprite = mugshot;
     }
 
     public void SetScore (int old, int current)
@@ -508,19 +503,19 @@ public class InputController : MonoBehaviour
         instance.RaceTimer.text = text;
     }
 
-    public static void SetRacePlacement (int i)
+    public static void SetRacePlacement (int place)
     {
-        if (i < 0)
+        if (place < 0)
         {
             instance.RacePlacement.text = string.Empty;
             return;
         }
 
-        var text = i.ToString("N0");
+        var text = place.ToString("N0");
 
         // Place 0 shows nothing. Suffixes depend only on the exact value, so 11 reads 11th and 21
         // also reads 21th.
-        switch(i)
+        switch(place)
         {
             default:
                 text += "th";
@@ -549,17 +544,16 @@ public class InputController : MonoBehaviour
         instance.RacePlacement.text = placeText;
     }
 
-    public static void SetLives (int i)
+    public static void SetLives (int lives)
     {
-        instance.LivesText.text = ("lives: " + i).ToUpper();
+        instance.LivesText.text = ("lives: " + lives).ToUpper();
     }
 
     #region Button Input
 
     public void Walking ()
     {
-        var b = true;
-        GMRewrite.currentCharacter.walking ^= b;
+        GMRewrite.currentCharacter.walking ^= true;
 
         GMRewrite.currentCharacter.reverse = false;
         GMRewrite.currentCharacter.anim.SetBool("Sitting", false);
@@ -598,10 +592,8 @@ public class InputController : MonoBehaviour
 
     public void Attack ()
     {
-        var p = GMRewrite.currentCharacter;
-
         // Uses the colliders gathered in the last Update, not a fresh overlap.
-        Attack(p, testColliders);
+        Attack(GMRewrite.currentCharacter, nearbyNPCs);
     }
 
     private void Attack(Entity player, Collider[] colliders)
@@ -634,7 +626,7 @@ public class InputController : MonoBehaviour
         {
             player.Roll();
 
-            foreach (var c in testColliders)
+            foreach (var c in nearbyNPCs)
             {
                 if (c.gameObject == player.gameObject)
                     continue;
@@ -697,12 +689,12 @@ public class InputController : MonoBehaviour
             }
             else if (playerRef.Speed.currentValue < playerRef.Speed.maxValue / 2 && !playerRef.walking)
             {
-                bool b = GMRewrite.currentCharacter.anim.GetBool("Sniff");
+                bool sniffing = GMRewrite.currentCharacter.anim.GetBool("Sniff");
 
-                if (!b)
+                if (!sniffing)
                     AudMgr.PlaySFX(AudMgr.instance.sniffing);
 
-                GMRewrite.currentCharacter.anim.SetBool("Sniff", !b);
+                GMRewrite.currentCharacter.anim.SetBool("Sniff", !sniffing);
             }
         }
     }
@@ -719,8 +711,8 @@ public class InputController : MonoBehaviour
             {
                 if (playerRef.Speed.currentValue < playerRef.Speed.maxValue / 2 && !playerRef.walking)
                 {
-                    bool b = playerRef.anim.GetBool("Laying");
-                    playerRef.anim.SetBool("Laying", !b);
+                    bool laying = playerRef.anim.GetBool("Laying");
+                    playerRef.anim.SetBool("Laying", !laying);
                 }
             }
         }
