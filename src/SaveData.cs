@@ -14,8 +14,8 @@ public class SaveData {
 	public Accessory[][] Accessories;
 	public DateTime CurrentTime = DateTime.MinValue;
 
-	public bool[] UnlockedDogs = new bool[GMRewrite.NUMBER_OF_CHARACTERS];
-	public bool[] PurchasedDogs = new bool[GMRewrite.NUMBER_OF_CHARACTERS];
+	public bool[] UnlockedDogs = new bool[8];
+	public bool[] PurchasedDogs = new bool[8];
 	
 	public float HealthRefillTimer;
 	public float StaminaRefillTimer;
