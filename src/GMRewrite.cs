@@ -271,7 +271,7 @@ public static class GMRewrite
         _currentCharacter = null;
         _currentCharacterID = 0;
         _method = CMRewrite.PAD;
-        _controlMethod = 0;
+        _controlMethod = (int)CMRewrite.PAD;
         _previousMethod = 0;
         _score = 0;
         DayNightManager.currentTimeOfDayID = 0;
@@ -311,13 +311,13 @@ public static class GMRewrite
         data.CurrentCharacter = _currentCharacterID;
         
         // Save default control method
-        if (_controlMethod == 1 || (_controlMethod == 2 && _previousMethod == 1))
+        if (_controlMethod == (int)CMRewrite.TILT || (_controlMethod == (int)CMRewrite.LOOK && _previousMethod == (int)CMRewrite.TILT))
         {
-            data.ControlMethod = 1;
+            data.ControlMethod = (int)CMRewrite.TILT;
         }
         else
         {
-            data.ControlMethod = 0;
+            data.ControlMethod = (int)CMRewrite.PAD;
         }
 
         // Save Points
@@ -457,7 +457,7 @@ public static class GMRewrite
 
         // Assumes InputController exists; SetScore above returns quietly without one, but this
         // line does not.
-        InputController.instance.tiltOn = (_controlMethod == 1);
+        InputController.instance.tiltOn = (_controlMethod == (int)CMRewrite.TILT);
 
 
         EE_InsideBuildingTrigger.Triggered = data.BonusPoints;
@@ -558,7 +558,7 @@ public static class GMRewrite
                     CameraRewrite.instance.GetComponent<Camera>().orthographic = false;
                     CameraRewrite.instance.SetTarget(currentCharacter.transform);
                     // LOOK keeps the pad or tilt UI of the mode it came from: 0 is PAD.
-                    InputController.instance.TogglePadTiltUI(_previousMethod == 0);
+                    InputController.instance.TogglePadTiltUI(_previousMethod == (int)CMRewrite.PAD);
                     CameraRewrite.instance.SetMovementMode((new FirstPersonCameraMode(worldAngle, false, (CMRewrite)_previousMethod)).SetEntity(currentCharacter));
                     e.SetRenderers(false);
                     break;

@@ -119,7 +119,7 @@ public class InputController : MonoBehaviour
     {
         // Control method 2 is the first-person look mode toggled by FPLook; the crosshair is shown
         // only there.
-        if (GMRewrite._controlMethod == 2)
+        if (GMRewrite._controlMethod == (int)CMRewrite.LOOK)
         {
             if (!crosshair.gameObject.activeSelf)
                 crosshair.gameObject.SetActive(true);
@@ -133,7 +133,7 @@ public class InputController : MonoBehaviour
         camRay = CameraRewrite.ShootRay();
 
         // Sprites are assigned only when they differ, so the image is not dirtied every frame.
-        if (GMRewrite._controlMethod == 2)
+        if (GMRewrite._controlMethod == (int)CMRewrite.LOOK)
         {
             RaycastHit hit;
             // The 1.5 unit reach matches FPCatch, so the crosshair turns on exactly when a catch
@@ -278,11 +278,11 @@ public class InputController : MonoBehaviour
 
         if (tiltOn)
         {
-            GMRewrite.ChangeControlMethod(1);
+            GMRewrite.ChangeControlMethod((int)CMRewrite.TILT);
         }
         else
         {
-            GMRewrite.ChangeControlMethod(0);
+            GMRewrite.ChangeControlMethod((int)CMRewrite.PAD);
         }
     }
 
@@ -675,7 +675,7 @@ public class InputController : MonoBehaviour
                             PauseButton.gameObject.SetActive(false);
 
                             CameraRewrite.instance.SetTarget(playerRef.sniffZone.GetChild(0));
-                            GMRewrite.ChangeControlMethod(4);
+                            GMRewrite.ChangeControlMethod((int)CMRewrite.LOCKED);
                             break;
                         case 4:
                             StartCoroutine(SniffExit());
@@ -743,7 +743,7 @@ public class InputController : MonoBehaviour
                 switch (GMRewrite._controlMethod)
                 {
                     default:
-                        GMRewrite.ChangeControlMethod(2);
+                        GMRewrite.ChangeControlMethod((int)CMRewrite.LOOK);
                         break;
                     case 2:
                         // Leaving first-person returns to whichever method was active before it.

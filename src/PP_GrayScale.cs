@@ -15,7 +15,7 @@ public class PP_GrayScale : MonoBehaviour {
 	
 	void Update () 
 	{
-        render = GMRewrite._controlMethod == 2;
+        render = GMRewrite._controlMethod == (int)CMRewrite.LOOK;
 	}
 
     void OnRenderImage(RenderTexture source, RenderTexture destination)

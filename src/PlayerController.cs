@@ -396,7 +396,7 @@ public class PlayerController : Entity
 	public void Roll()
 	{
 		// Roll only from the idle state while movable, and never under control method 2.
-		if (!canMove || !anim.GetCurrentAnimatorStateInfo(0).IsName("idle") || GMRewrite._controlMethod == 2)
+		if (!canMove || !anim.GetCurrentAnimatorStateInfo(0).IsName("idle") || GMRewrite._controlMethod == (int)CMRewrite.LOOK)
 			return;
 		anim.SetTrigger("Trick");
 		StartCoroutine(Rolling());
