@@ -64,10 +64,10 @@ public class NPC_HotdogVendor : MonoBehaviour {
     }
 
     void ThrowHotdog(Entity thrower, Entity player) {
-        StartCoroutine(ThrowHotdogRoutine(thrower, player));
+        StartCoroutine(throwHotdog(thrower, player));
     }
 
-    IEnumerator ThrowHotdogRoutine(Entity e, Entity player) {
+    IEnumerator throwHotdog(Entity e, Entity player) {
         e.canMove = false;
         Vector3 dir = player.transform.position - e.transform.position;
         // Flattened so the vendor turns only about the vertical axis.
